@@ -1,0 +1,190 @@
+using EditorModule.Messages;
+using Modbus.Application.Common.Validation;
+using Modbus.Application.Services.Interfaces;
+using Modbus.Application.Services.Interfaces.Tags;
+using Modbus.Application.Services.Tags;
+using Modbus.DAL.Contracts;
+using Modbus.Domain.Aggregates.Base;
+using Modbus.Domain.Controllers;
+using System.Collections.Immutable;
+using TargetParser;
+
+namespace Modbus.Application.Controllers.Base;
+
+internal abstract class DomainControllerTagBase : DomainControllerBase
+{
+    protected DomainControllerTagBase(IRepository repository, ITargetRepository targetRepository, ITargetParser targetParser, IValidationService validationService, ITargetValidationService targetValidationService, TagService tagService) : base(repository, targetRepository, targetParser, validationService, targetValidationService)
+    {
+        TagService = tagService;
+    }
+
+    public ITagService TagService { get; }
+
+    protected override void RegisterTarget(Guid componentId, TargetComponent component)
+    {
+        // The base registration runs first so the component is known to the target repository
+        // before its tags are parsed and looked up.
+        base.RegisterTarget(componentId, component);
+        RegisterTags(componentId, component);
+    }
+
+    protected virtual void RegisterTags(Guid componentId, TargetComponent component)
+    {
+        List<Component> tags = [];
+
+        // A null component yields an empty tag list, so the repository and tag config are still
+        // initialised (with zero repeats).
+        foreach (var kvp in component?.Children ?? Enumerable.Empty<TargetComponent>())
+        {
+            var content = kvp.Content;
+            // Children without content are skipped rather than parsed.
+            if (string.IsNullOrEmpty(content)) continue;
+            Component tagTarget = _targetParser.ParseComponent(content);
+            tags.Add(tagTarget);
+        }
+
+        Component? parsedComponent = _targetRepository.Get(componentId);
+        string? maxModbusCount = parsedComponent?.Connectors.FirstOrDefault(x => x.VisualId == "tags_modbus_slave")
+            ?.CalculationStrategy?.MaxCount;
+        // A missing connector or non-numeric max count leaves maxRepeats at 0; the parse result is
+        // deliberately not checked.
+        int.TryParse(maxModbusCount, out int maxRepeats);
+
+        _targetRepository.RegisterTags(componentId, tags);
+        TagService.TagConfig.Initialize(maxRepeats, tags);
+    }
+
+    public override void Reset()
+    {
+        base.Reset();
+        TagService.TagConfig.Reset();
+    }
+
+    protected virtual ParameterValidationResult ValidateTags(ITagAggregate aggregate)
+    {
+        // Valid only when no tag fails the check, so an aggregate with no tags counts as valid.
+        bool areTagsValid =
+            aggregate.GetAllTags().Any(x => !TagService.IsTagValid(x)) is false;
+
+        return areTagsValid ? ParameterValidationResult.Success(null) : ParameterValidationResult.Fail(tagValidationFailed);
+    }
+
+    protected string GetTargetComponentIdForType(Guid componentId, string type)
+    {
+        IEnumerable<Component> typesOfParameterTargetSource = _targetRepository.GetForTags(componentId);
+
+        // Name match is case-sensitive; an unknown type gives an empty id rather than null.
+        string componentIdMatchedBySource = typesOfParameterTargetSource.FirstOrDefault(x => x.Name.Equals(type))?.Id ?? string.Empty;
+
+        return componentIdMatchedBySource;
+    }
+
+    /// <summary>
+    /// Builds one nested component per tag. A write parameter comes before a read parameter,
+    /// followed by bitmask parameters; the first entry carries the bitmask flag.
+    /// </summary>
+    protected virtual ImmutableArray<BuildedNestedComponent> CreateBuildedTags(Guid componentId, IList<Modbus.Domain.ValueObjects.Tag> tags)
+    {
+        List<BuildedNestedComponent> nestedComponents = [];
+
+        foreach (var tag in tags)
+        {
+            List<Parameter> tagProperties = [];
+
+            string targetId = GetTargetComponentIdForType(componentId, tag.DataType);
+            bool readable = string.IsNullOrEmpty(tag.VariableRead) is false;
+            bool writable = string.IsNullOrEmpty(tag.VariableWrite) is false;
+            // Bitmasks apply only when enabled, non-empty and at least one is active.
+            bool hasBitmasks = tag.UsingBitmask is true && tag.Bitmasks.Any() && tag.HasActiveBitmasks;
+
+            // With no variables, a single bare address parameter keeps the tag represented.
+            if (!readable && !writable)
+            {
+                tagProperties.Add(new Parameter
+                {
+                    Children = [new Parameter { Value = tag.AddressName }],
+                    IsBitMask = hasBitmasks
+                });
+            }
+            else
+            {
+                if (writable)
+                {
+                    tagProperties.Add(new Parameter
+                    {
+                        Value = tag.VariableWrite,
+                        Children = [new Parameter { Value = tag.AddressName }],
+                        IsBitMask = hasBitmasks && !readable,
+                        IsSwitchableAsInput = false,
+                    });
+                }
+
+                if (readable)
+                {
+                    tagProperties.Add(new Parameter
+                    {
+                        Value = tag.VariableRead,
+                        Children = [new Parameter { Value = tag.AddressName }],
+                        IsSwitchableAsInput = true
+                    });
+                }
+            }
+
+            if (hasBitmasks)
+            {
+                // Parameters are rebuilt rather than mutated; every field except IsBitMask is
+                // copied from the original.
+                if (tagProperties.Count > 0)
+                {
+                    var parameter = tagProperties[0];
+                    tagProperties[0] = new Parameter
+                    {
+                        Value = parameter.Value,
+                        DefaultValue = parameter.DefaultValue,
+                        IsSwitchableAsInput = parameter.IsSwitchableAsInput,
+                        Children = parameter.Children,
+                        IsBitMask = true,
+                        Id = parameter.Id
+                    };
+                }
+
+                // Each bitmask adds its own write and read parameters bound to the tag's address,
+                // in the same write-then-read order.
+                foreach (var bitmask in tag.Bitmasks)
+                {
+                    bool bitReadable = string.IsNullOrEmpty(bitmask.VariableRead) is false;
+                    bool bitWritable = string.IsNullOrEmpty(bitmask.VariableWrite) is false;
+
+                    if (bitWritable)
+                    {
+                        tagProperties.Add(new Parameter
+                        {
+                            Value = bitmask.VariableWrite,
+                            Children = [new Parameter { Value = tag.AddressName }],
+                            IsSwitchableAsInput = false
+                        });
+                    }
+
+                    if (bitReadable)
+                    {
+                        tagProperties.Add(new Parameter
+                        {
+                            Value = bitmask.VariableRead,
+                            Children = [new Parameter { Value = tag.AddressName }],
+                            IsSwitchableAsInput = true
+                        });
+                    }
+                }
+            }
+
+            nestedComponents.Add(new BuildedNestedComponent
+            {
+                TargetComponentId = targetId,
+                Properties = [.. tagProperties],
+                Children = []
+            });
+        }
+
+        return [.. nestedComponents];
+    }
+}

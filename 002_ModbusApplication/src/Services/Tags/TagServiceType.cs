@@ -1,0 +1,11 @@
+/*
+ * Distinguishes the slave and slave-device tag services, as reported by ServiceType.
+ */
+namespace Modbus.Application.Services.Tags
+{
+    internal enum TagServiceType
+    {
+        Slave,
+        SlaveDevice,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Modbus.Domain.Enums
+{
+    internal enum WordOrder
+    {
+        /// <summary>
+        /// Words stay in received order.
+        /// </summary>
+        Native,
+        Swap
+    }
+}

@@ -1,0 +1,7 @@
+using Avalonia.Controls;
+
+namespace Modbus.Infrastructure.Presentation.Views;
+
+public partial class TcpSlaveDeviceView : UserControl
+{
+}
