@@ -98,7 +98,7 @@ namespace Modbus.Infrastructure.Presentation.Behaviors
             var scp = FindScrollTarget(comboBox);
             if (scp == null) return;
 
-            var rootVisual = scp.GetPresentationSource()?.RootVisual;
+            var rootVisual = scp.GetVisualRoot() as Visual;
             if (rootVisual == null) return;
 
             // The copy targets the presenter and is positioned relative to the top-level root. It

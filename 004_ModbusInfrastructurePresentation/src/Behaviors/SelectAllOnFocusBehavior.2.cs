@@ -53,7 +53,7 @@ public sealed class SelectAllOnFocusBehavior : Behavior<Control>
     /// <summary>
     /// Клавиша Tab / переход → выделяем всё  
     /// </summary>
-    private void OnGotFocus(object? sender, FocusChangedEventArgs e)
+    private void OnGotFocus(object? sender, GotFocusEventArgs e)
         => FindTextBox()?.SelectAll();
 
     /// <summary>

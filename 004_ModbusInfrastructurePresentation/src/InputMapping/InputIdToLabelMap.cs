@@ -162,4 +162,20 @@ internal static class InputIdToLabelMap
     public static string GetLabel(UartDeviceInputId.InputId id) =>
         _uartDeviceMap.TryGetValue(id, out var label) ? label : id.ToString();
 
+    /// <summary>
+    /// Gets the label for an id of any of the enums above, by its type.
+    /// </summary>
+    public static string GetLabel<TInputId>(TInputId id) where TInputId : struct, System.Enum => id switch
+    {
+        ModbusSlaveInputId x => GetLabel(x),
+        TcpServerInputId x => GetLabel(x),
+        ModbusMasterSerialInputId x => GetLabel(x),
+        ModbusMasterTcpInputId x => GetLabel(x),
+        TcpSlaveDeviceInputId x => GetLabel(x),
+        SerialSlaveDeviceInputId x => GetLabel(x),
+        UartInputId.InputId x => GetLabel(x),
+        UartDeviceInputId.InputId x => GetLabel(x),
+        _ => id.ToString()
+    };
+
 }

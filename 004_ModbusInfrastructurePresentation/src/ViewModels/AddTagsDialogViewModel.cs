@@ -11,7 +11,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Threading;
 using Modbus.Application.Common.Validation;
-using Modbus.Application.Common.Validation.Rules;
 using Modbus.Application.Properties;
 using Modbus.Application.Services.Interfaces;
 using CommunityToolkit.Mvvm.ComponentModel;

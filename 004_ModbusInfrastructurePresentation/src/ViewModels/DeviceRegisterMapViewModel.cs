@@ -16,7 +16,6 @@ using Modbus.Application.Properties;
 using Modbus.Application.Services.Interfaces;
 using Modbus.Application.Services.Interfaces.Tags;
 using Modbus.Infrastructure.Presentation.Builders;
-using Modbus.Infrastructure.Presentation.Dialogs.ViewModels;
 using Modbus.Domain.ValueObjects;
 using EditorModule.MessageSystem;
 using Modbus.Infrastructure.Presentation.Enums;
@@ -31,7 +30,6 @@ using System.Threading.Tasks;
 using EditorModule.Messages;
 using Modbus.Infrastructure.Properties;
 using CommunityToolkit.Mvvm.Input;
-using Modbus.DAL.Infrastructure.Configurations.Models;
 using System.Collections.Concurrent;
 namespace Modbus.Infrastructure.Presentation.ViewModels;
 

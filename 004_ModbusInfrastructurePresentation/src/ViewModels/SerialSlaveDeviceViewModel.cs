@@ -12,7 +12,6 @@ using Modbus.Application.Controllers;
 using Modbus.Application.Services.Interfaces;
 using Modbus.DAL.Contracts;
 using Modbus.DAL.InputMapping;
-using Modbus.Domain.Model;
 using Modbus.Infrastructure.Presentation.Builders;
 using Modbus.Infrastructure.Presentation.Factories.Interfaces;
 using Modbus.Infrastructure.Presentation.ViewModels.Base;

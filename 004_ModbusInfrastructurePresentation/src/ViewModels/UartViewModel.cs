@@ -9,7 +9,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Modbus.Application.Controllers;
 using Modbus.Application.Properties;
-using Modbus.Application.Services.Implementation;
 using Modbus.Application.Services.Interfaces;
 using Modbus.DAL.Contracts;
 using Modbus.DAL.InputMapping;

@@ -142,6 +142,25 @@ internal abstract class EditorViewModelBase<TModel, TController>(
         return result;
     }
 
+    /// <summary>
+    /// The enums of the target's internal types, by type name; null when the component has no
+    /// target or the target no internal types.
+    /// </summary>
+    protected Dictionary<string, TargetParser.Enum[]>? GetInternalTypeEnums()
+    {
+        var internalTypes = _targetRepository.Get(ComponentId)?.InternalTypes;
+        if (!internalTypes.HasValue)
+            return null;
+
+        var enums = new Dictionary<string, TargetParser.Enum[]>();
+        foreach (var type in internalTypes.Value)
+        {
+            if (type.TypeName != null && type.Enums.HasValue)
+                enums.TryAdd(type.TypeName, type.Enums.Value.ToArray());
+        }
+        return enums;
+    }
+
     protected virtual ParameterValidationResult ValidateInput<TInputId>(
         string input,
         TInputId inputId,

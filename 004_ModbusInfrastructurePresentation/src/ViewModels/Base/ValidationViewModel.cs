@@ -9,11 +9,9 @@ using Modbus.Application.Common.Validation;
 using Modbus.Application.Services.Interfaces;
 using Modbus.Infrastructure.Presentation.Enums;
 using Modbus.Infrastructure.Presentation.Extensions;
-using Modbus.Infrastructure.Presentation.Resources;
 using Modbus.Infrastructure.Presentation.Utils;
 using System.ComponentModel;
 using ErrorExtensions = Modbus.Infrastructure.Presentation.Extensions.ToolTipExtensions;
-using FlowDirection = Modbus.Domain.Enums.FlowDirection;
 using EditorModule.MessageSystem;
 
 namespace Modbus.Infrastructure.Presentation.ViewModels.Base
