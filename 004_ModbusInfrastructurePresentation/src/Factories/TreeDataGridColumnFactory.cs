@@ -303,7 +303,7 @@ namespace Modbus.Infrastructure.Presentation.Factories
             // count, so changing the order or number of columns above changes which column an
             // index means.
             if(sort is Tuple<int, ListSortDirection> t)
-                source.SortBy(source.Columns[t.Item1], t.Item2);
+                ((ITreeDataGridSource)source).SortBy(source.Columns[t.Item1], t.Item2);
             
             return source;
         }
@@ -436,7 +436,7 @@ namespace Modbus.Infrastructure.Presentation.Factories
             // Reapplies the stored sort after the handlers exist, so the headers show it; the
             // index counts into this four-column layout.
             if(sort is Tuple<int, ListSortDirection> t)
-                source.SortBy(source.Columns[t.Item1], t.Item2);
+                ((ITreeDataGridSource)source).SortBy(source.Columns[t.Item1], t.Item2);
             
             
             return source;
@@ -630,7 +630,7 @@ namespace Modbus.Infrastructure.Presentation.Factories
             // Reapplies the stored sort through the handlers above, so headers show it; the index
             // must fall within this five-column layout.
             if(sort is Tuple<int, ListSortDirection> t)
-                source.SortBy(source.Columns[t.Item1], t.Item2);
+                ((ITreeDataGridSource)source).SortBy(source.Columns[t.Item1], t.Item2);
 
             // The selection model is attached after the stored sort has been reapplied.
             source.Selection = selection;

@@ -385,7 +385,7 @@ internal partial class AddTagsDialogViewModel : ValidationViewModel
             value,
             propertyName,
             ModbusSlaveUILabels.TagCount,
-            useErrorTooltips: true);
+            notifyPropety: true);
 
         // Matches the TagCountErrorTooltip property, so the tooltip re-reads the error.
         var tooltipPropertyName = propertyName + "ErrorTooltip";

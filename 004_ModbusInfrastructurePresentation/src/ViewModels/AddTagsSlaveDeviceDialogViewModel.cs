@@ -378,7 +378,7 @@ internal partial class AddTagsSlaveDeviceDialogViewModel : ValidationViewModel
             OnErrorsChanged(propName);
             UpdateErrorProperties();
         }
-        else if (result.ParsedValue > _tagService.TagConfig.MaxRegisters - _currentTagCount)
+        else if ((int)result.ParsedValue > _tagService.TagConfig.MaxRegisters - _currentTagCount)
         {
             // Even within range, the count must fit in the free space: with MaxRegisters 100 and
             // 95 tags present, a count of 6 exceeds 5 and gets the no-space error.

@@ -181,14 +181,7 @@ internal class DeviceRegisterMapViewModel : RegisterMapViewModel
 
             foreach (var node in newSorted)
             {
-                node.SetAddressFormatter(CurrentAddressFormat);
-                SubscribeToNode(node);
-
-                if (node.Tag?.UsingBitmask == true)
-                {
-                    AddBitmaskToNode(node, false);
-                }
-
+                // Format, handlers and bitmask children were set when the row was made above.
                 int insertIndex = FindInsertionIndex(workingList, node.AddressInt);
                 workingList.Insert(insertIndex, node);
             }
@@ -233,39 +226,6 @@ internal class DeviceRegisterMapViewModel : RegisterMapViewModel
     }
 
     #region Event Handlers
-    /// <summary>
-    /// Answers the row's request through e.SetResult. The answer is false when the sender is not a
-    /// row, the row has no tag, or the new type equals the displayed one ignoring case. For
-    /// bitmask-capable rows with children and active bitmasks the user must confirm on the UI
-    /// thread, and once allowed the bitmask is removed before the change proceeds. Being async
-    /// void, the result is set only after the dialog returns.
-    /// </summary>
-    private async void OnDataTypeChanging(object? sender, TagFieldChangedWithResultEventArgs e)
-    {
-        if (sender is not RegisterTreeNode node) { e.SetResult(false); return; }
-
-        if (node.Tag == null) { e.SetResult(false); return; }
-        if (node.DisplayDataType.Equals(e.NewValue, StringComparison.InvariantCultureIgnoreCase)) { e.SetResult(false); return; }
-
-        var canProceed = true;
-
-        if (node.CanUseBitMask)
-        {
-            if (node.Children.Any() && node.Tag?.HasActiveBitmasks == true)
-            {
-                canProceed = await Dispatcher.UIThread.InvokeAsync(() =>
-                    ShowConfirmationDialog(BitmaskDialogType.ChangeDataType));
-            }
-
-            if (canProceed)
-            {
-                RemoveBitmaskFromNode(node, false);
-            }
-        }
-
-        e.SetResult(canProceed);
-    }
-
     public override async Task ExtendMapAsync()
         => await Task.CompletedTask;
     #endregion

@@ -28,7 +28,7 @@ internal partial class ImportTagsDialogViewModel : ObservableObject
     [RelayCommand]
     public void ConfirmCommand()
     {
-        if (Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime lifetime)
+        if (Avalonia.Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime lifetime)
         {
             // The window is found by comparing each open window's DataContext with this instance,
             // so nothing happens if no window matches or the dialog has already closed.
@@ -44,7 +44,7 @@ internal partial class ImportTagsDialogViewModel : ObservableObject
     [RelayCommand]
     public void CancelCommand()
     {
-        if (Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime lifetime)
+        if (Avalonia.Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime lifetime)
         {
             var window = lifetime.Windows.FirstOrDefault(w => w.DataContext == this);
             if (window != null)

@@ -80,7 +80,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
                     OnPropertyChanged(nameof(IsLoadingMore));
 
                     // Синхронизация состояния команды
-                    (LoadMoreCellsCommand as RelayCommand)?.NotifyCanExecuteChanged();
+                    (LoadMoreCellsCommand as AsyncRelayCommand)?.NotifyCanExecuteChanged();
                 }
             }
         }

@@ -296,7 +296,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
                 // it.
                 if (column.SortDirection.HasValue)
                 {
-                    _treeSource.SortBy(column, column.SortDirection.Value);
+                    ((ITreeDataGridSource)_treeSource).SortBy(column, column.SortDirection.Value);
                     break;
                 }
             }
@@ -743,7 +743,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
         /// </summary>
         protected virtual void SubscribeToNode(RegisterTreeNode node)
         {
-            // Six events are wired here, and UnsubscribeFromNode must detach the same six or
+            // Eight events are wired here, and UnsubscribeFromNode must detach the same eight or
             // handlers keep references to nodes.
             node.VariableReadChanged += OnNodeVariableReadChanged;
             node.VariableWriteChanged += OnNodeVariableWriteChanged;
@@ -751,6 +751,8 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
             node.UsingBitmaskChanged += OnNodeUsingBitmaskChanged;
             node.BitmaskExpandedChanged += OnNodeBitmaskExpandedChanged;
             node.DiagnosticChanged += OnNodeDiagnosticChanged;
+            node.OnDataTypeChanging += OnDataTypeChanging;
+            node.DataTypeChanged += OnNodeDataTypeChanged;
         }
 
         /// <summary>
@@ -766,6 +768,8 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
             node.UsingBitmaskChanged -= OnNodeUsingBitmaskChanged;
             node.BitmaskExpandedChanged -= OnNodeBitmaskExpandedChanged;
             node.DiagnosticChanged -= OnNodeDiagnosticChanged;
+            node.OnDataTypeChanging -= OnDataTypeChanging;
+            node.DataTypeChanged -= OnNodeDataTypeChanged;
         }
 
         /// <summary>
@@ -908,6 +912,39 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
                 // placed by the current sort column.
                 ResortTreeSource();
             }
+        }
+
+        /// <summary>
+        /// Answers the row's request through e.SetResult. The answer is false when the sender is not a
+        /// row, the row has no tag, or the new type equals the displayed one ignoring case. For
+        /// bitmask-capable rows with children and active bitmasks the user must confirm on the UI
+        /// thread, and once allowed the bitmask is removed before the change proceeds. Being async
+        /// void, the result is set only after the dialog returns.
+        /// </summary>
+        protected async void OnDataTypeChanging(object? sender, TagFieldChangedWithResultEventArgs e)
+        {
+            if (sender is not RegisterTreeNode node) { e.SetResult(false); return; }
+
+            if (node.Tag == null) { e.SetResult(false); return; }
+            if (node.DisplayDataType.Equals(e.NewValue, StringComparison.InvariantCultureIgnoreCase)) { e.SetResult(false); return; }
+
+            var canProceed = true;
+
+            if (node.CanUseBitMask)
+            {
+                if (node.Children.Any() && node.Tag?.HasActiveBitmasks == true)
+                {
+                    canProceed = await Dispatcher.UIThread.InvokeAsync(() =>
+                        ShowConfirmationDialog(BitmaskDialogType.ChangeDataType));
+                }
+
+                if (canProceed)
+                {
+                    RemoveBitmaskFromNode(node, false);
+                }
+            }
+
+            e.SetResult(canProceed);
         }
 
         protected void OnNodeDiagnosticChanged(object? sender, TagFieldChangedEventArgs e)

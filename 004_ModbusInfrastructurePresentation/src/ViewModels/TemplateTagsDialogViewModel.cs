@@ -237,7 +237,7 @@ internal class TemplateTagsDialogViewModel : ObservableObject
 
     private void OnSave()
     {
-        if (Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime lifetime)
+        if (Avalonia.Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime lifetime)
         {
             // The owning window is found by DataContext, the same way as in the import dialog.
             var window = lifetime.Windows.FirstOrDefault(w => w.DataContext == this);
@@ -252,7 +252,7 @@ internal class TemplateTagsDialogViewModel : ObservableObject
 
     private void OnCancel()
     {
-        if (Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime lifetime)
+        if (Avalonia.Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime lifetime)
         {
             var window = lifetime.Windows.FirstOrDefault(w => w.DataContext == this);
             if (window != null)

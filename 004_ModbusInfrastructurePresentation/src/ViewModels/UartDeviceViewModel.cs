@@ -268,8 +268,9 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
                 _errors[label] = new List<string>() { Application.Properties.ValidationMessages.ValueIsNotSelected, errorText };
 
             // The notification is raised whether or not the value passed, so bindings on the input
-            // property refresh after every check.
+            // property and its error tooltip refresh after every check.
             OnPropertyChanged(label);
+            OnPropertyChanged(label.Replace("Input", "ErrorTooltip"));
         }
 
         private bool ValidateInList(string input, IList<string> validList)
@@ -289,7 +290,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
         public object BaudRateErrorTooltip => GetSimpleErrorTooltip(nameof(BaudRateInput));
         public object ParityErrorTooltip => GetSimpleErrorTooltip(nameof(ParityInput));
         public object StopBitsErrorTooltip => GetSimpleErrorTooltip(nameof(StopBitsInput));
-        public object DataBitsTooltip => GetSimpleErrorTooltip(nameof(DataBitsInput));
+        public object DataBitsErrorTooltip => GetSimpleErrorTooltip(nameof(DataBitsInput));
         #endregion
     }
 }

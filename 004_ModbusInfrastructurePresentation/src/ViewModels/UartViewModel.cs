@@ -185,7 +185,7 @@ internal class UartViewModel
     /// Old errors for label are cleared first, so a valid value removes a stale entry. An invalid
     /// value gets two messages: the generic not-selected text and the field-specific hint. Unlike
     /// ProcessValidationResult, this path does not notify the controller; it only raises
-    /// PropertyChanged for the input.
+    /// PropertyChanged for the input and its error tooltip.
     /// </summary>
     private void ValidateValue(string value, string label, IList<string> validList, string errorText)
     {
@@ -201,6 +201,7 @@ internal class UartViewModel
         }
 
         OnPropertyChanged(label);
+        OnPropertyChanged(label.Replace("Input", "ErrorTooltip"));
     }
 
     private bool ValidateInList(string input, IList<string> validList)
@@ -225,7 +226,7 @@ internal class UartViewModel
         nameof(StopBitsInput)
     );
 
-    public object DataBitsTooltip => GetSimpleErrorTooltip(
+    public object DataBitsErrorTooltip => GetSimpleErrorTooltip(
         nameof(DataBitsInput)
     );
     #endregion
