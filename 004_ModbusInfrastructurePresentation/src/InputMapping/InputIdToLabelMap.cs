@@ -21,13 +21,13 @@ internal static class InputIdToLabelMap
     /// <summary>
     /// The label strings are read from the resource properties once, when the static initializer
     /// runs, so later changes to what those properties return are not seen here. Key names need not
-    /// match label names: WatchdogTimeoutEn maps to WatchdogTimeout.
+    /// match label names: WatchdogMs maps to WatchdogTimeout.
     /// </summary>
     private static readonly Dictionary<ModbusSlaveInputId, string> _modbusSlaveMap = new()
     {
         [ModbusSlaveInputId.SlaveId] = ModbusSlaveUILabels.SlaveId,
-        [ModbusSlaveInputId.WatchdogTimeoutEn] = ModbusSlaveUILabels.WatchdogTimeout,
-        [ModbusSlaveInputId.ResponseDelayEn] = ModbusSlaveUILabels.ResponseDelay
+        [ModbusSlaveInputId.WatchdogMs] = ModbusSlaveUILabels.WatchdogTimeout,
+        [ModbusSlaveInputId.ResponseDelay] = ModbusSlaveUILabels.ResponseDelay
     };
 
     /// <summary>
@@ -35,9 +35,9 @@ internal static class InputIdToLabelMap
     /// </summary>
     private static readonly Dictionary<TcpServerInputId, string> _tcpMap = new()
     {
-        [TcpServerInputId.Port] = ModbusSlaveUILabels.TcpPort,
+        [TcpServerInputId.TcpPort] = ModbusSlaveUILabels.TcpPort,
         [TcpServerInputId.SubnetMask] = ModbusSlaveUILabels.SubnetMask,
-        [TcpServerInputId.MaxClientCount] = ModbusSlaveUILabels.MaxConnections
+        [TcpServerInputId.MaxConnections] = ModbusSlaveUILabels.MaxConnections
     };
 
     /// <summary>
@@ -93,10 +93,10 @@ internal static class InputIdToLabelMap
     /// </summary>
     private static readonly Dictionary<UartInputId.InputId, string> _uartMap = new()
     {
-        [UartInputId.InputId.BaudRate] = ModbusSlaveUILabels.Baudrate,
+        [UartInputId.InputId.Baudrate] = ModbusSlaveUILabels.Baudrate,
         [UartInputId.InputId.Parity] = ModbusSlaveUILabels.Parity,
-        [UartInputId.InputId.DataBits] = ModbusSlaveUILabels.DataBits,
-        [UartInputId.InputId.StopBits] = ModbusSlaveUILabels.StopBits
+        [UartInputId.InputId.NumDataBits] = ModbusSlaveUILabels.DataBits,
+        [UartInputId.InputId.NumStopBits] = ModbusSlaveUILabels.StopBits
     };
 
 
@@ -106,10 +106,10 @@ internal static class InputIdToLabelMap
     /// </summary>
     private static readonly Dictionary<UartDeviceInputId.InputId, string> _uartDeviceMap = new()
     {
-        [UartDeviceInputId.InputId.BaudRate] = ModbusSlaveUILabels.Baudrate,
+        [UartDeviceInputId.InputId.Baudrate] = ModbusSlaveUILabels.Baudrate,
         [UartDeviceInputId.InputId.Parity] = ModbusSlaveUILabels.Parity,
-        [UartDeviceInputId.InputId.DataBits] = ModbusSlaveUILabels.DataBits,
-        [UartDeviceInputId.InputId.StopBits] = ModbusSlaveUILabels.StopBits
+        [UartDeviceInputId.InputId.NumDataBits] = ModbusSlaveUILabels.DataBits,
+        [UartDeviceInputId.InputId.NumStopBits] = ModbusSlaveUILabels.StopBits
     };
 
 

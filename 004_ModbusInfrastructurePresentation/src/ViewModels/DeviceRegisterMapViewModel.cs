@@ -59,7 +59,7 @@ internal class DeviceRegisterMapViewModel : RegisterMapViewModel
     /// </summary>
     public void SetTagMapMode(TagMapMode tagMapMode)
     {
-        var isImportedFromConfiguratorMode = tagMapMode == TagMapMode.TagMapFromConfigurator;
+        var isImportedFromConfiguratorMode = tagMapMode == TagMapMode.ImportedFromConfigurator;
 
         if (IsImportedFromConfiguratorMode == isImportedFromConfiguratorMode)
             return;

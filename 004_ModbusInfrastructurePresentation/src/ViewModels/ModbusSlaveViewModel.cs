@@ -314,35 +314,35 @@ internal partial class ModbusSlaveViewModel : EditorViewModelBase<ModbusSlave, M
     {
         switch (order)
         {
-            case ModbusOrders.LmHh:
+            case ModbusOrders.ORDER_SWAP_ALL:
 
-                WordOrderInput = WordOrder.LsFirst;
+                WordOrderInput = WordOrder.Swap;
 
-                ByteOrderInput = ByteOrder.LoBytesFirst;
-
-                break;
-
-            case ModbusOrders.LmLh:
-
-                WordOrderInput = WordOrder.LsFirst;
-
-                ByteOrderInput = ByteOrder.HiBytesFirst;
+                ByteOrderInput = ByteOrder.Swap;
 
                 break;
 
-            case ModbusOrders.HmHh:
+            case ModbusOrders.ORDER_SWAP_WORDS:
 
-                WordOrderInput = WordOrder.HsFirst;
+                WordOrderInput = WordOrder.Swap;
 
-                ByteOrderInput = ByteOrder.LoBytesFirst;
+                ByteOrderInput = ByteOrder.Native;
+
+                break;
+
+            case ModbusOrders.ORDER_SWAP_BYTES:
+
+                WordOrderInput = WordOrder.Native;
+
+                ByteOrderInput = ByteOrder.Swap;
 
                 break;
 
             default:
 
-                WordOrderInput = WordOrder.HsFirst;
+                WordOrderInput = WordOrder.Native;
 
-                ByteOrderInput = ByteOrder.HiBytesFirst;
+                ByteOrderInput = ByteOrder.Native;
 
                 break;
         }
@@ -364,7 +364,7 @@ internal partial class ModbusSlaveViewModel : EditorViewModelBase<ModbusSlave, M
     {
         if (IsWatchdogEnabled)
         {
-            ValidateInput(WatchdogTimeoutInput, ModbusSlaveInputId.WatchdogTimeout, nameof(WatchdogTimeoutInput));
+            ValidateInput(WatchdogTimeoutInput, ModbusSlaveInputId.WatchdogMs, nameof(WatchdogTimeoutInput));
         }
         else
         {
@@ -671,7 +671,7 @@ internal partial class ModbusSlaveViewModel : EditorViewModelBase<ModbusSlave, M
                     _hasChanged |= _controller.TagService.UpdateTag(_model,
                                                                             tag,
                                                                             null,
-                                                                            TagUpdateType.Remove,
+                                                                            TagUpdateType.Delete,
                                                                             e.BitIndex);
                 }
 

@@ -1183,7 +1183,7 @@ internal partial class RegisterTreeNode : BaseViewModel {
     public void OnAddressChanged() {
         TryCatch(() => {
             AddressIsInEditMode = false;
-            AddressLostFocus?.Invoke(this, new TagFieldChangedEventArgs(Tag, null, TagUpdateType.AddressLostFocus, false));
+            AddressLostFocus?.Invoke(this, new TagFieldChangedEventArgs(Tag, null, TagUpdateType.Address, false));
             if (IsEscapeCancelling) {
                 IsEscapeCancelling = false;
                 OnPropertyChanged(nameof(AddressCellValidColor));
@@ -1198,7 +1198,7 @@ internal partial class RegisterTreeNode : BaseViewModel {
             }
 
             if (Tag != null && !IsBitElement && string.CompareOrdinal(_newAddress, DisplayAddress) != 0) {
-                AddressChanged?.Invoke(this, new TagFieldChangedEventArgs(Tag, _newAddress, TagUpdateType.AddressLostFocus, false));
+                AddressChanged?.Invoke(this, new TagFieldChangedEventArgs(Tag, _newAddress, TagUpdateType.Address, false));
                 // Cleared only after a change so EditableAddress rebuilds from the updated tag; an
                 // unchanged edit keeps its cached text.
                 _newAddress = string.Empty;
@@ -1398,7 +1398,7 @@ internal partial class RegisterTreeNode : BaseViewModel {
             }
         }
 
-        DiagnosticChanged?.Invoke(this, new TagFieldChangedEventArgs(tag, $"{hasError}", TagUpdateType.DiagnosticChanged, false));
+        DiagnosticChanged?.Invoke(this, new TagFieldChangedEventArgs(tag, $"{hasError}", TagUpdateType.DiagnosticError, false));
     }
 
     /// <summary>

@@ -88,7 +88,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
         {
             // The serial input-id table, not the TCP one, defines what counts as a valid id; the
             // error is stored under the input property's name.
-            ValidateInput(SlaveIdInput, SerialSlaveDeviceInputId.Id, nameof(SlaveIdInput));
+            ValidateInput(SlaveIdInput, SerialSlaveDeviceInputId.SlaveId, nameof(SlaveIdInput));
         }
 
         protected override void ValidatePollPeriod()

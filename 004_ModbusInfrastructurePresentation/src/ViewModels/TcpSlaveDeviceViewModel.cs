@@ -57,7 +57,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
 
         protected override void ValidateSlaveId()
         {
-            ValidateInput(SlaveIdInput, TcpSlaveDeviceInputId.Id, nameof(SlaveIdInput));
+            ValidateInput(SlaveIdInput, TcpSlaveDeviceInputId.SlaveId, nameof(SlaveIdInput));
         }
 
         protected override void ValidatePollPeriod()

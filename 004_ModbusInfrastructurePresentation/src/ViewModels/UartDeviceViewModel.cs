@@ -152,10 +152,10 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
             TransmissionModes = UartDeviceInputId.GetDisplayNames(UartDeviceInputId.InputId.TransmissionMode);
             // The lists are filled here so the choices always have options, even when the enum
             // lookup in UpdateUIFromModel finds nothing and leaves them unchanged.
-            BaudRates = UartDeviceInputId.GetDisplayNames(UartDeviceInputId.InputId.BaudRate);
+            BaudRates = UartDeviceInputId.GetDisplayNames(UartDeviceInputId.InputId.Baudrate);
             Parities = UartDeviceInputId.GetDisplayNames(UartDeviceInputId.InputId.Parity);
-            DataBits = UartDeviceInputId.GetDisplayNames(UartDeviceInputId.InputId.DataBits);
-            StopBits = UartDeviceInputId.GetDisplayNames(UartDeviceInputId.InputId.StopBits);
+            DataBits = UartDeviceInputId.GetDisplayNames(UartDeviceInputId.InputId.NumDataBits);
+            StopBits = UartDeviceInputId.GetDisplayNames(UartDeviceInputId.InputId.NumStopBits);
         }
 
         /// <summary>
@@ -176,13 +176,13 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
 
             // A list is replaced only when the lookup returns true. For example, if no enum types
             // are found for Parity, Parities keeps its display names from the constructor.
-            if (GetNameListFromEnumArrayForType(UartDeviceInputId.InputId.BaudRate, out var baudRateArray)) 
+            if (GetNameListFromEnumArrayForType(UartDeviceInputId.InputId.Baudrate, out var baudRateArray)) 
                 BaudRates = baudRateArray;
             if (GetNameListFromEnumArrayForType(UartDeviceInputId.InputId.Parity, out var parityArray)) 
                 Parities = parityArray;
-            if (GetNameListFromEnumArrayForType(UartDeviceInputId.InputId.DataBits, out var dataBitsArray)) 
+            if (GetNameListFromEnumArrayForType(UartDeviceInputId.InputId.NumDataBits, out var dataBitsArray)) 
                 DataBits = dataBitsArray;
-            if (GetNameListFromEnumArrayForType(UartDeviceInputId.InputId.StopBits, out var stopBitsArray)) 
+            if (GetNameListFromEnumArrayForType(UartDeviceInputId.InputId.NumStopBits, out var stopBitsArray)) 
                 StopBits = stopBitsArray;
             if (GetNameListFromEnumArrayForType(UartDeviceInputId.InputId.TransmissionMode, out var transmissionModes)) 
                 TransmissionModes = transmissionModes;

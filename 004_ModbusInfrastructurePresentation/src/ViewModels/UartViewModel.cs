@@ -100,10 +100,10 @@ internal class UartViewModel
     public UartViewModel(UartController controller, IValidationService validationService, ITargetRepository targetRepository, IErrorChannel errorChannel)
         : base(controller, validationService, errorChannel, targetRepository)
     {
-        this.BaudRates = UartInputId.GetDisplayNames(UartInputId.InputId.BaudRate);
+        this.BaudRates = UartInputId.GetDisplayNames(UartInputId.InputId.Baudrate);
         this.Parities = UartInputId.GetDisplayNames(UartInputId.InputId.Parity);
-        this.DataBits = UartInputId.GetDisplayNames(UartInputId.InputId.DataBits);
-        this.StopBits = UartInputId.GetDisplayNames(UartInputId.InputId.StopBits);
+        this.DataBits = UartInputId.GetDisplayNames(UartInputId.InputId.NumDataBits);
+        this.StopBits = UartInputId.GetDisplayNames(UartInputId.InputId.NumStopBits);
     }
 
     /// <summary>
@@ -126,16 +126,16 @@ internal class UartViewModel
     {
         if (_model == null) return;
 
-        if (GetNameListFromEnumArrayForType(UartInputId.InputId.BaudRate, out var baudRates))
+        if (GetNameListFromEnumArrayForType(UartInputId.InputId.Baudrate, out var baudRates))
             this.BaudRates = baudRates!;
 
         if (GetNameListFromEnumArrayForType(UartInputId.InputId.Parity, out var parities))
             this.Parities = parities!;
 
-        if (GetNameListFromEnumArrayForType(UartInputId.InputId.DataBits, out var dataBits))
+        if (GetNameListFromEnumArrayForType(UartInputId.InputId.NumDataBits, out var dataBits))
             this.DataBits = dataBits!;
 
-        if (GetNameListFromEnumArrayForType(UartInputId.InputId.StopBits, out var stopBits))
+        if (GetNameListFromEnumArrayForType(UartInputId.InputId.NumStopBits, out var stopBits))
             this.StopBits = stopBits!;
 
         BaudRateInput = _model.BaudRate;

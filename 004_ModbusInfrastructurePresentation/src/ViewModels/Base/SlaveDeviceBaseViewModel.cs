@@ -117,7 +117,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels.Base
             ArgumentNullException.ThrowIfNull(model, nameof(model));
 
             _model = model;
-            if (model.TagMapMode == TagMapMode.Complex)
+            if (model.TagMapMode == TagMapMode.ImportedFromConfigurator)
             {
                 _snapshot = _controller.FindSavedAggregate(model.ComponentUId) as TcpSlaveDevice;
             }
@@ -371,7 +371,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels.Base
         /// Complex tag-map mode switches the add button text and hides disabled tags in
         /// GetDisplayedTags.
         /// </summary>
-        public bool IsImportedFromConfiguratorMode => _model?.TagMapMode == TagMapMode.Complex;
+        public bool IsImportedFromConfiguratorMode => _model?.TagMapMode == TagMapMode.ImportedFromConfigurator;
         public string AddTagsButtonText => IsImportedFromConfiguratorMode
                                            ? ModbusSlaveDeviceUILabels.AddTagsFromTemplate
                                            : ModbusSlaveDeviceUILabels.AddTags;
@@ -740,7 +740,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels.Base
                         tagService.UpdateTag(_model,
                                              tag,
                                              funcCode,
-                                             TagUpdateType.FuncCodeModified);
+                                             TagUpdateType.FunctionCode);
                     }
 
                     // Only a single tag from AddLastTag is enabled. Bulk additions from the dialog
@@ -751,7 +751,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels.Base
                             _model,
                             result.Item1[0],
                             "true",
-                            TagUpdateType.Enabled);
+                            TagUpdateType.IsBeingAdded);
                     }
 
                     // For dialog additions the last new tag is stored as a copy, so AddLastTag
@@ -778,7 +778,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels.Base
                 _controller.TagService.UpdateTag(_model,
                                                  e.Tag,
                                                  "false",
-                                                 TagUpdateType.Enabled);
+                                                 TagUpdateType.IsBeingAdded);
                 _sessionStorageService.Store(ComponentId, SessionConstants.LastEditedTag, e.Tag.FastCopy());
                 TagIsBeingAdded = false;
             }
@@ -797,9 +797,9 @@ namespace Modbus.Infrastructure.Presentation.ViewModels.Base
                     return;
                 }
 
-                // Escape and delete can change which rows exist, so the map is rebuilt; other
+                // A delete can change which rows exist, so the map is rebuilt; other
                 // edits only refresh the existing nodes.
-                if (e.UpdateType is TagUpdateType.Escaped or TagUpdateType.Deleted)
+                if (e.UpdateType is TagUpdateType.Delete)
                 {
                     ReloadRegisterMap();
                 }
@@ -810,7 +810,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels.Base
 
                 // Deleted tags are never stored as last edited, so AddLastTag does not continue
                 // from a removed tag.
-                if (!TagIsBeingAdded && e.UpdateType != TagUpdateType.Deleted)
+                if (!TagIsBeingAdded && e.UpdateType != TagUpdateType.Delete)
                 {
                     _sessionStorageService.Store(ComponentId, SessionConstants.LastEditedTag, e.Tag.FastCopy());
                 }
@@ -832,7 +832,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels.Base
                     bool updated = false;
                     foreach (var tag in e.Tags)
                     {
-                        updated |= _controller.TagService?.UpdateTag(_model, tag, null, TagUpdateType.Deleted, e.BitIndex) ?? false;
+                        updated |= _controller.TagService?.UpdateTag(_model, tag, null, TagUpdateType.Delete, e.BitIndex) ?? false;
                     }
 
                     if (!updated)
