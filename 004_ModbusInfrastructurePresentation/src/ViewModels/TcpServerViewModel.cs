@@ -7,6 +7,7 @@
  */
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Modbus.Application.Common.Validation.Models;
 using Modbus.Application.Controllers;
 using Modbus.Application.Services.Interfaces;
 using Modbus.DAL.Contracts;
