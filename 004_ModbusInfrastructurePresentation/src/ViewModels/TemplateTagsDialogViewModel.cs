@@ -137,7 +137,7 @@ internal class TemplateTagsDialogViewModel : ObservableObject
     {
         // The address and enable headers take this instance as DataContext so they can bind to its
         // members, while the other two headers only carry text.
-        var addressHeader = new AddressHeader { DataContext = this };
+        var addressHeader = new Views.SlaveDeviceHeaders.AddressHeader { DataContext = this };
         var dataTypeHeader = new SortableHeader { HeaderText = ModbusSlaveDeviceUILabels.RegisterMapHeaderDataType };
         var functionHeader = new SortableHeader { HeaderText = ModbusSlaveDeviceUILabels.RegisterMapHeaderFunction };
 

@@ -12,8 +12,8 @@ namespace Modbus.Infrastructure.Presentation.Factories.Interfaces
         AddTagsDialogViewModel Create(
             IReadOnlyCollection<Tag> existingTags,
             int maxRegisters,
-            int startAddress,
-            int firstAddress,
+            int minAddr,
+            int curFirstAddr,
             AddressFormat addressFormat);
 
         AddTagsSlaveDeviceDialogViewModel CreateForSlaveDevice(int firstAddress, AddressFormat addressFormat, int currentTagCount);
