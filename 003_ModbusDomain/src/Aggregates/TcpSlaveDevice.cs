@@ -13,7 +13,7 @@ using System.IO;
 
 namespace Modbus.Domain.Aggregates
 {
-    internal class TcpSlaveDevice : TagAggregateBase
+    internal class TcpSlaveDevice : TagAggregateBase, IDevice
     {
         public bool IsPollingEnabled { get; set; } = true;
         public string SlaveId { get; set; } = string.Empty;

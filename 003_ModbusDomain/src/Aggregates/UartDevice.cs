@@ -3,7 +3,7 @@
  */
 namespace Modbus.Domain.Aggregates
 {
-    internal class UartDevice : Uart
+    internal class UartDevice : Uart, Base.IDevice
     {
         public string TransmissionMode { get; set; } = "RTU";
 

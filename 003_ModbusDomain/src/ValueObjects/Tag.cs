@@ -87,9 +87,9 @@ namespace Modbus.Domain.ValueObjects
         [DoNotCompare]
         public bool HasDiagnosticError { get; set; }
 
-        public Tag(string address, string variableRead, string variableWrite, AccessType access,
-            string dataType, string comment, bool bitmaskExpanded = false, bool usingBitmask = false,
-            IEnumerable<Bitmask> bitmasks = null, string function = null, bool? isEnabled = null)
+        public Tag(string address, string variableRead = null, string variableWrite = null, AccessType access = default,
+            string dataType = null, string comment = null, bool bitmaskExpanded = false, bool usingBitmask = false,
+            IEnumerable<Bitmask> bitmasks = null, string functionCode = null, bool? isEnabled = null, bool canUseBitmasks = false)
         {
             if (string.IsNullOrEmpty(address))
                 throw new ArgumentException(nameof(address));
@@ -111,9 +111,24 @@ namespace Modbus.Domain.ValueObjects
             // list, usingBitmask true also turns BitmaskExpanded on.
             UsingBitmask = usingBitmask && hasBitmasks;
             BitmaskExpanded = hasBitmasks && (bitmaskExpanded || UsingBitmask);
-            FunctionCode = function;
+            FunctionCode = functionCode;
             TagGuid = Guid.NewGuid();
             IsEnabled = isEnabled;
+            CanUseBitmasks = canUseBitmasks;
+        }
+
+        /// <summary>
+        /// Copy of another tag, made like FastCopy (same TagGuid, bitmasks deep-copied when in use).
+        /// </summary>
+        public Tag(Tag other) : this(other.AddressName)
+        {
+            var copy = other.FastCopy();
+            TagGuid = copy.TagGuid;
+            _addressInt = copy._addressInt;
+            (LsVariableRead, LsVariableWrite, IsEnabled) = (copy.LsVariableRead, copy.LsVariableWrite, copy.IsEnabled);
+            (VariableRead, VariableWrite, Access, DataType, Comment) = (copy.VariableRead, copy.VariableWrite, copy.Access, copy.DataType, copy.Comment);
+            (UsingBitmask, BitmaskExpanded, Bitmasks, CanUseBitmasks) = (copy.UsingBitmask, copy.BitmaskExpanded, copy.Bitmasks, copy.CanUseBitmasks);
+            (FunctionCode, IsBeingAdded, HasDiagnosticError) = (copy.FunctionCode, copy.IsBeingAdded, copy.HasDiagnosticError);
         }
 
         public void UpdateBitmaskComment(int bitIndex, string comment)

@@ -3,7 +3,7 @@ namespace Modbus.Domain.Aggregates.Base
     /// <summary>
     /// Minimal view of a device, giving its parent id and stable link.
     /// </summary>
-    internal interface IDevice
+    internal interface IDevice : IAggregate
     {
         Guid? ParentComponentUId { get; }
         /// <summary>
