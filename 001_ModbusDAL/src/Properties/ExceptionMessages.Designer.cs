@@ -48,7 +48,7 @@ namespace Modbus.DAL.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Channel not found.
+        ///   Looks up a localized string similar to Channel with id &apos;{0}&apos; not found in component &apos;{1}&apos;.
         /// </summary>
         public static string ChannelNotFound {
             get {
@@ -57,7 +57,7 @@ namespace Modbus.DAL.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Component not found.
+        ///   Looks up a localized string similar to Component &apos;{0}&apos; not found.
         /// </summary>
         public static string ComponentNotFound {
             get {
@@ -84,7 +84,7 @@ namespace Modbus.DAL.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to An deserealization error of an Json string.
+        ///   Looks up a localized string similar to Json and Csv pair not found, please re-export from Engineering..
         /// </summary>
         public static string JsonCsvNotFound {
             get {
@@ -93,7 +93,7 @@ namespace Modbus.DAL.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to An deserealization error of an Json string.
+        ///   Looks up a localized string similar to Json deserialization of id &apos;{0}&apos; failed with the error message: {1}.
         /// </summary>
         public static string JsonDeserealizationError {
             get {
@@ -102,7 +102,7 @@ namespace Modbus.DAL.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to This Json is not compatible with this model.
+        ///   Looks up a localized string similar to The loaded Json does not represent a component configuration..
         /// </summary>
         public static string JsonDeserealizationNoCompatibleError {
             get {
@@ -111,7 +111,7 @@ namespace Modbus.DAL.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to & or %7C - Parser missing proprty.
+        ///   Looks up a localized string similar to Parse returned null in {0}.
         /// </summary>
         public static string ParserMissingProperty {
             get {
@@ -120,7 +120,7 @@ namespace Modbus.DAL.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Path not found. Path:{0}.
+        ///   Looks up a localized string similar to No path found for the component &apos;{0}&apos;.
         /// </summary>
         public static string PathNotFound {
             get {

@@ -1,7 +1,6 @@
 using Modbus.DAL.Contracts;
 using Modbus.DAL.Properties;
 using Modbus.Domain.Aggregates.Base;
-using Modbus.Domain.Contracts;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;

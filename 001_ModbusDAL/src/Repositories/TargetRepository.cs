@@ -5,6 +5,7 @@
  */
 using Modbus.DAL.Contracts;
 using Modbus.DAL.Properties;
+using System.Collections.Immutable;
 using TargetParser;
 
 namespace Modbus.DAL.Repositories;
@@ -69,6 +70,12 @@ internal class TargetRepository : ITargetRepository
         return GetForTags(componentId).Select(x => x.InputOutputConfigs.FirstOrDefault()?.Channels.FirstOrDefault() as Channel)
             .OfType<Channel>()
             .ToList();
+    }
+
+    public ImmutableArray<string> GetConnectionGroups(Guid componentId)
+    {
+        // The connector VisualIds of the registered target; an unknown component gives none.
+        return Get(componentId)?.Connectors.Select(c => c.VisualId).ToImmutableArray() ?? [];
     }
 
     public void Unregister(Guid componentId)

@@ -37,8 +37,8 @@ namespace Modbus.DAL.Serialization
 
             return new Tag(
                 address: Address,
-                varRead: VariableRead,
-                varWrite: VariableWrite,
+                variableRead: VariableRead,
+                variableWrite: VariableWrite,
                 access: Access ?? AccessType.ReadWrite,
                 dataType: DataType ?? string.Empty,
                 comment: Comment,

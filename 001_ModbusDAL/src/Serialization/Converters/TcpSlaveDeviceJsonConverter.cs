@@ -7,7 +7,6 @@
  */
 using Modbus.DAL.Contracts;
 using Modbus.Domain.Aggregates;
-using Modbus.Domain.Contracts;
 using Modbus.Domain.Enums;
 using System.Text.Json;
 using System.Text.Json.Serialization;
