@@ -43,7 +43,7 @@ internal class ModbusMasterSerialController(
         // throwException is true.
         ValidateComponentException exception = new()
         {
-            PluginName = Constants.SlavePluginName
+            PluginName = Constants.MasterSerialPluginName
         };
 
         // A missing id and an aggregate of another type are both treated as not found.

@@ -41,7 +41,7 @@ internal class ModbusMasterTcpController(
         // Errors accumulate in this single exception, which is thrown only in throwing mode.
         ValidateComponentException exception = new()
         {
-            PluginName = Constants.SlavePluginName
+            PluginName = Constants.MasterTcpPluginName
         };
 
         // Returns false or throws when the id is unknown or belongs to an aggregate of another

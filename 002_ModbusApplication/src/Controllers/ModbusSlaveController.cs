@@ -8,18 +8,17 @@
  */
 using EditorModule.Messages;
 using LanguageServerGateway.Contract;
-using Modbus.Application.Common.Builders;
 using Modbus.Application.Common.Converters;
 using Modbus.Application.Common.Parsers;
 using Modbus.Application.Common.Validation;
 using Modbus.Application.Controllers.Base;
-using Modbus.Application.Messages.Messages;
 using Modbus.Application.Properties;
 using Modbus.Application.Services.Interfaces;
 using Modbus.Application.Services.Tags;
 using Modbus.DAL.Contracts;
+using Modbus.DAL.InputMapping;
 using Modbus.Domain.Aggregates;
-using Modbus.Domain.Validation;
+using Modbus.Domain.Aggregates.Base;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -55,6 +54,26 @@ internal class ModbusSlaveController(
 
     /// <inheritdoc/>
     public override Type ControllerType => typeof(ModbusSlaveController);
+
+    /// <inheritdoc/>
+    protected override IAggregate Create(Guid componentUid, string componentName, string componentPath)
+    {
+        var aggregate = new ModbusSlave(componentUid, componentName, componentPath, GetType());
+
+        // Each setting takes the default of the channel whose number it is built under; the
+        // register limit is the one RegisterTags read from the target.
+        var component = _targetRepository.Get(componentUid);
+        aggregate.IsProtocolEnabled = !bool.TryParse(GetDefaultValue(component,
+            _targetRepository.GetChannel(componentUid, (int)ModbusSlaveInputId.ProtocolEnabled), "True"), out bool isEnabled) || isEnabled;
+        aggregate.SlaveId = GetDefaultValue(component, _targetRepository.GetChannel(componentUid, (int)ModbusSlaveInputId.SlaveId), "1");
+        aggregate.ResponseDelayMs = GetDefaultValue(component, _targetRepository.GetChannel(componentUid, (int)ModbusSlaveInputId.ResponseDelay), "0");
+        aggregate.WatchdogTimeoutMs = GetDefaultValue(component, _targetRepository.GetChannel(componentUid, (int)ModbusSlaveInputId.WatchdogMs), "0");
+        aggregate.ByteWordOrder = ModbusOrdersParser.Parse(GetDefaultValue(component,
+            _targetRepository.GetChannel(componentUid, (int)ModbusSlaveInputId.ByteWordOrders), string.Empty));
+        aggregate.MaxRegistersCount = TagService.TagConfig.MaxRegisters;
+
+        return aggregate;
+    }
 
     /// <inheritdoc/>
     public override bool ValidateComponent(Guid componentId, bool throwException = false)

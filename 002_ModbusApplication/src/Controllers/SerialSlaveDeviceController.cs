@@ -8,18 +8,17 @@
  */
 using EditorModule.Messages;
 using LanguageServerGateway.Contract;
-using Modbus.Application.Common.Builders;
 using Modbus.Application.Common.Converters;
 using Modbus.Application.Common.Parsers;
 using Modbus.Application.Common.Validation;
 using Modbus.Application.Controllers.Base;
-using Modbus.Application.Messages.Messages;
 using Modbus.Application.Properties;
 using Modbus.Application.Services.Interfaces;
 using Modbus.Application.Services.Tags;
 using Modbus.DAL.Contracts;
+using Modbus.DAL.InputMapping;
 using Modbus.Domain.Aggregates;
-using Modbus.Domain.Validation;
+using Modbus.Domain.Aggregates.Base;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -50,11 +49,32 @@ internal class SerialSlaveDeviceController(
     public override Type ControllerType => typeof(SerialSlaveDeviceController);
 
     /// <inheritdoc/>
+    protected override IAggregate Create(Guid componentUid, string componentName, string componentPath)
+    {
+        var aggregate = new TcpSlaveDevice(componentUid, componentName, componentPath, GetType());
+
+        // Each setting takes the default of the channel whose number it is built under.
+        var component = _targetRepository.Get(componentUid);
+        aggregate.IsPollingEnabled = !bool.TryParse(GetDefaultValue(component,
+            _targetRepository.GetChannel(componentUid, (int)SerialSlaveDeviceInputId.Enable), "True"), out bool isEnabled) || isEnabled;
+        aggregate.IsMasterSettings = !bool.TryParse(GetDefaultValue(component,
+            _targetRepository.GetChannel(componentUid, (int)SerialSlaveDeviceInputId.UseMaster), "True"), out bool useMaster) || useMaster;
+        aggregate.SlaveId = GetDefaultValue(component, _targetRepository.GetChannel(componentUid, (int)SerialSlaveDeviceInputId.SlaveId), "1");
+        aggregate.PollPeriod = GetDefaultValue(component, _targetRepository.GetChannel(componentUid, (int)SerialSlaveDeviceInputId.PollPeriod), "0");
+        aggregate.ResponseTimeout = GetDefaultValue(component, _targetRepository.GetChannel(componentUid, (int)SerialSlaveDeviceInputId.ResponseTimeout), "0");
+        aggregate.RetryCount = GetDefaultValue(component, _targetRepository.GetChannel(componentUid, (int)SerialSlaveDeviceInputId.RetryCount), "0");
+        aggregate.ByteWordOrder = ModbusOrdersParser.Parse(GetDefaultValue(component,
+            _targetRepository.GetChannel(componentUid, (int)SerialSlaveDeviceInputId.ByteWordOrder), string.Empty));
+
+        return aggregate;
+    }
+
+    /// <inheritdoc/>
     public override bool ValidateComponent(Guid componentId, bool throwException = false)
     {
         ValidateComponentException resultException = new ValidateComponentException
         {
-            PluginName = Constants.SlavePluginName
+            PluginName = Constants.SerialSlaveDevicePluginName
         };
         // No aggregate, or an aggregate of another type, counts as not found. In throwing mode
         // this is the only error reported.

@@ -7,17 +7,14 @@
  */
 using EditorModule.Messages;
 using LanguageServerGateway.Contract;
-using Modbus.Application.Common.Builders;
 using Modbus.Application.Common.Converters;
 using Modbus.Application.Common.Validation;
 using Modbus.Application.Controllers.Base;
-using Modbus.Application.Messages.Messages;
 using Modbus.Application.Properties;
 using Modbus.Application.Services.Interfaces;
 using Modbus.DAL.Contracts;
 using Modbus.Domain.Aggregates;
 using Modbus.Domain.Aggregates.Base;
-using Modbus.Domain.Validation;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -74,7 +71,7 @@ internal class TcpServerController(
     {
         ValidateComponentException resultException = new ValidateComponentException
         {
-            PluginName = Constants.SlavePluginName
+            PluginName = Constants.TcpServerPluginName
         };
         // Only a TcpServer aggregate passes; otherwise throwing mode reports just the not-found
         // error.

@@ -18,7 +18,9 @@ using Modbus.Application.Properties;
 using Modbus.Application.Services.Interfaces;
 using Modbus.Application.Services.Tags;
 using Modbus.DAL.Contracts;
+using Modbus.DAL.InputMapping;
 using Modbus.Domain.Aggregates;
+using Modbus.Domain.Aggregates.Base;
 using Modbus.Domain.ValueObjects;
 using TargetParser;
 
@@ -41,6 +43,29 @@ internal class TcpSlaveDeviceController : DomainControllerTagBase
 
     public override Type ControllerType => typeof(TcpSlaveDeviceController);
 
+    /// <inheritdoc/>
+    protected override IAggregate Create(Guid componentUid, string componentName, string componentPath)
+    {
+        var aggregate = new TcpSlaveDevice(componentUid, componentName, componentPath, GetType());
+
+        // Each setting takes the default of the channel whose number it is built under.
+        var component = _targetRepository.Get(componentUid);
+        aggregate.IsPollingEnabled = !bool.TryParse(GetDefaultValue(component,
+            _targetRepository.GetChannel(componentUid, (int)TcpSlaveDeviceInputId.Enable), "True"), out bool isEnabled) || isEnabled;
+        aggregate.IsMasterSettings = !bool.TryParse(GetDefaultValue(component,
+            _targetRepository.GetChannel(componentUid, (int)TcpSlaveDeviceInputId.UseMaster), "True"), out bool useMaster) || useMaster;
+        aggregate.SlaveId = GetDefaultValue(component, _targetRepository.GetChannel(componentUid, (int)TcpSlaveDeviceInputId.SlaveId), "1");
+        aggregate.IpAddress = GetDefaultValue(component, _targetRepository.GetChannel(componentUid, (int)TcpSlaveDeviceInputId.IpAddress), string.Empty);
+        aggregate.Port = GetDefaultValue(component, _targetRepository.GetChannel(componentUid, (int)TcpSlaveDeviceInputId.Port), "502");
+        aggregate.PollPeriod = GetDefaultValue(component, _targetRepository.GetChannel(componentUid, (int)TcpSlaveDeviceInputId.PollPeriod), "0");
+        aggregate.ResponseTimeout = GetDefaultValue(component, _targetRepository.GetChannel(componentUid, (int)TcpSlaveDeviceInputId.ResponseTimeout), "0");
+        aggregate.RetryCount = GetDefaultValue(component, _targetRepository.GetChannel(componentUid, (int)TcpSlaveDeviceInputId.RetryCount), "0");
+        aggregate.ByteWordOrder = ModbusOrdersParser.Parse(GetDefaultValue(component,
+            _targetRepository.GetChannel(componentUid, (int)TcpSlaveDeviceInputId.ByteWordOrder), string.Empty));
+
+        return aggregate;
+    }
+
     /// <summary>
     /// Works in two modes. With throwException false it stops at the first failed check and returns
     /// false. With throwException true it keeps going, gathers every failure into one
@@ -51,7 +76,7 @@ internal class TcpSlaveDeviceController : DomainControllerTagBase
     {
         // Created up front so errors can be added as the checks run; it is thrown only in throwing
         // mode.
-        var exception = new ValidateComponentException { PluginName = Constants.SlavePluginName };
+        var exception = new ValidateComponentException { PluginName = Constants.TcpSlaveDevicePluginName };
         // A missing id and a component of another type are both treated as not found.
         if (Find(componentId) is not TcpSlaveDevice tcpSlaveDevice)
         {

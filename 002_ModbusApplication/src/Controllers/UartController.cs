@@ -14,6 +14,7 @@ using Modbus.Application.Services.Interfaces;
 using Modbus.DAL.Contracts;
 using Modbus.DAL.InputMapping;
 using Modbus.Domain.Aggregates;
+using Modbus.Domain.Aggregates.Base;
 using Modbus.Application.Properties;
 using TargetParser;
 
@@ -48,20 +49,20 @@ internal class UartController : DomainControllerBase
             internalTypes);
         component.Parity = UartInputId.GetDisplayName(UartInputId.InputId.Parity, internalTypeValue, internalTypes);
 
-        internalTypeName =_targetRepository.GetChannel(componentUid, (int)UartInputId.InputId.BaudRate);
-        internalTypeValue = GetInternalTypeDefaultValue(internalTypeName, UartInputId.GetEnumTypeName(UartInputId.InputId.BaudRate), 
+        internalTypeName =_targetRepository.GetChannel(componentUid, (int)UartInputId.InputId.Baudrate);
+        internalTypeValue = GetInternalTypeDefaultValue(internalTypeName, UartInputId.GetEnumTypeName(UartInputId.InputId.Baudrate), 
             internalTypes);
-        component.BaudRate = UartInputId.GetDisplayName(UartInputId.InputId.BaudRate, internalTypeValue, internalTypes);
+        component.BaudRate = UartInputId.GetDisplayName(UartInputId.InputId.Baudrate, internalTypeValue, internalTypes);
 
-        internalTypeName =_targetRepository.GetChannel(componentUid, (int)UartInputId.InputId.DataBits);
-        internalTypeValue = GetInternalTypeDefaultValue(internalTypeName, UartInputId.GetEnumTypeName(UartInputId.InputId.DataBits), 
+        internalTypeName =_targetRepository.GetChannel(componentUid, (int)UartInputId.InputId.NumDataBits);
+        internalTypeValue = GetInternalTypeDefaultValue(internalTypeName, UartInputId.GetEnumTypeName(UartInputId.InputId.NumDataBits), 
             internalTypes);
-        component.DataBits = UartInputId.GetDisplayName(UartInputId.InputId.DataBits, internalTypeValue, internalTypes);
+        component.DataBits = UartInputId.GetDisplayName(UartInputId.InputId.NumDataBits, internalTypeValue, internalTypes);
 
-        internalTypeName =_targetRepository.GetChannel(componentUid, (int)UartInputId.InputId.StopBits);
-        internalTypeValue = GetInternalTypeDefaultValue(internalTypeName, UartInputId.GetEnumTypeName(UartInputId.InputId.StopBits), 
+        internalTypeName =_targetRepository.GetChannel(componentUid, (int)UartInputId.InputId.NumStopBits);
+        internalTypeValue = GetInternalTypeDefaultValue(internalTypeName, UartInputId.GetEnumTypeName(UartInputId.InputId.NumStopBits), 
             internalTypes);
-        component.StopBits = UartInputId.GetDisplayName(UartInputId.InputId.StopBits, internalTypeValue, internalTypes);
+        component.StopBits = UartInputId.GetDisplayName(UartInputId.InputId.NumStopBits, internalTypeValue, internalTypes);
 
         return component;
     }
@@ -98,7 +99,7 @@ internal class UartController : DomainControllerBase
         {
             new Parameter
             {
-                Value = UartInputId.GetValueName(UartInputId.InputId.BaudRate, device.BaudRate, internalTypes),
+                Value = UartInputId.GetValueName(UartInputId.InputId.Baudrate, device.BaudRate, internalTypes),
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = [],
@@ -106,7 +107,7 @@ internal class UartController : DomainControllerBase
             },
             new Parameter
             {
-                Value = UartInputId.GetValueName(UartInputId.InputId.DataBits, device.DataBits, internalTypes),
+                Value = UartInputId.GetValueName(UartInputId.InputId.NumDataBits, device.DataBits, internalTypes),
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = [],
@@ -114,7 +115,7 @@ internal class UartController : DomainControllerBase
             },
             new Parameter
             {
-                Value = UartInputId.GetValueName(UartInputId.InputId.StopBits, device.StopBits, internalTypes),
+                Value = UartInputId.GetValueName(UartInputId.InputId.NumStopBits, device.StopBits, internalTypes),
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = [],

@@ -16,6 +16,7 @@ using Modbus.Application.Services.Interfaces;
 using Modbus.DAL.Contracts;
 using Modbus.DAL.InputMapping;
 using Modbus.Domain.Aggregates;
+using Modbus.Domain.Aggregates.Base;
 using TargetParser;
 
 namespace Modbus.Application.Controllers;
@@ -49,20 +50,20 @@ internal class UartDeviceController : DomainControllerBase
             internalTypes);
         component.Parity = UartDeviceInputId.GetDisplayName(UartDeviceInputId.InputId.Parity, internalTypeValue, internalTypes);
 
-        internalTypeName =_targetRepository.GetChannel(componentUid, (int)UartDeviceInputId.InputId.BaudRate);
-        internalTypeValue = GetInternalTypeDefaultValue(internalTypeName, UartDeviceInputId.GetEnumTypeName(UartDeviceInputId.InputId.BaudRate), 
+        internalTypeName =_targetRepository.GetChannel(componentUid, (int)UartDeviceInputId.InputId.Baudrate);
+        internalTypeValue = GetInternalTypeDefaultValue(internalTypeName, UartDeviceInputId.GetEnumTypeName(UartDeviceInputId.InputId.Baudrate), 
             internalTypes);
-        component.BaudRate = UartDeviceInputId.GetDisplayName(UartDeviceInputId.InputId.BaudRate, internalTypeValue, internalTypes);
+        component.BaudRate = UartDeviceInputId.GetDisplayName(UartDeviceInputId.InputId.Baudrate, internalTypeValue, internalTypes);
 
-        internalTypeName =_targetRepository.GetChannel(componentUid, (int)UartDeviceInputId.InputId.DataBits);
-        internalTypeValue = GetInternalTypeDefaultValue(internalTypeName, UartDeviceInputId.GetEnumTypeName(UartDeviceInputId.InputId.DataBits), 
+        internalTypeName =_targetRepository.GetChannel(componentUid, (int)UartDeviceInputId.InputId.NumDataBits);
+        internalTypeValue = GetInternalTypeDefaultValue(internalTypeName, UartDeviceInputId.GetEnumTypeName(UartDeviceInputId.InputId.NumDataBits), 
             internalTypes);
-        component.DataBits = UartDeviceInputId.GetDisplayName(UartDeviceInputId.InputId.DataBits, internalTypeValue, internalTypes);
+        component.DataBits = UartDeviceInputId.GetDisplayName(UartDeviceInputId.InputId.NumDataBits, internalTypeValue, internalTypes);
 
-        internalTypeName =_targetRepository.GetChannel(componentUid, (int)UartDeviceInputId.InputId.StopBits);
-        internalTypeValue = GetInternalTypeDefaultValue(internalTypeName, UartDeviceInputId.GetEnumTypeName(UartDeviceInputId.InputId.StopBits), 
+        internalTypeName =_targetRepository.GetChannel(componentUid, (int)UartDeviceInputId.InputId.NumStopBits);
+        internalTypeValue = GetInternalTypeDefaultValue(internalTypeName, UartDeviceInputId.GetEnumTypeName(UartDeviceInputId.InputId.NumStopBits), 
             internalTypes);
-        component.StopBits = UartDeviceInputId.GetDisplayName(UartDeviceInputId.InputId.StopBits, internalTypeValue, internalTypes);
+        component.StopBits = UartDeviceInputId.GetDisplayName(UartDeviceInputId.InputId.NumStopBits, internalTypeValue, internalTypes);
         
         // Transmission mode is the one setting this component carries that the serial port
         // component does not.
@@ -104,7 +105,7 @@ internal class UartDeviceController : DomainControllerBase
         {
             new Parameter
             {
-                Value = UartDeviceInputId.GetValueName(UartDeviceInputId.InputId.BaudRate, device.BaudRate, internalTypes),
+                Value = UartDeviceInputId.GetValueName(UartDeviceInputId.InputId.Baudrate, device.BaudRate, internalTypes),
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = [],
@@ -112,7 +113,7 @@ internal class UartDeviceController : DomainControllerBase
             },
             new Parameter
             {
-                Value = UartDeviceInputId.GetValueName(UartDeviceInputId.InputId.DataBits, device.DataBits, internalTypes),
+                Value = UartDeviceInputId.GetValueName(UartDeviceInputId.InputId.NumDataBits, device.DataBits, internalTypes),
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = [],
@@ -120,7 +121,7 @@ internal class UartDeviceController : DomainControllerBase
             },
             new Parameter
             {
-                Value = UartDeviceInputId.GetValueName(UartDeviceInputId.InputId.StopBits, device.StopBits, internalTypes),
+                Value = UartDeviceInputId.GetValueName(UartDeviceInputId.InputId.NumStopBits, device.StopBits, internalTypes),
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = [],

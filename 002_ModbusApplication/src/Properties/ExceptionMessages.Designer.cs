@@ -165,7 +165,7 @@ namespace Modbus.Application.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Ñomponent name cannot be empty.
+        ///   Ищет локализованную строку, похожую на Component name cannot be empty.
         /// </summary>
         public static string InstanceNameCannotBeEmpty {
             get {

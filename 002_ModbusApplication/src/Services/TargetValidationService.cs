@@ -4,10 +4,12 @@
  * result. ValidateRequiredChannels finds each required channel in the component's first
  * input/output configuration and passes its mode and editable values to ValidateStringProperty.
  * ValidateNumberProperty applies the same empty-value rules to integer text, with optional
- * inclusive bounds.
+ * inclusive bounds. The internal-type checks look a channel's type up among the component's
+ * internal types (enum types) and check the values of such an enum.
  */
 using Modbus.Application.Properties;
 using Modbus.Application.Services.Interfaces;
+using System.Collections.Immutable;
 using TargetParser;
 
 namespace Modbus.Application.Services;
@@ -124,6 +126,72 @@ internal class TargetValidationService : ITargetValidationService
         {
             throw new InvalidDataException(
                 string.Format(ExceptionMessages.InvalidPropertyForChannel, propertyName, channelId));
+        }
+    }
+
+    public void ValidateInternalOrStandartTypeProperty(string typeName, string channelId, string[] standartTypes, ImmutableArray<InternalType>? internalTypes = null)
+    {
+        ValidateStringProperty("type", typeName, channelId);
+
+        // A standard type or the name of one of the component's internal types.
+        if (!standartTypes.Contains(typeName)
+            && internalTypes?.Any(x => x.TypeName == typeName) is not true)
+        {
+            throw new InvalidDataException(
+                string.Format(ExceptionMessages.InvalidPropertyForChannel, "type", channelId));
+        }
+    }
+
+    public void ValidateInternalTypeProperty(string typeName, string channelId, string internalPropertyName, ImmutableArray<InternalType>? internalTypes)
+    {
+        // The channel must be of the named internal type, and the component must declare it.
+        ValidateStringProperty("type", typeName, channelId, true, internalPropertyName);
+
+        if (internalTypes?.Any(x => x.TypeName == internalPropertyName) is not true)
+        {
+            throw new InvalidDataException(ExceptionMessages.InternalTypeEnumMissing);
+        }
+    }
+
+    public void ValidateInternalTypesEnum(string typeName, ImmutableArray<InternalType>? internalTypes, bool onlySpecifiedEnums = false, params string[] checkedValues)
+    {
+        var types = internalTypes?.Where(x => x.TypeName == typeName).ToArray() ?? [];
+
+        // Exactly one enum type of that name, with values, none of them twice.
+        if (types.Length == 0)
+        {
+            throw new InvalidDataException(ExceptionMessages.InternalTypeEnumMissing);
+        }
+
+        if (types.Length > 1)
+        {
+            throw new InvalidDataException(ExceptionMessages.InternalTypeMultipleEnums);
+        }
+
+        var values = types[0].Enums?.Select(x => x.Value).ToArray() ?? [];
+        if (values.Length == 0)
+        {
+            throw new InvalidDataException(ExceptionMessages.InternalTypeEnumWrongValues);
+        }
+
+        if (values.Distinct().Count() != values.Length)
+        {
+            throw new InvalidDataException(ExceptionMessages.InternalTypeMultipleEnumValues);
+        }
+
+        // Every checked value must be there; with onlySpecifiedEnums nothing else may be.
+        foreach (var checkedValue in checkedValues)
+        {
+            if (!values.Contains(checkedValue))
+            {
+                throw new InvalidDataException(
+                    string.Format(ExceptionMessages.IternalTypesEnumValueNotFound, typeName, checkedValue));
+            }
+        }
+
+        if (onlySpecifiedEnums && values.Any(x => !checkedValues.Contains(x)))
+        {
+            throw new InvalidDataException(ExceptionMessages.InternalTypeEnumWrongValues);
         }
     }
 }

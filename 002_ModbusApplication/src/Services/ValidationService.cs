@@ -126,7 +126,7 @@ internal class ValidationService
             // the call fails only if the type has no defaults.
             if (ParameterTypeRegistry.TypeMinMax.TryGetValue(paramType, out var defaults))
             {
-                minValue = defaults.Min;
+                minValue = defaults.min;
             }
             else
             {
@@ -144,7 +144,7 @@ internal class ValidationService
             // The maximum uses the same fallback as the minimum.
             if (ParameterTypeRegistry.TypeMinMax.TryGetValue(paramType, out var defaults))
             {
-                maxValue = defaults.Max;
+                maxValue = defaults.max;
             }
             else
             {
@@ -166,7 +166,6 @@ internal class ValidationService
                 ParameterValidationResult.Fail(
                     string.Format(
                         ValidationMessages.OutOfRange,
-                        parameterName,
                         minValue,
                         maxValue)));
         }
@@ -203,7 +202,6 @@ internal class ValidationService
             return ParameterValidationResult.Fail(
                 string.Format(
                     ValidationMessages.OutOfRange,
-                    label,
                     minValue,
                     maxValue));
         }
@@ -587,7 +585,7 @@ internal class ValidationService
             into c
             select c
             into r
-            where r.invalidLength || r.invalidHyphen
+            where r.c.invalidLength || r.invalidHyphen
             select r.c.c.part
             ).Any();
     }

@@ -15,21 +15,21 @@ namespace Modbus.Application.Common.Parsers
         {
             if (string.IsNullOrEmpty(value) || string.IsNullOrWhiteSpace(value))
             {
-                return ModbusOrders.None;
+                return ModbusOrders.ORDER_NATIVE;
             }
 
             // Only the segment after the last dot is compared, without regard to case, so
-            // "modbus_orders.swap_words" and "SWAP_WORDS" both give SwapWords.
+            // "modbus_orders.swap_words" and "SWAP_WORDS" both give ORDER_SWAP_WORDS.
             var stringVal = value.Split('.').LastOrDefault()?.ToUpperInvariant();
 
-            // Unrecognised text gives None, the same result as empty input.
+            // Unrecognised text gives ORDER_NATIVE, the same result as empty input.
             return stringVal switch
             {
-                "NATIVE" or "ORDER_NATIVE" => ModbusOrders.None,
-                "SWAP_BYTES" or "ORDER_SWAP_BYTES" => ModbusOrders.SwapBytes,
-                "SWAP_WORDS" or "ORDER_SWAP_WORDS" => ModbusOrders.SwapWords,
-                "SWAP_ALL" or "ORDER_SWAP_ALL" => ModbusOrders.SwapAll,
-                _ => ModbusOrders.None,
+                "NATIVE" or "ORDER_NATIVE" => ModbusOrders.ORDER_NATIVE,
+                "SWAP_BYTES" or "ORDER_SWAP_BYTES" => ModbusOrders.ORDER_SWAP_BYTES,
+                "SWAP_WORDS" or "ORDER_SWAP_WORDS" => ModbusOrders.ORDER_SWAP_WORDS,
+                "SWAP_ALL" or "ORDER_SWAP_ALL" => ModbusOrders.ORDER_SWAP_ALL,
+                _ => ModbusOrders.ORDER_NATIVE,
             };
         }
 
@@ -37,10 +37,10 @@ namespace Modbus.Application.Common.Parsers
         {
             return value switch
             {
-                ModbusOrders.None => "MODBUS_ORDERS.NATIVE",
-                ModbusOrders.SwapBytes => "MODBUS_ORDERS.SWAP_BYTES",
-                ModbusOrders.SwapWords => "MODBUS_ORDERS.SWAP_WORDS",
-                ModbusOrders.SwapAll => "MODBUS_ORDERS.SWAP_ALL",
+                ModbusOrders.ORDER_NATIVE => "MODBUS_ORDERS.NATIVE",
+                ModbusOrders.ORDER_SWAP_BYTES => "MODBUS_ORDERS.SWAP_BYTES",
+                ModbusOrders.ORDER_SWAP_WORDS => "MODBUS_ORDERS.SWAP_WORDS",
+                ModbusOrders.ORDER_SWAP_ALL => "MODBUS_ORDERS.SWAP_ALL",
                 _ => throw new ArgumentOutOfRangeException(nameof(value))
             };
         }

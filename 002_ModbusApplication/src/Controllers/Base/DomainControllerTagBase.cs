@@ -1,24 +1,33 @@
 using EditorModule.Messages;
+using LanguageServerGateway.Contract;
 using Modbus.Application.Common.Validation;
+using Modbus.Application.Properties;
+using Modbus.Application.Services;
 using Modbus.Application.Services.Interfaces;
 using Modbus.Application.Services.Interfaces.Tags;
 using Modbus.Application.Services.Tags;
 using Modbus.DAL.Contracts;
+using Modbus.Domain.Aggregates;
 using Modbus.Domain.Aggregates.Base;
-using Modbus.Domain.Controllers;
+using Modbus.Domain.Enums;
+using Modbus.Domain.ValueObjects;
 using System.Collections.Immutable;
+using System.Xml.Linq;
 using TargetParser;
 
 namespace Modbus.Application.Controllers.Base;
 
 internal abstract class DomainControllerTagBase : DomainControllerBase
 {
-    protected DomainControllerTagBase(IRepository repository, ITargetRepository targetRepository, ITargetParser targetParser, IValidationService validationService, ITargetValidationService targetValidationService, TagService tagService) : base(repository, targetRepository, targetParser, validationService, targetValidationService)
+    protected DomainControllerTagBase(IRepository repository, ITargetRepository targetRepository, ITargetParser targetParser, IValidationService validationService, ITargetValidationService targetValidationService, TagService tagService, ILanguageServerGateway languageServer, bool isSlaveDevice) : base(repository, targetRepository, targetParser, validationService, targetValidationService)
     {
         TagService = tagService;
+        LanguageServer = new LanguageServerService(languageServer, tagService.TagConfig, isSlaveDevice);
     }
 
     public ITagService TagService { get; }
+
+    public ILanguageServerService LanguageServer { get; }
 
     protected override void RegisterTarget(Guid componentId, TargetComponent component)
     {
@@ -64,9 +73,94 @@ internal abstract class DomainControllerTagBase : DomainControllerBase
     {
         // Valid only when no tag fails the check, so an aggregate with no tags counts as valid.
         bool areTagsValid =
-            aggregate.GetAllTags().Any(x => !TagService.IsTagValid(x)) is false;
+            aggregate.GetAllTags().Any(x => !TagService.IsTagAddressValid(x)) is false;
 
         return areTagsValid ? ParameterValidationResult.Success(null) : ParameterValidationResult.Fail(tagValidationFailed);
+    }
+
+    /// <summary>
+    /// Imports the tag map of an external device: the tags of the map replace the device's tags,
+    /// and the device is marked as imported from that device, saved and reported updated. Optional
+    /// tags of the map come disabled, the others enabled.
+    /// </summary>
+    public override void LinkToDevice(Guid componentId, Guid extComponentId, string tagMap)
+    {
+        if (Find(componentId) is not TcpSlaveDevice device)
+            throw new InvalidOperationException(string.Format(ExceptionMessages.ComponentNotFound, componentId));
+
+        List<Tag> tags = [];
+        foreach (LinkToDeviceTagMap.TagInfo info in ReadTagMap(tagMap).Parameters)
+        {
+            string dataType = GetTagTypeForImport(componentId, info);
+            tags.Add(new Tag(info.GetAddress().ToString(), null, null, info.GetAccessRights() ?? AccessType.Read, dataType, info.Name)
+            {
+                IsEnabled = !info.IsOptional,
+                CanUseBitmasks = TagService.TagConfig.GetBitmask(dataType) is not null
+            });
+        }
+
+        device.ClearTags();
+        device.AddTags(tags);
+        device.TagMapMode = TagMapMode.ImportedFromConfigurator;
+        device.ExternalDevice = extComponentId;
+
+        _repository.Save(device);
+        NotifyComponentUpdated(componentId);
+    }
+
+    /// <summary>
+    /// Reads the tag map XML: one Parameter element per tag (anywhere below the root) with the
+    /// attributes Name, Type, AccessRights and Optional and a ModbusDesc element with Addr and
+    /// SizeBytes.
+    /// </summary>
+    protected static LinkToDeviceTagMap ReadTagMap(string tagMap)
+    {
+        LinkToDeviceTagMap map = new();
+        foreach (XElement element in XDocument.Parse(tagMap).Root!.Descendants("Parameter"))
+        {
+            XElement? desc = element.Element("ModbusDesc");
+            map.Parameters.Add(new LinkToDeviceTagMap.TagInfo
+            {
+                Name = (string?)element.Attribute("Name") ?? string.Empty,
+                Type = (string?)element.Attribute("Type") ?? string.Empty,
+                AccessRights = (string?)element.Attribute("AccessRights") ?? string.Empty,
+                Optional = (bool?)element.Attribute("Optional"),
+                ModbusDesc = new LinkToDeviceTagMap.ModbusDesc
+                {
+                    Addr = (string?)desc?.Attribute("Addr") ?? string.Empty,
+                    SizeBytes = (int?)desc?.Attribute("SizeBytes") ?? 0,
+                },
+            });
+        }
+
+        return map;
+    }
+
+    /// <summary>
+    /// The device tag type for an imported tag: among the tag targets whose channel has the tag's
+    /// size in bytes, the one whose name fits the tag's kind (REAL for floats, BOOL, STRING, INT
+    /// for signed), else the first of them.
+    /// </summary>
+    private string GetTagTypeForImport(Guid componentId, LinkToDeviceTagMap.TagInfo info)
+    {
+        string size = info.ModbusDesc.SizeBytes.ToString();
+        List<string> names = _targetRepository.GetForTags(componentId)
+            .Where(x => x.InputOutputConfigs.FirstOrDefault()?.Channels.FirstOrDefault()?.TypeSize == size)
+            .Select(x => x.Name)
+            .ToList();
+
+        string? kind = info.GetDataType() switch
+        {
+            LinkToDeviceTagMap.TypeEnum.Float or LinkToDeviceTagMap.TypeEnum.FloatFixed => "REAL",
+            LinkToDeviceTagMap.TypeEnum.Bool => "BOOL",
+            LinkToDeviceTagMap.TypeEnum.String => "STRING",
+            LinkToDeviceTagMap.TypeEnum.Signed => "INT",
+            _ => null,
+        };
+
+        return names.FirstOrDefault(x => kind is not null && x.Contains(kind))
+            ?? names.FirstOrDefault()
+            ?? throw new InvalidDataException(string.Format(ExceptionMessages.TagNotFound, info.Name));
     }
 
     protected string GetTargetComponentIdForType(Guid componentId, string type)
@@ -102,7 +196,7 @@ internal abstract class DomainControllerTagBase : DomainControllerBase
             {
                 tagProperties.Add(new Parameter
                 {
-                    Children = [new Parameter { Value = tag.AddressName }],
+                    ChildrenParameters = [new Parameter { Value = tag.AddressName }],
                     IsBitMask = hasBitmasks
                 });
             }
@@ -113,7 +207,7 @@ internal abstract class DomainControllerTagBase : DomainControllerBase
                     tagProperties.Add(new Parameter
                     {
                         Value = tag.VariableWrite,
-                        Children = [new Parameter { Value = tag.AddressName }],
+                        ChildrenParameters = [new Parameter { Value = tag.AddressName }],
                         IsBitMask = hasBitmasks && !readable,
                         IsSwitchableAsInput = false,
                     });
@@ -124,7 +218,7 @@ internal abstract class DomainControllerTagBase : DomainControllerBase
                     tagProperties.Add(new Parameter
                     {
                         Value = tag.VariableRead,
-                        Children = [new Parameter { Value = tag.AddressName }],
+                        ChildrenParameters = [new Parameter { Value = tag.AddressName }],
                         IsSwitchableAsInput = true
                     });
                 }
@@ -142,7 +236,7 @@ internal abstract class DomainControllerTagBase : DomainControllerBase
                         Value = parameter.Value,
                         DefaultValue = parameter.DefaultValue,
                         IsSwitchableAsInput = parameter.IsSwitchableAsInput,
-                        Children = parameter.Children,
+                        ChildrenParameters = parameter.ChildrenParameters,
                         IsBitMask = true,
                         Id = parameter.Id
                     };
@@ -160,7 +254,7 @@ internal abstract class DomainControllerTagBase : DomainControllerBase
                         tagProperties.Add(new Parameter
                         {
                             Value = bitmask.VariableWrite,
-                            Children = [new Parameter { Value = tag.AddressName }],
+                            ChildrenParameters = [new Parameter { Value = tag.AddressName }],
                             IsSwitchableAsInput = false
                         });
                     }
@@ -170,7 +264,7 @@ internal abstract class DomainControllerTagBase : DomainControllerBase
                         tagProperties.Add(new Parameter
                         {
                             Value = bitmask.VariableRead,
-                            Children = [new Parameter { Value = tag.AddressName }],
+                            ChildrenParameters = [new Parameter { Value = tag.AddressName }],
                             IsSwitchableAsInput = true
                         });
                     }
@@ -180,7 +274,7 @@ internal abstract class DomainControllerTagBase : DomainControllerBase
             nestedComponents.Add(new BuildedNestedComponent
             {
                 TargetComponentId = targetId,
-                Properties = [.. tagProperties],
+                Parameters = [.. tagProperties],
                 Children = []
             });
         }

@@ -4,7 +4,6 @@
  * IsTagAddressValid keeps each tag's registers within 16-bit addresses. UpdateTag handles name and
  * data type changes itself and passes all other updates to the base class.
  */
-using Modbus.Domain.Abstractions;
 using Modbus.Domain.Aggregates.Base;
 using Modbus.Domain.Enums;
 using Modbus.Domain.ValueObjects;
@@ -96,7 +95,7 @@ internal class DeviceTagService
         var modified = false;
         switch (updateType)
         {
-            case TagUpdateType.Name:
+            case TagUpdateType.Address:
                 // A different value marks the tag as modified even when that value is empty, in
                 // which case the current name is kept.
                 if (string.CompareOrdinal(tag.AddressName, value) != 0)
@@ -108,7 +107,7 @@ internal class DeviceTagService
                     modified = true;
                 }
                 break;
-            case TagUpdateType.Type:
+            case TagUpdateType.DataType:
                 if (string.CompareOrdinal(tag.DataType, value) != 0)
                 {
                     if (!string.IsNullOrEmpty(value))

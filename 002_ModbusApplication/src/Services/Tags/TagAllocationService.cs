@@ -50,7 +50,7 @@ internal class TagAllocationService : ITagAllocationService
         // Example: three DWORDs (size 2) starting at 4 get the addresses 4, 6 and 8. A count of
         // zero gives an empty list. A point can use bitmasks only when its type has a bitmask
         // configuration.
-        return Enumerable.Range(0, count).Select(i => new Tag((addr + (i * registerSize)).ToString(), access: Domain.Enums.AccessType.RW, dataType: type) { CanUseBitmasks = bitmaskConfig is not null }).ToList();
+        return Enumerable.Range(0, count).Select(i => new Tag((addr + (i * registerSize)).ToString(), access: Domain.Enums.AccessType.ReadWrite, dataType: type) { CanUseBitmasks = bitmaskConfig is not null }).ToList();
     }
 
     /// <inheritdoc />

@@ -191,7 +191,7 @@ internal class TagService : ITagService
 
             return success;
         }
-        else if (updateType == TagUpdateType.Remove)
+        else if (updateType == TagUpdateType.Delete)
         {
             model.RemoveTag(tag);
             // Removal always reports true.
@@ -200,8 +200,8 @@ internal class TagService : ITagService
         else
         {
             tag.UpdateField(updateType, value, bitIndex);
-            // Other edits are handed to the tag. Only a function-mode change returns false.
-            return updateType != TagUpdateType.FunctionMode;
+            // Other edits are handed to the tag. Only a function-code change returns false.
+            return updateType != TagUpdateType.FunctionCode;
         }
     }
 

@@ -1,5 +1,5 @@
 /*
- * Distinguishes the slave and slave-device tag services, as reported by ServiceType.
+ * Distinguishes the slave, slave-device and Modbus master tag services, as reported by ServiceType.
  */
 namespace Modbus.Application.Services.Tags
 {
@@ -7,5 +7,6 @@ namespace Modbus.Application.Services.Tags
     {
         Slave,
         SlaveDevice,
+        ModbusMaster,
     }
 }

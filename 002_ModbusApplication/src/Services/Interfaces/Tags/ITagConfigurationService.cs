@@ -30,10 +30,10 @@ namespace Modbus.Application.Services.Interfaces.Tags
         int AlignAddress(int address, int alignment);
 
         /// <summary>
-        /// Occupied ranges are start and end pairs, and size and alignment come from
+        /// Occupied ranges are start and size pairs, and size and alignment come from
         /// GetRegisterSize and GetAlignment for the tag's type.
         /// </summary>
-        int FindNextFreeAddress(List<(int start, int end)> occupiedRanges, int fromAddress, int size, int alignment);
+        int FindNextFreeAddress(List<(int start, int size)> occupiedRanges, int fromAddress, int size, int alignment);
         int MaxRegisters { get; }
 
         IDictionary<string, string> GetBitmask(string type);
