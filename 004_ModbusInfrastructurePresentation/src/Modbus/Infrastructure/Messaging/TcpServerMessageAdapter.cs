@@ -26,6 +26,7 @@ namespace Modbus.Infrastructure.Messaging
                                        ISessionStorageService sessionStorageService) 
             : base(errorChannel, eventHandler, controllers, sessionStorageService)
         {
+            RegisterCommandHandlers();
         }
 
         protected internal override ProjectComponent CreateProjectComponent(Guid id)

@@ -31,6 +31,7 @@ namespace Modbus.Infrastructure.Messaging.Base
                                                  ISessionStorageService sessionStorageService) 
             : base(errorChannel, eventHandler, controllers, sessionStorageService)
         {
+            RegisterCommandHandlers();
         }
 
         protected virtual async Task HandleLinkToDevice(LinkToDeviceCommand command)

@@ -19,6 +19,7 @@ using EditorModule.Messages;
 using EditorModule.Messages.CommandResults;
 using EditorModule.Messages.Commands;
 using EditorModule.Messages.Events;
+using ModbusMaster = EditorModule.Messages.ModbusMaster;
 using UniformResourceName;
 using ExceptionMessages = Modbus.Application.Properties.ExceptionMessages;
 
@@ -29,8 +30,8 @@ namespace Modbus.Infrastructure.Messaging.Base;
 /// the plugin-specific parts through the abstract members below.
 /// </summary>
 internal abstract class MessageAdapterBase(
-    IEventHandler eventHandler,
     IErrorChannel errorChannel,
+    IEventHandler eventHandler,
     IList<IDomainController> controllers,
     ISessionStorageService sessionStorageService) : MessageConsumer
 {
@@ -54,6 +55,25 @@ internal abstract class MessageAdapterBase(
     /// SenderPluginUrn, so both agree as long as the name does not change.
     /// </summary>
     public sealed override Urn PluginUrn => Urn.FromNss(GetPluginName());
+
+    /// <summary>
+    /// Called from each adapter's constructor: joins every handler below to its command type and
+    /// forwards the controller's validation events.
+    /// </summary>
+    protected void RegisterCommandHandlers()
+    {
+        RegisterCommandHandler<CreateComponentCommand>(HandleCreate);
+        RegisterCommandHandler<AddChildComponentToParentCommand>(HandleAddChild);
+        RegisterCommandHandler<RenameComponentCommand>(HandleRenameComponent);
+        RegisterCommandHandler<RemoveComponentCommand>(HandleRemoveComponent);
+        RegisterCommandHandler<ResetCommand>(HandleReset);
+        RegisterCommandHandler<SaveComponentCommand>(HandleSave);
+        RegisterCommandHandler<RollbackComponentChangesCommand>(HandleRollback);
+        RegisterCommandHandler<OpenComponentFromFileCommand>(HandleOpenFromFile);
+        RegisterCommandHandler<BuildComponentCommand>(HandleBuildComponent);
+        RegisterCommandHandler<VerifyComponentCommand>(HandleVerifyComponent);
+        SubscribeToValidationEvents();
+    }
 
     private void SubscribeToValidationEvents()
     {
