@@ -79,9 +79,9 @@ internal sealed class Host : IEventHandler, IErrorChannel
     /// <summary>Kinds whose target comes with the tag-type targets as its children.</summary>
     private static readonly string[] TagKinds = ["slave", "tcpdevice", "serialdevice"];
 
-    private const string Help = "commands: create <kind> <name> | add <parent> <child> | open <name> | close <name> | "
+    private static readonly string Help = "commands: create <kind> <name> | add <parent> <child> | open <name> | close <name> | "
         + "save <name> | rollback <name> | rename <name> <new> | remove <name> | build <name> | verify <name> | "
-        + "reset <kind> | load <kind> <file>... | link <device> <tag-map xml file> | list | quit; kinds: "
+        + "reset [<kind>] | load <kind> <file>... | link <device> <tag-map xml file> | list | quit; kinds: "
         + string.Join(", ", PluginOfKind.Keys);
 
     private sealed class Entry(string name, string kind, Guid id, ProjectComponent component)
@@ -165,7 +165,7 @@ internal sealed class Host : IEventHandler, IErrorChannel
             "remove" => Remove(Find(Arg(1))),
             "build" => Send(Find(Arg(1)), r => new BuildComponentCommand { Header = new(r), ComponentUId = Find(w[1]).Id }),
             "verify" => Send(Find(Arg(1)), r => new VerifyComponentCommand { Header = new(r), ComponentUId = Find(w[1]).Id }),
-            "reset" => Reset(Kind(Arg(1))),
+            "reset" => w.Length > 1 ? Reset(Kind(w[1])) : ResetAll(),
             "load" => Load(Kind(Arg(1)), w[2..].Length > 0 ? w[2..] : [Arg(2)]),
             "link" => Send(Find(Arg(1)), r => new LinkToDeviceCommand
             {
@@ -203,7 +203,7 @@ internal sealed class Host : IEventHandler, IErrorChannel
         return reply.Result;
     }
 
-    private Task Send(Entry entry, Func<IReturnChannel, object> command) => Send(entry.Kind, entry.Name, command);
+    private Task<object?> Send(Entry entry, Func<IReturnChannel, object> command) => Send(entry.Kind, entry.Name, command);
 
     private async Task Create(string kind, string name)
     {
@@ -286,6 +286,12 @@ internal sealed class Host : IEventHandler, IErrorChannel
         }
     }
 
+    /// <summary>What the editor does on closing a project: ResetCommand to every adapter.</summary>
+    private async Task ResetAll()
+    {
+        foreach (var kind in PluginOfKind.Keys) await Reset(kind);
+    }
+
     /// <summary>Opens the component's tab: the factory's document, its view found by the presenter's name.</summary>
     private Task Open(Entry entry)
     {
@@ -306,7 +312,7 @@ internal sealed class Host : IEventHandler, IErrorChannel
             }
             var view = ViewOf(document);
             var tab = new TabItem { Content = view };
-            tab.Bind(HeaderedContentControl.HeaderProperty, new Binding(nameof(document.Title)) { Source = document });
+            tab.Bind(TabItem.HeaderProperty, new Binding(nameof(document.Title)) { Source = document });
             _tabs.Items.Add(tab);
             _tabs.SelectedItem = tab;
             entry.Tab = tab;
@@ -336,7 +342,7 @@ internal sealed class Host : IEventHandler, IErrorChannel
         _tabs.Items.Remove(entry.Tab);
         entry.Tab = null;
         entry.Document = null;
-    });
+    }).GetTask();
 
     private Task List()
     {
