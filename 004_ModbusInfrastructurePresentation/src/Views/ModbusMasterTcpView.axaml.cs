@@ -3,6 +3,7 @@
  * viewer until the table's top reaches the viewport top; after that, and for wheel-up, the table
  * gets the event.
  */
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;

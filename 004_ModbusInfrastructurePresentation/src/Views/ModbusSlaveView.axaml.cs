@@ -19,7 +19,6 @@ using Avalonia.Layout;
 using Avalonia.Threading;
 using Modbus.Infrastructure.Presentation.Behaviors;
 using Modbus.Infrastructure.Presentation.Presenters;
-using Modbus.Infrastructure.Presentation.Services;
 using Modbus.Infrastructure.Presentation.ViewModels;
 using Modbus.Infrastructure.Presentation.Views.Dialogs;
 using System.Collections.Generic;
@@ -241,7 +240,7 @@ namespace Modbus.Infrastructure.Presentation.Views
             // marked handled, so it keeps routing.
             if (e.Key == Key.Escape)
             {
-                if (sender is TextBox textBox && textBox.DataContext is RegisterTreeNode tag)
+                if (e.Source is TextBox textBox && textBox.DataContext is RegisterTreeNode tag)
                 {
                     tag.CancelEdit();
                 }

@@ -369,7 +369,7 @@ namespace Modbus.Infrastructure.Presentation.Views
             Dispatcher.UIThread.Post(() =>
             {
                 tagGrid.RowSelection?.Deselect(tagGrid.RowSelection.SelectedIndex);
-                tagGrid.RowSelection?.Select(tagGrid.Rows!.Rows.IndexOf(tagGrid.Rows!.Rows.First(x => x is TreeDataGridRow row && row.Model == node)));
+                tagGrid.RowSelection?.Select(tagGrid.Rows!.RowIndexToModelIndex(tagGrid.Rows!.ToList().FindIndex(x => x.Model == node)));
                 tagGrid.GetVisualDescendants().OfType<IInputElement>().FirstOrDefault(el => el.Focusable)?.Focus(NavigationMethod.Unspecified);
             }, DispatcherPriority.ApplicationIdle);
         }
@@ -414,9 +414,8 @@ namespace Modbus.Infrastructure.Presentation.Views
                                 return;
                             }
 
-                            // The Address column is found by its header text; renaming that header
-                            // makes this handler return without re-sorting.
-                            IColumn? sortedColumn = tagGrid.Source.Columns.FirstOrDefault(x => x.Header == "Address");
+                            // The Address column is found by its header control.
+                            IColumn? sortedColumn = tagGrid.Source.Columns.FirstOrDefault(x => x.Header is SlaveDeviceHeaders.AddressHeader);
                             if (sortedColumn == null)
                             {
                                 return;
@@ -445,7 +444,7 @@ namespace Modbus.Infrastructure.Presentation.Views
         {
             if (e.Key == Key.Escape)
             {
-                if (sender is TextBox textBox)
+                if (e.Source is TextBox textBox)
                 {
                     if (textBox.DataContext is RegisterTreeNode node)
                     {

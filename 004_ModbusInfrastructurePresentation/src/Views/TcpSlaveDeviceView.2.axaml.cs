@@ -20,7 +20,6 @@ using Modbus.Infrastructure.Presentation.ViewModels;
 using System;
 using System.Linq;
 using Avalonia.VisualTree;
-using Modbus.Domain.Models;
 using System.Reflection;
 using Avalonia.Controls.Selection;
 using Avalonia.Controls.Models.TreeDataGrid;

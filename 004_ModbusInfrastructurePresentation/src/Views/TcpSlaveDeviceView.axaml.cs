@@ -298,9 +298,9 @@ public partial class TcpSlaveDeviceView : UserControl
         {
             // The presenter is watched for keyboard-focus changes so the dropdown can be closed
             // when focus leaves it; the subscription is removed in
-            // OnDataGridComboBoxDropDownClosed.
+            // OnDataGridComboBoxDropDownClosed. The combo box takes focus after the Render pass.
             presenter.PropertyChanged += PresenterLostFocus;
-            Dispatcher.UIThread.InvokeAsync(() => { comboBox.IsDropDownOpen = false; }, DispatcherPriority.Render);
+            Dispatcher.UIThread.InvokeAsync(() => { comboBox.Focus(); }, DispatcherPriority.Render);
         }
     }
 
@@ -364,7 +364,7 @@ public partial class TcpSlaveDeviceView : UserControl
         {
             if (node is null) return;
 
-            var parentExpandable = tagGrid.Source?.FindKey(node.ParentKey) as ExpandableRegisterNode;
+            var parentExpandable = node.Parent;
             if (parentExpandable is null) return;
         }, DispatcherPriority.ApplicationIdle);
     }
@@ -409,7 +409,7 @@ public partial class TcpSlaveDeviceView : UserControl
     {
         if (e.Key == Key.Escape)
         {
-            if (sender is TextBox textBox)
+            if (e.Source is TextBox textBox)
             {
                 if (textBox.DataContext is RegisterTreeNode node)
                 {
