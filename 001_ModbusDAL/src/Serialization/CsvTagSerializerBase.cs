@@ -173,6 +173,20 @@ namespace Modbus.DAL.Serialization
         }
 
         /// <summary>
+        /// A bit row carries the bit's name only, so its index is taken from the key under which
+        /// the tag type's bitmask configuration lists that name; unlisted names keep the index
+        /// ExtractBitIndex gave.
+        /// </summary>
+        protected static void IndexBitsByConfig(Tag tag, Dictionary<string, Dictionary<string, string>> bitmaskConfigsByType)
+        {
+            if (tag.Bitmasks is null || string.IsNullOrEmpty(tag.DataType) || !bitmaskConfigsByType.TryGetValue(tag.DataType, out var config))
+                return;
+            tag.Bitmasks = [.. tag.Bitmasks.Select(b => new Domain.ValueObjects.Bitmask(
+                config.FirstOrDefault(c => c.Value == b.Address).Key is string key && int.TryParse(key, out int index) ? index : b.Index,
+                b.Address, b.VariableRead, b.VariableWrite, b.Comment, b.FunctionCode)).OrderBy(b => b.Index)];
+        }
+
+        /// <summary>
         /// Форматирует адрес бита в формат "адрес.имя_бита" для CSV.
         /// Общий метод для экспорта bit адресов обеих стратегий.
         /// </summary>

@@ -124,6 +124,7 @@ namespace Modbus.DAL.Serialization
 
             Parallel.ForEach(tagList, tag =>
             {
+                IndexBitsByConfig(tag, bitmaskConfigsByType);
                 // Replaces the CanUseBitmasks value set by Build: it is true only when the tag's
                 // data type has a non-empty configuration, even for a tag with no bit rows.
                 tag.CanUseBitmasks = !string.IsNullOrEmpty(tag.DataType) &&
@@ -215,8 +216,9 @@ namespace Modbus.DAL.Serialization
         /// <returns>Адрес в int или 0 если парсинг не удался</returns>
         protected static int ParseAddress(string input)
         {
-            // Any non-integer input, including an empty cell, gives 0.
-            bool result = int.TryParse(input, out int address);
+            // Decimal or hex ("0x10", "16#10") text, as the tag itself reads it; anything else,
+            // including an empty cell, gives 0.
+            bool result = Tag.ParseTargetAddress(input, out int address);
             return result ? address : 0;
         }
 

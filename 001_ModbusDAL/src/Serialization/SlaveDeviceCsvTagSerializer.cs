@@ -3,7 +3,7 @@
  * optional Enable column. Export decides on each call whether to include Enable and stores that
  * choice in an instance field that ExportMainTag reads; bit rows are typed BOOL and have no Enable
  * cell. Import reads positions 0 to 4 directly and looks Enable up by header name. It keeps
- * builders in file order, attaches each bit row to the first builder with matching address text,
+ * builders in file order, attaches each bit row to the first builder with the same parsed address,
  * then flags each tag whose data type has bitmask configuration.
  */
 using Modbus.Domain.Enums;
@@ -142,6 +142,7 @@ namespace Modbus.DAL.Serialization
 
             foreach (Tag tag in tags)
             {
+                IndexBitsByConfig(tag, bitmaskConfigsByType);
                 // Overrides Build's CanUseBitmasks: it is true only when the data type has a
                 // non-empty bitmask configuration.
                 tag.CanUseBitmasks = !string.IsNullOrEmpty(tag.DataType) &&
@@ -180,9 +181,9 @@ namespace Modbus.DAL.Serialization
         {
             string targetAddress = tagAddress.ToString();
 
-            // Matching is ordinal on text, so a bit row "100.bit0" finds a main row written "100"
-            // but not one written "0100".
-            TagBuilder? builder = result.FirstOrDefault(x => string.CompareOrdinal(x.Address, targetAddress) == 0);
+            // Matching is on the parsed address, so a bit row "16.bit0" finds a main row written
+            // "16" or "0x10".
+            TagBuilder? builder = result.FirstOrDefault(x => Tag.ParseTargetAddress(x.Address, out int address) && address == tagAddress);
             if (builder == null)
             {
                 builder = new TagBuilder(tagAddress.ToString());
