@@ -174,13 +174,17 @@ public class ViewTests
     }
 
     [AvaloniaFact]
-    public async Task SlaveDevicePlus_AddsOneTagAfterTheLast()
+    public async Task SlaveDevicePlus_AddsOneTagAfterTheLast_AndOpensItsAddressForEditing()
     {
         using var page = await Open("tcpdevice", document => AddTags(document, 10, "DINT", 1));
 
         ClickPlus(page);
-
         Assert.Equal(["10", "12"], page.Tagged.Select(n => n.Tag!.AddressName));
+
+        page.Window.KeyTextInput("20");
+        page.Window.KeyPress(Key.Enter, RawInputModifiers.None, PhysicalKey.Enter, "");
+        Settle();
+        Assert.Equal(["10", "20"], page.Tagged.Select(n => n.Tag!.AddressName));
     }
 
     [AvaloniaFact]
