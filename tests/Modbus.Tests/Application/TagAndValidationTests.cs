@@ -1,4 +1,5 @@
 using Xunit;
+using EditorModule.Messages;
 using Modbus.Application.Controllers.Base;
 using Modbus.Application.Services;
 using Modbus.Domain.Aggregates;
@@ -77,7 +78,12 @@ public class TagServiceTests
     {
         using var h = new ControllerHarness();
         var controller = h.Controllers["tcpdevice"];
-        var (id, _) = h.Create("tcpdevice");
+        // The host's tag types with their functions, DINT before INT.
+        var (id, _) = h.Create("tcpdevice", target: new TargetComponent
+        {
+            Content = TestTargets.Of("tcpdevice").Content,
+            Children = new[] { "WORD", "DINT", "INT", "REAL" }.Select(t => new TargetComponent { Content = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Targets", "Tags", t + ".xml")) }).ToList()
+        });
         var updated = new List<Guid>();
         controller.ComponentUpdated += updated.Add;
         var external = Guid.NewGuid();
@@ -86,15 +92,16 @@ public class TagServiceTests
             <TagMap>
               <Parameter Name="Speed" Type="FLOAT" AccessRights="READ_ONLY_ACCESS"><ModbusDesc Addr="0" SizeBytes="4"/></Parameter>
               <Parameter Name="Setpoint" Type="UNSIGNED" AccessRights="READ_WRITE_ACCESS" Optional="true"><ModbusDesc Addr="16#0002" SizeBytes="2"/></Parameter>
+              <Parameter Name="Command" Type="SIGNED" AccessRights="WRITE_ONLY_ACCESS"><ModbusDesc Addr="4" SizeBytes="4"/></Parameter>
             </TagMap>
             """);
 
         var device = (TcpSlaveDevice)controller.FindSavedAggregate(id)!;
         Assert.Equal(TagMapMode.ImportedFromConfigurator, device.TagMapMode);
         Assert.Equal(external, device.ExternalDevice);
-        Assert.Equal(["0 REAL Read Speed True", "2 WORD ReadWrite Setpoint False"],
-            ((TcpSlaveDevice)controller.Find(id)).GetAllTags().Select(t => $"{t.AddressInt} {t.DataType} {t.Access} {t.Comment} {t.IsEnabled}"));
-        Assert.Equal(2, device.GetAllTags().Count);
+        Assert.Equal(["0 REAL 3 (0x03) Speed True", "2 WORD 3 (0x03) Setpoint False", "4 INT 3 (0x03) Command True"],
+            ((TcpSlaveDevice)controller.Find(id)).GetAllTags().Select(t => $"{t.AddressInt} {t.DataType} {t.FunctionCode} {t.Comment} {t.IsEnabled}"));
+        Assert.Equal(3, device.GetAllTags().Count);
         Assert.Equal([id], updated);
     }
 }

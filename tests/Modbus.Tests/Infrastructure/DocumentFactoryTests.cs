@@ -1,4 +1,5 @@
 using EditorModule.Messages.Commands;
+using Modbus.Application.Controllers;
 using Modbus.Infrastructure.Presentation.Presenters;
 using Modbus.Infrastructure.Presentation.ViewModels;
 using Xunit;
@@ -49,5 +50,19 @@ public class DocumentFactoryTests
 
         await h.Send("tcpserver", new SaveComponentCommand { Header = h.Header, ComponentUId = id });
         Assert.Equal("Srv", document.Title);
+    }
+
+    [Fact]
+    public async Task LinkedDeviceTab_IsNotModified_AfterTheImportItSaved()
+    {
+        using var h = new ModuleHarness();
+        var (id, _) = await h.CreateInTree("tcpdevice", "Dev");
+        var document = (await h.DocumentFactory("tcpdevice").CreateDocument(id))!;
+
+        h.Controller<TcpSlaveDeviceController>().LinkToDevice(id, Guid.NewGuid(),
+            "<TagMap><Parameter Name=\"Speed\" Type=\"FLOAT\" AccessRights=\"READ_ONLY_ACCESS\"><ModbusDesc Addr=\"0\" SizeBytes=\"4\"/></Parameter></TagMap>");
+
+        Assert.False(document.IsModified());
+        Assert.Equal("Dev", document.Title);
     }
 }

@@ -81,7 +81,8 @@ internal abstract class DomainControllerTagBase : DomainControllerBase
     /// <summary>
     /// Imports the tag map of an external device: the tags of the map replace the device's tags,
     /// and the device is marked as imported from that device, saved and reported updated. Optional
-    /// tags of the map come disabled, the others enabled.
+    /// tags of the map come disabled, the others enabled; each takes a function of the tag
+    /// configuration for its data type.
     /// </summary>
     public override void LinkToDevice(Guid componentId, Guid extComponentId, string tagMap)
     {
@@ -92,7 +93,13 @@ internal abstract class DomainControllerTagBase : DomainControllerBase
         foreach (LinkToDeviceTagMap.TagInfo info in ReadTagMap(tagMap).Parameters)
         {
             string dataType = GetTagTypeForImport(componentId, info);
-            tags.Add(new Tag(info.GetAddress().ToString(), null, null, info.GetAccessRights() ?? AccessType.Read, dataType, info.Name)
+            AccessType access = info.GetAccessRights() ?? AccessType.Read;
+            // A read-only tag takes the first Read function of its type, any other the default one.
+            TagFunction? function = access == AccessType.Read
+                ? TagService.TagConfig.GetAvailableFunctions(dataType).FirstOrDefault(x => TagService.TagConfig.GetFunctionMode(x.Name) == FunctionMode.Read)
+                : TagService.TagConfig.DefaultFunction(dataType);
+            // The function carries the access: a device's files keep no access, and read it back as ReadWrite.
+            tags.Add(new Tag(info.GetAddress().ToString(), null, null, AccessType.ReadWrite, dataType, info.Name, functionCode: function?.Name ?? string.Empty)
             {
                 IsEnabled = !info.IsOptional,
                 CanUseBitmasks = TagService.TagConfig.GetBitmask(dataType) is not null
@@ -138,7 +145,7 @@ internal abstract class DomainControllerTagBase : DomainControllerBase
 
     /// <summary>
     /// The device tag type for an imported tag: among the tag targets whose channel has the tag's
-    /// size in bytes, the one whose name fits the tag's kind (REAL for floats, BOOL, STRING, INT
+    /// size in bytes, the one named exactly as the tag's kind (REAL for floats, BOOL, STRING, INT
     /// for signed), else the first of them.
     /// </summary>
     private string GetTagTypeForImport(Guid componentId, LinkToDeviceTagMap.TagInfo info)
@@ -158,7 +165,7 @@ internal abstract class DomainControllerTagBase : DomainControllerBase
             _ => null,
         };
 
-        return names.FirstOrDefault(x => kind is not null && x.Contains(kind))
+        return names.FirstOrDefault(x => x == kind)
             ?? names.FirstOrDefault()
             ?? throw new InvalidDataException(string.Format(ExceptionMessages.TagNotFound, info.Name));
     }

@@ -216,12 +216,12 @@ namespace Modbus.Infrastructure.Presentation.ViewModels.Base
         }
 
         /// <summary>
-        /// Reruns the whole load path on the current model: inputs are reread, validated, and the
-        /// map is rewired and reloaded.
+        /// Reruns the whole load path on the current model: the snapshot is retaken (the saved
+        /// import), inputs are reread, validated, and the map is rewired and reloaded.
         /// </summary>
         public void ImportTagsFromTemplate()
         {
-            OnModelLoaded();
+            Load(_model);
         }
 
         /// <summary>
