@@ -99,7 +99,7 @@ public class TagServiceTests
         var device = (TcpSlaveDevice)controller.FindSavedAggregate(id)!;
         Assert.Equal(TagMapMode.ImportedFromConfigurator, device.TagMapMode);
         Assert.Equal(external, device.ExternalDevice);
-        Assert.Equal(["0 REAL 3 (0x03) Speed True", "2 WORD 3 (0x03) Setpoint False", "4 INT 3 (0x03) Command True"],
+        Assert.Equal(["0 REAL 3 (0x03) Speed True", "2 WORD 3 (0x03) Setpoint False", "4 INT 6 (0x06) Command True"],
             ((TcpSlaveDevice)controller.Find(id)).GetAllTags().Select(t => $"{t.AddressInt} {t.DataType} {t.FunctionCode} {t.Comment} {t.IsEnabled}"));
         Assert.Equal(3, device.GetAllTags().Count);
         Assert.Equal([id], updated);

@@ -94,10 +94,11 @@ internal abstract class DomainControllerTagBase : DomainControllerBase
         {
             string dataType = GetTagTypeForImport(componentId, info);
             AccessType access = info.GetAccessRights() ?? AccessType.Read;
-            // A read-only tag takes the first Read function of its type, any other the default one.
-            TagFunction? function = access == AccessType.Read
-                ? TagService.TagConfig.GetAvailableFunctions(dataType).FirstOrDefault(x => TagService.TagConfig.GetFunctionMode(x.Name) == FunctionMode.Read)
-                : TagService.TagConfig.DefaultFunction(dataType);
+            // A read-only or write-only tag takes the first function of its type in that mode, a read-write one the default.
+            FunctionMode? mode = access switch { AccessType.Read => FunctionMode.Read, AccessType.Write => FunctionMode.Write, _ => null };
+            TagFunction? function = mode is null
+                ? TagService.TagConfig.DefaultFunction(dataType)
+                : TagService.TagConfig.GetAvailableFunctions(dataType).FirstOrDefault(x => TagService.TagConfig.GetFunctionMode(x.Name) == mode);
             // The function carries the access: a device's files keep no access, and read it back as ReadWrite.
             tags.Add(new Tag(info.GetAddress().ToString(), null, null, AccessType.ReadWrite, dataType, info.Name, functionCode: function?.Name ?? string.Empty)
             {
