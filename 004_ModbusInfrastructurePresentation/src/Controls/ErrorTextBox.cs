@@ -6,6 +6,7 @@
 using System;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Data;
 
 namespace Modbus.Infrastructure.Presentation.Controls
 {
@@ -29,7 +30,9 @@ namespace Modbus.Infrastructure.Presentation.Controls
 
         private void ShowError(object? toolTip)
         {
-            ToolTip.SetTip(this, toolTip);
+            // The error bubble draws its own frame and width, so it sits in a ToolTip of the view's
+            // TransparentToolTip theme (the default chrome, capped at 320, would cut it off).
+            ToolTip.SetTip(this, toolTip is null ? null : new ToolTip { Content = toolTip, [!ThemeProperty] = this.GetResourceObservable("TransparentToolTip").ToBinding() });
             PseudoClasses.Set(":error", toolTip is not null);
         }
     }

@@ -41,7 +41,10 @@ public class CompletionBox : TemplatedControl
     static CompletionBox()
     {
         TemplateProperty.OverrideDefaultValue<CompletionBox>(new FuncControlTemplate<CompletionBox>(BuildTemplate));
-        FocusableProperty.OverrideDefaultValue<CompletionBox>(false);
+        // Focusable but no tab stop: a grid's editing cell focuses its first focusable descendant,
+        // this box, which hands the focus on to its text box.
+        FocusableProperty.OverrideDefaultValue<CompletionBox>(true);
+        IsTabStopProperty.OverrideDefaultValue<CompletionBox>(false);
     }
 
     public CompletionBox()
@@ -125,6 +128,10 @@ public class CompletionBox : TemplatedControl
             SetOwnText(Text);
             _textBox.TextChanged += OnTextBoxTextChanged;
             _textBox.LostFocus += OnTextBoxLostFocus;
+            if (IsFocused)
+            {
+                _textBox.Focus();
+            }
         }
         if (_list is not null)
         {
@@ -155,6 +162,15 @@ public class CompletionBox : TemplatedControl
                 _list.ItemsSource = Completions;
             }
             UpdatePopup();
+        }
+    }
+
+    protected override void OnGotFocus(GotFocusEventArgs e)
+    {
+        base.OnGotFocus(e);
+        if (e.Source == this)
+        {
+            _textBox?.Focus();
         }
     }
 

@@ -138,6 +138,7 @@ internal abstract class EditorViewModelBase<TModel, TController>(
         // "BaudRateErrorTooltip".
         var propertyErrorTooltip = propertyName.Replace("Input", "ErrorTooltip");
         OnPropertyChanged(propertyErrorTooltip);
+        OnErrorsChanged(propertyName);
 
         return result;
     }
