@@ -293,12 +293,11 @@ namespace Modbus.Infrastructure.Presentation.Views
             {
                 if (comboBoxPointer.Presenter is Control presenter)
                 {
-                    // Watches the dropdown presenter for keyboard focus leaving it, and focuses
-                    // the combo box after the Render pass. DropDownClosed must remove this
-                    // handler, or it stays attached to the presenter.
-                    presenter.PropertyChanged += PresenterLostFocus;
+                    // Focuses the combo box after the Render pass (from the item the open dropdown
+                    // focused), then watches the dropdown presenter for keyboard focus leaving it.
+                    // DropDownClosed must remove this handler, or it stays attached to the presenter.
                     Dispatcher.UIThread.InvokeAsync(() =>
-                    { comboBoxPointer.Focus(); },
+                    { comboBoxPointer.Focus(); presenter.PropertyChanged += PresenterLostFocus; },
                     DispatcherPriority.Render);
                 }
             }

@@ -296,11 +296,11 @@ public partial class TcpSlaveDeviceView : UserControl
     {
         if (sender is ComboBox comboBox && comboBox.Presenter is { } presenter)
         {
-            // The presenter is watched for keyboard-focus changes so the dropdown can be closed
-            // when focus leaves it; the subscription is removed in
-            // OnDataGridComboBoxDropDownClosed. The combo box takes focus after the Render pass.
-            presenter.PropertyChanged += PresenterLostFocus;
-            Dispatcher.UIThread.InvokeAsync(() => { comboBox.Focus(); }, DispatcherPriority.Render);
+            // The combo box takes focus after the Render pass (from the item the open dropdown
+            // focused); only then is the presenter watched for keyboard-focus changes, so the
+            // dropdown closes when focus leaves it later; the subscription is removed in
+            // OnDataGridComboBoxDropDownClosed.
+            Dispatcher.UIThread.InvokeAsync(() => { comboBox.Focus(); presenter.PropertyChanged += PresenterLostFocus; }, DispatcherPriority.Render);
         }
     }
 

@@ -200,6 +200,20 @@ public class ViewTests
         Assert.Equal(2, page.Tagged.Count());
     }
 
+    [AvaloniaTheory, InlineData("tcpdevice"), InlineData("serialdevice")]
+    public async Task SlaveDeviceDataTypeCombo_StaysOpenOnAClick(string kind)
+    {
+        using var page = await Open(kind, document => AddTags(document, 0, "WORD", 1));
+        var combo = page.Find<ComboBox>(c => c.DataContext is RegisterTreeNode && c.IsEffectivelyVisible);
+        var centre = combo.TranslatePoint(new Point(combo.Bounds.Width / 2, combo.Bounds.Height / 2), page.Window)!.Value;
+
+        page.Window.MouseDown(centre, MouseButton.Left);
+        page.Window.MouseUp(centre, MouseButton.Left);
+        Settle();
+
+        Assert.True(combo.IsDropDownOpen);
+    }
+
     private static void ClickPlus(Page page)
     {
         var plus = page.Find<PathIcon>(icon => icon.Name == "addTagIcon" && icon.IsEffectivelyVisible);
