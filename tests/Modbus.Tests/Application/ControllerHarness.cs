@@ -3,13 +3,9 @@ using System.Collections.Immutable;
 using EditorModule.Messages;
 using EditorModule.Messages.Commands;
 using LanguageServerGateway;
-using Modbus.Application.Controllers;
 using Modbus.Application.Controllers.Base;
-using Modbus.Application.Services;
-using Modbus.DAL.Repositories;
-using Modbus.DAL.Serialization.Converters;
-using Modbus.DAL.Storage;
-using TargetParser;
+using Modbus.Infrastructure;
+using Modbus.Tests.Infrastructure;
 
 namespace Modbus.Tests.Application;
 
@@ -64,40 +60,22 @@ internal static class TestTargets
 }
 
 /// <summary>
-/// The eight controllers as the module joins them: real repositories over one memory storage and
-/// files in a temp folder, one target repository, the XML target parser.
+/// The eight controllers as the module joins them (ModuleStart's list, in its order), their files in
+/// a temp folder.
 /// </summary>
 internal sealed class ControllerHarness : IDisposable
 {
     public static readonly string[] Kinds = ["slave", "tcpserver", "uart", "mastertcp", "masterserial", "tcpdevice", "serialdevice", "uartdevice"];
 
     public string Folder { get; }
-    public TargetRepository Targets { get; } = new();
-    public ValidationService Validation { get; }
     public Dictionary<string, DomainControllerBase> Controllers { get; }
 
     public ControllerHarness(string? folder = null)
     {
         Folder = folder ?? Directory.CreateTempSubdirectory("modbus-app-").FullName;
-        var memory = new MemoryStorage();
-        var files = new FileStorage();
-        var parser = new XmlTargetParser();
-        var targetValidation = new TargetValidationService();
-        var gateway = new VariableListGateway(Path.Combine(Folder, "variables.txt"));
-        var t = Targets;
-        Validation = new ValidationService(t);
-        var v = Validation;
-        Controllers = new()
-        {
-            ["slave"] = new ModbusSlaveController(new ModbusSlaveRepository(memory, files, t, new ModbusSlaveJsonConverter(t, typeof(ModbusSlaveController))), t, parser, v, targetValidation, gateway),
-            ["tcpserver"] = new TcpServerController(new TcpServerRepository(memory, files, t, new TcpServerJsonConverter(t, typeof(TcpServerController))), t, parser, v, targetValidation),
-            ["uart"] = new UartController(new UartRepository(memory, files, t, new UartJsonConverter(t, typeof(UartController))), t, parser, v, targetValidation),
-            ["mastertcp"] = new ModbusMasterTcpController(new ModbusMasterTcpRepository(memory, files, t, new ModbusMasterTcpJsonConverter(t, typeof(ModbusMasterTcpController))), t, parser, v, targetValidation),
-            ["masterserial"] = new ModbusMasterSerialController(new ModbusMasterSerialRepository(memory, files, t, new ModbusMasterSerialJsonConverter(t, typeof(ModbusMasterSerialController))), t, parser, v, targetValidation),
-            ["tcpdevice"] = new TcpSlaveDeviceController(new TcpSlaveDeviceRepository(memory, files, t, new TcpSlaveDeviceJsonConverter(t, typeof(TcpSlaveDeviceController))), t, parser, v, targetValidation, gateway),
-            ["serialdevice"] = new SerialSlaveDeviceController(new SerialSlaveDeviceRepository(memory, files, t, new SerialSlaveDeviceJsonConverter(t, typeof(SerialSlaveDeviceController))), t, parser, v, targetValidation, gateway),
-            ["uartdevice"] = new UartDeviceController(new UartDeviceRepository(memory, files, t, new UartDeviceJsonConverter(t, typeof(UartDeviceController))), t, parser, v, targetValidation),
-        };
+        var recorder = new Recorder();
+        var module = new ModuleStart(recorder, recorder, new VariableListGateway(Path.Combine(Folder, "variables.txt")));
+        Controllers = Kinds.Zip(module.Controllers, (kind, controller) => (kind, (DomainControllerBase)controller)).ToDictionary();
     }
 
     public (Guid Id, ImmutableArray<string> Files) Create(string kind, string name = "C1", TargetComponent? target = null)
