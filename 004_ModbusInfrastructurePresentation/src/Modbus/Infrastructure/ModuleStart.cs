@@ -6,15 +6,19 @@
  */
 using EditorModule.MessageSystem;
 using LanguageServerGateway.Contract;
+using Modbus.Application;
 using Modbus.Application.Controllers;
 using Modbus.Application.Controllers.Base;
 using Modbus.Application.Services;
 using Modbus.DAL.Repositories;
 using Modbus.DAL.Serialization.Converters;
 using Modbus.DAL.Storage;
+using Modbus.Domain.Aggregates;
 using Modbus.Infrastructure.DocumentFactory;
 using Modbus.Infrastructure.Messaging;
 using Modbus.Infrastructure.Presentation.Factories;
+using Modbus.Infrastructure.Presentation.Presenters;
+using Modbus.Infrastructure.Presentation.ViewModels;
 using TargetParser;
 
 namespace Modbus.Infrastructure;
@@ -67,21 +71,36 @@ internal sealed class ModuleStart
         ];
 
         var columns = new TreeDataGridColumnFactory();
+        var slaveViewModels = new ModbusSlaveViewModelFactory(validation, slave, columns, targets, session, errorChannel);
+        var tcpServerViewModels = new TcpServerViewModelFactory(tcpServer, validation, targets, errorChannel);
+        var tcpDeviceViewModels = new TcpSlaveDeviceViewModelFactory(validation, tcpDevice, masterTcp, columns, targets, session, errorChannel);
+        var serialDeviceViewModels = new SerialSlaveDeviceViewModelFactory(validation, serialDevice, masterSerial, columns, targets, session, errorChannel);
         DocumentFactories =
         [
-            new ModbusSlaveDocumentFactory(slave,
-                new ModbusSlaveViewModelFactory(validation, slave, columns, targets, session, errorChannel)),
-            new TcpServerDocumentFactory(tcpServer, new TcpServerViewModelFactory(tcpServer, validation, targets, errorChannel)),
-            new UartDocumentFactory(uart, validation, targets, errorChannel),
+            new ComponentDocumentFactory<ModbusSlave>(Constants.SlavePluginName, slave,
+                (id, aggregate) => new ModbusSlavePresenter(id, slaveViewModels.Create(aggregate), slave)),
+            new ComponentDocumentFactory<TcpServer>(Constants.TcpServerPluginName, tcpServer,
+                (id, aggregate) => new TcpServerPresenter(id, tcpServerViewModels.Create(aggregate), tcpServer)),
+            new ComponentDocumentFactory<Uart>(Constants.UartPluginName, uart, (id, aggregate) =>
+            {
+                var viewModel = new UartViewModel(uart, validation, targets, errorChannel);
+                viewModel.Load(aggregate);
+                return new UartPresenter(id, viewModel, uart);
+            }),
             new ModbusMasterTcpDocumentFactory(masterTcp,
                 new ModbusMasterTcpViewModelFactory(validation, masterTcp, columns, targets, session, errorChannel)),
             new ModbusMasterSerialDocumentFactory(masterSerial,
                 new ModbusMasterSerialViewModelFactory(validation, masterSerial, columns, targets, session, errorChannel)),
-            new TcpSlaveDeviceDocumentFactory(tcpDevice, masterTcp,
-                new TcpSlaveDeviceViewModelFactory(validation, tcpDevice, masterTcp, columns, targets, session, errorChannel)),
-            new SerialSlaveDeviceDocumentFactory(serialDevice, masterSerial,
-                new SerialSlaveDeviceViewModelFactory(validation, serialDevice, masterSerial, columns, targets, session, errorChannel)),
-            new UartDeviceDocumentFactory(uartDevice, masterSerial, validation, targets, errorChannel)
+            new ComponentDocumentFactory<TcpSlaveDevice>(Constants.TcpSlaveDevicePluginName, tcpDevice,
+                (id, aggregate) => new TcpSlaveDevicePresenter(id, tcpDeviceViewModels.Create(aggregate), tcpDevice, masterTcp)),
+            new ComponentDocumentFactory<TcpSlaveDevice>(Constants.SerialSlaveDevicePluginName, serialDevice,
+                (id, aggregate) => new SerialSlaveDevicePresenter(id, serialDeviceViewModels.Create(aggregate), serialDevice, masterSerial)),
+            new ComponentDocumentFactory<UartDevice>(Constants.UartDevicePluginName, uartDevice, (id, aggregate) =>
+            {
+                var viewModel = new UartDeviceViewModel(uartDevice, masterSerial, validation, targets, errorChannel);
+                viewModel.Load(aggregate);
+                return new UartDevicePresenter(id, viewModel, uartDevice);
+            })
         ];
     }
 }
