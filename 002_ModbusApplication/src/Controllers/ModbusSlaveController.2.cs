@@ -62,7 +62,7 @@ namespace Modbus.Application.Controllers
         {
             if (Find(componentId) is not ModbusSlave component)
             {
-                throw new InvalidOperationException(ExceptionMessages.ComponentNotFound);
+                throw new InvalidOperationException(string.Format(ExceptionMessages.ComponentNotFound, componentId));
             }
 
             var parameters = CreateModbusSlaveBuildedParameters(component);
