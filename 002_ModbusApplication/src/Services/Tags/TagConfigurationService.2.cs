@@ -276,7 +276,7 @@ internal class TagConfigurationService : ITagConfigurationService
     {
         var current = AlignAddress(fromAddress, alignment);
 
-        while (occupiedRanges.Any(r => current < (r.start + r.end) && r.start < (current + size)))
+        while (occupiedRanges.Any(r => current < r.end && r.start < (current + size)))
             current += alignment;
 
         return current;
