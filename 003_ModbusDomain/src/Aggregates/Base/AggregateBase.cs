@@ -236,9 +236,14 @@ namespace Modbus.Domain.Aggregates.Base
                 var otherValue = otherProp.GetValue(other);
 
                 // With both values present the ToString text decides, so the int 5 and the string
-                // "5" compare equal, and a list prints its type name, not its contents.
+                // "5" compare equal; Guid lists are compared by the ids they hold.
                 if (thisValue != null && otherValue != null)
                 {
+                    if (thisValue is List<Guid> thisList && otherValue is List<Guid> otherList)
+                    {
+                        if (thisList.Count != otherList.Count || thisList.Except(otherList).Any()) return false;
+                        continue;
+                    }
                     string? thisValueStr = thisValue.ToString();
                     string? otherValueStr = otherValue.ToString();
                     if (string.Compare(thisValueStr, otherValueStr, StringComparison.CurrentCulture) != 0) return false;
