@@ -183,10 +183,9 @@ namespace Modbus.Domain.Aggregates.Base
                 return true;
 
             // Sort both lists
-            listA.Sort((x, y) => x.AddressInt.CompareTo(y.AddressInt)); //Sorted on address because it only deals with integers
-            // Tags sharing an address sort in an unstable order, so equal sets with duplicate
-            // addresses can compare as unequal.
-            listB.Sort((x, y) => x.AddressInt.CompareTo(y.AddressInt));
+            listA.Sort(CompareTags); //Sorted on address because it only deals with integers
+            // Tags sharing an address are ordered by TagGuid, so equal sets pair the same tags.
+            listB.Sort(CompareTags);
 
             // Compare elements for small lists
             if (count < 500)
@@ -218,6 +217,11 @@ namespace Modbus.Domain.Aggregates.Base
                 return equal;
             }
             return true;
+        }
+        private static int CompareTags(Tag x, Tag y)
+        {
+            var result = x.AddressInt.CompareTo(y.AddressInt);
+            return result != 0 ? result : x.TagGuid.CompareTo(y.TagGuid);
         }
         public void SetByteWordOrder(ByteOrder byteOrder, WordOrder wordOrder)
         {
