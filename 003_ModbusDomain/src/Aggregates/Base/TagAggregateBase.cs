@@ -123,7 +123,7 @@ namespace Modbus.Domain.Aggregates.Base
             {
                 for (int i = 0; i < count; i++)
                 {
-                    if (!listA[i].Equals(listB[i], false)) return false;
+                    if (!TagMatches(listA, listB, i)) return false;
                 }
                 return true;
             }
@@ -131,13 +131,25 @@ namespace Modbus.Domain.Aggregates.Base
             bool equal = true;
             Parallel.For(0, count, (i, state) =>
             {
-                if (!listA[i].Equals(listB[i], false))
+                if (!TagMatches(listA, listB, i))
                 {
                     equal = false;
                     state.Stop();
                 }
             });
             return equal;
+        }
+
+        // Tags sharing one address may sit in any order after sorting, so an unmatched tag is
+        // accepted when both lists hold the same number of equal tags at that address.
+        private static bool TagMatches(List<Tag> listA, List<Tag> listB, int i)
+        {
+            Tag tag = listA[i];
+            if (tag.Equals(listB[i], false)) return true;
+            int address = tag.AddressInt;
+            int inA = listA.Count(t => t.AddressInt == address && tag.Equals(t, false));
+            int inB = listB.Count(t => t.AddressInt == address && tag.Equals(t, false));
+            return inA == inB;
         }
 
         /// <summary>
