@@ -312,7 +312,8 @@ namespace Modbus.Domain.ValueObjects
             hash.Add(Access);
             hash.Add(DataType);
             hash.Add(UsingBitmask);
-            hash.Add(Bitmasks);
+            foreach (var bm in Bitmasks ?? ImmutableList<Bitmask>.Empty)
+                hash.Add(bm);
             hash.Add(BitmaskExpanded);
             hash.Add(TagGuid);
             hash.Add(IsEnabled);
@@ -366,13 +367,12 @@ namespace Modbus.Domain.ValueObjects
             if (!Equals(other.IsEnabled, IsEnabled))
                 return false;
 
-            // If either side has no bitmask list, the tags count as equal here whatever the other
-            // side's bitmasks hold.
-            if (Bitmasks == null || other.Bitmasks == null)
+            // A side with no bitmask list is compared as an empty list.
+            if (Bitmasks == null && other.Bitmasks == null)
                 return true;
 
-            var bitmasks1 = Bitmasks;
-            var bitmasks2 = other.Bitmasks;
+            var bitmasks1 = Bitmasks ?? ImmutableList<Bitmask>.Empty;
+            var bitmasks2 = other.Bitmasks ?? ImmutableList<Bitmask>.Empty;
 
             var len = bitmasks1.Count;
             if (bitmasks2.Count != len)
@@ -432,7 +432,7 @@ namespace Modbus.Domain.ValueObjects
             {
                 // Bitmasks passed by reference is not reliable since they are classes
                 // and they can be updated by user before consuming the copy of bitmask.
-                if (HasActiveBitmasks || UsingBitmask)
+                if (Bitmasks is not null && (HasActiveBitmasks || UsingBitmask))
                 {
                     var bitmasks = new Bitmask[Bitmasks.Count];
 
