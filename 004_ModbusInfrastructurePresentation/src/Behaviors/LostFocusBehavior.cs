@@ -6,6 +6,7 @@
 using System.Windows.Input;
 using Avalonia;
 using Avalonia.Input;
+using Avalonia.Interactivity;
 using Avalonia.Xaml.Interactivity;
 
 namespace Modbus.Infrastructure.Presentation.Behaviors;
@@ -30,10 +31,20 @@ public class LostFocusBehavior : Behavior<InputElement>
         if (AssociatedObject is null)
             return;
 
-        AssociatedObject.LostFocus += (_, _) =>
-        {
-            // A null command means losing focus has no effect.
-            LostFocusCommand?.Execute(null);
-        };
+        AssociatedObject.LostFocus += OnLostFocus;
+    }
+
+    protected override void OnDetaching()
+    {
+        if (AssociatedObject is not null)
+            AssociatedObject.LostFocus -= OnLostFocus;
+
+        base.OnDetaching();
+    }
+
+    private void OnLostFocus(object? sender, RoutedEventArgs e)
+    {
+        // A null command means losing focus has no effect.
+        LostFocusCommand?.Execute(null);
     }
 }
