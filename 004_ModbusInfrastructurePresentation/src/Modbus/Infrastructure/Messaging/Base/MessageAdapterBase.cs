@@ -377,10 +377,13 @@ internal abstract class MessageAdapterBase(
         var child = childDomainController.Find(command.ChildComponent.UniqueId);
         // When the child is not found, no link is made, yet both components are still saved. When
         // only the parent is missing, the child's parent link is set to null and nothing is added.
-        if (child != null)
+        lock (parentDomainController)
         {
-            child.SetParentComponentUId(parent?.Link);
-            parent?.AddChildComponentUId(child.Link);
+            if (child != null)
+            {
+                child.SetParentComponentUId(parent?.Link);
+                parent?.AddChildComponentUId(child.Link);
+            }
         }
 
         parentDomainController.Save(command.ParentComponentUId);
