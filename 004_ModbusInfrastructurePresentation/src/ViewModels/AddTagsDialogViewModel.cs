@@ -136,7 +136,7 @@ internal partial class AddTagsDialogViewModel : ValidationViewModel
                 return false;
 
             // A negative StartAddress leaves no free register to start from. The error is shown,
-            // but the count itself is still reported valid.
+            // and the count itself is reported valid only when it is positive.
             if (StartAddress < 0)
             {
                 ErrorMessage = ExceptionMessages.NotEnoughFreeRegistersForTags;
@@ -144,7 +144,7 @@ internal partial class AddTagsDialogViewModel : ValidationViewModel
                 
                 UpdateErrorProperties();
 
-                return true;
+                return value > 0;
             }
 
             // Asks the allocator where value tags of the selected type would go, starting from
@@ -416,6 +416,7 @@ internal partial class AddTagsDialogViewModel : ValidationViewModel
 
             _errors[propertyName] = [TagValidationMessages.InvalidTagCount];
             ErrorMessage = TagValidationMessages.InvalidTagCount;
+            OnPropertyChanged(nameof(HasExtraErrors));
 
             OnPropertyChanged(nameof(HasErrors));
             OnPropertyChanged(nameof(CanCreateTag));
