@@ -71,7 +71,9 @@ internal abstract class EditorViewModelBase<TModel, TController>(
         ArgumentNullException.ThrowIfNull(model, nameof(model));
         // Resets the baseline, for example after a save; IsModified is not recomputed here, only
         // at the next MarkModified.
+        var previousSnapshot = _snapshot;
         _snapshot = (TModel)model.GetSnapshot();
+        previousSnapshot?.Dispose();
     }
 
     public virtual void MarkModified()
