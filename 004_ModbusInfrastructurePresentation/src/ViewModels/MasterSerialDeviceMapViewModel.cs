@@ -53,7 +53,7 @@ internal class MasterSerialDeviceMapViewModel(
         // happens later.
         if (!Dispatcher.UIThread.CheckAccess())
         {
-            Dispatcher.UIThread.Post(() => LoadDevices(devices));
+            Dispatcher.UIThread.Post(() => LoadDevices(devicesList));
             return;
         }
 
