@@ -105,11 +105,15 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
         /// </summary>
         public AddressFormat CurrentAddressFormat;
         /// <summary>
-        /// Set only by LoadFromTags and used by ExtendMapAsync as the upper bound. It is 0 before
-        /// the first load, so extending before any load adds nothing because remainingSpace is 0
-        /// minus nextAddress.
+        /// Set only by LoadFromTags, which uses it to cap the register count of the loaded map.
         /// </summary>
         private int _maxRegisters;
+        /// <summary>
+        /// One past the last address of the loaded map, set only by LoadFromTags and used by
+        /// ExtendMapAsync as the upper bound. It is 0 before the first load, so extending before
+        /// any load adds nothing because remainingSpace is 0 minus nextAddress.
+        /// </summary>
+        private int _endAddress;
         /// <summary>
         /// Created on first read of TreeSource and disposed and nulled in OnClosing, so a read
         /// after closing builds a new source.
@@ -314,6 +318,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
             _maxRegisters = maxRegisters;
             var totalRegisters = (65535 - startAddress) + 1;
             totalRegisters = Math.Min(totalRegisters, _maxRegisters);
+            _endAddress = startAddress + totalRegisters;
             var tempNodes = _tagMapBuilder.BuildMap(tagList, totalRegisters, startAddress);
 
             // ToDictionary throws on a duplicate key, so BuildMap must return at most one node per
@@ -357,6 +362,13 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
                         existingNode.Tag = node.Tag;
                         existingNode.RegisterSize = node.RegisterSize;
                         existingNode.SetAddressFormatter(CurrentAddressFormat);
+
+                        // Drop bit children when the new tag no longer uses a bitmask; the row is
+                        // still unsubscribed, so the load reports no bitmask change
+                        if (existingNode.Tag?.UsingBitmask != true && existingNode.Children.Any())
+                        {
+                            RemoveBitmaskFromNode(existingNode, false);
+                        }
 
                         // LSS Integration: Subscribe to new events after tag update
                         SubscribeToNode(existingNode);
@@ -418,13 +430,15 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
         public void UpdateDiagnosticAfterLoad()
         {
             // Populate Diagnostic column for all loaded nodes to initialize bit children
-            Task.Run(async () =>
+            var snapshot = Nodes.ToList();
+            _ = Task.Run(() => TryCatchAsync(async () =>
             {
-                foreach (var node in Nodes.ToList())
+                foreach (var node in snapshot)
                 {
                     await node.UpdateDiagnostic();
                 }
-            });
+                return true;
+            }));
         }
 
         /// <summary>
@@ -537,9 +551,9 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
         /// </summary>
         public virtual async Task ExtendMapAsync()
         {
-            // The append runs on a thread-pool task, and the returned task completes when it
+            // The append runs on the UI thread, and the returned task completes when it
             // finishes.
-            await Task.Run(AppendEmptyNodes);
+            await Dispatcher.UIThread.InvokeAsync(AppendEmptyNodes);
 
             void AppendEmptyNodes()
             {
@@ -559,9 +573,9 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
 
                 // Calculate how much space is left and extend by up to 500
                 const int maxExtendCount = 500;
-                // For example, with _maxRegisters 1000 and nextAddress 800, remainingSpace is 200
-                // and 200 nodes are added; with nextAddress 300 the cap of 500 applies instead.
-                var remainingSpace = _maxRegisters - nextAddress;
+                // For example, with an end address of 1000 and nextAddress 800, remainingSpace is
+                // 200 and 200 nodes are added; with nextAddress 300 the cap of 500 applies instead.
+                var remainingSpace = _endAddress - nextAddress;
                 var extendCount = Math.Min(maxExtendCount, remainingSpace);
 
                 // A full map, or one never loaded, gives zero or a negative count and adds
