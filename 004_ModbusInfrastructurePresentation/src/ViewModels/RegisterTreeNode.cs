@@ -1091,6 +1091,7 @@ internal partial class RegisterTreeNode : BaseViewModel {
         }
 
         Children.Clear();
+        NotifyDiagnosticStatus();
         if (Tag != null) {
             UsingBitmaskChanged?.Invoke(this, new TagFieldChangedEventArgs(Tag, false.ToString(), TagUpdateType.UsingBitmask, false));
             // Callers pass false to skip the registration update, e.g. when they refresh it
@@ -1175,8 +1176,8 @@ internal partial class RegisterTreeNode : BaseViewModel {
 
     /// <summary>
     /// Leaves edit mode and raises AddressLostFocus, then either consumes an escape or saves the
-    /// format of the typed text and raises AddressChanged. The text is compared ordinally with
-    /// DisplayAddress, so "0x10" against a shown "16" counts as a change although the number is the
+    /// format of the typed text and raises AddressChanged. The text is compared ordinally with the
+    /// single-value address text, so "0x10" against a shown "16" counts as a change although the number is the
     /// same; subscribers decide what to store.
     /// </summary>
     [RelayCommand]
@@ -1197,7 +1198,7 @@ internal partial class RegisterTreeNode : BaseViewModel {
                 _sessionStorageService.Store(Tag.TagGuid, SessionConstants.EditedTagFormat, (int)ParseFormat(_newAddress));
             }
 
-            if (Tag != null && !IsBitElement && string.CompareOrdinal(_newAddress, DisplayAddress) != 0) {
+            if (Tag != null && !IsBitElement && string.CompareOrdinal(_newAddress, GetAddressText(AddressName, AddressInt)) != 0) {
                 AddressChanged?.Invoke(this, new TagFieldChangedEventArgs(Tag, _newAddress, TagUpdateType.Address, false));
                 // Cleared only after a change so EditableAddress rebuilds from the updated tag; an
                 // unchanged edit keeps its cached text.
@@ -1288,9 +1289,23 @@ internal partial class RegisterTreeNode : BaseViewModel {
     }
 
     /// <summary>
-    /// Not awaited; PullDiagnosticAsync catches its own exceptions.
+    /// Waits for the text update to finish before pulling diagnostics. Not awaited by its callers;
+    /// PullDiagnosticAsync catches its own exceptions.
     /// </summary>
-    private void PullDiagnostic(TagUpdateType updateType) => _ = PullDiagnosticAsync(updateType);
+    private async Task PullDiagnosticAfterAsync(Task textUpdate, TagUpdateType updateType) {
+        await textUpdate;
+        await PullDiagnosticAsync(updateType);
+    }
+
+    /// <summary>
+    /// Awaits the text update and catches its exceptions, so the returned task never faults.
+    /// </summary>
+    private static async Task ObserveTextUpdateAsync(Task textUpdate) {
+        try {
+            await textUpdate;
+        } catch (Exception) {
+        }
+    }
 
     /// <summary>
     /// Fields without an id are cleared at once. The version is taken before the await, and only
@@ -1493,7 +1508,7 @@ internal partial class RegisterTreeNode : BaseViewModel {
     [RelayCommand]
     public void OnVariableReadChanged() {
         TryCatch(() => {
-            UpdateTextInLanguageServer(TagUpdateType.VariableRead, EditableVariableRead ?? string.Empty);
+            var textUpdate = ObserveTextUpdateAsync(UpdateTextInLanguageServer(TagUpdateType.VariableRead, EditableVariableRead ?? string.Empty));
 
             if (IsEscapeCancelling) {
                 IsEscapeCancelling = false;
@@ -1519,7 +1534,7 @@ internal partial class RegisterTreeNode : BaseViewModel {
             // Reached only for a non-escaped commit; an escape returns before diagnostics are
             // refreshed.
             if (!string.IsNullOrEmpty(EditableVariableRead)) {
-                PullDiagnostic(TagUpdateType.VariableRead);
+                _ = PullDiagnosticAfterAsync(textUpdate, TagUpdateType.VariableRead);
             } else {
                 ClearDiagnostic(TagUpdateType.VariableRead);
             }
@@ -1533,7 +1548,7 @@ internal partial class RegisterTreeNode : BaseViewModel {
     [RelayCommand]
     public void OnVariableWriteChanged() {
         TryCatch(() => {
-            UpdateTextInLanguageServer(TagUpdateType.VariableWrite, EditableVariableWrite ?? string.Empty);
+            var textUpdate = ObserveTextUpdateAsync(UpdateTextInLanguageServer(TagUpdateType.VariableWrite, EditableVariableWrite ?? string.Empty));
 
             if (IsEscapeCancelling) {
                 IsEscapeCancelling = false;
@@ -1556,7 +1571,7 @@ internal partial class RegisterTreeNode : BaseViewModel {
             }
 
             if (!string.IsNullOrEmpty(EditableVariableWrite)) {
-                PullDiagnostic(TagUpdateType.VariableWrite);
+                _ = PullDiagnosticAfterAsync(textUpdate, TagUpdateType.VariableWrite);
             } else {
                 ClearDiagnostic(TagUpdateType.VariableWrite);
             }

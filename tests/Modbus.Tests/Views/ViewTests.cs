@@ -174,6 +174,28 @@ public class ViewTests
     }
 
     [AvaloniaFact]
+    public async Task ClosingBitsWithAnUnknownVariable_ClearsTheTagsDiagnosticError()
+    {
+        using var page = await Open("slave", document => AddTags(document, 0, "WORD", 1));
+        var node = page.Tagged.Single();
+        await page.RegisterMap.UseBitmask(node);
+        node.Children![0].EditableVariableRead = "Unknown_Var";
+        node.Children[0].OnVariableReadChanged();
+        await node.UpdateDiagnostic();
+        Settle();
+        Assert.True(page.Tagged.Single().Tag!.HasDiagnosticError);
+
+        var closing = page.RegisterMap.UseBitmask(node);
+        Settle();
+        Assert.IsType<BitmaskRemoveDialogView>(Assert.Single(page.Window.OwnedWindows)).Close(true);
+        await closing;
+        Settle();
+
+        Assert.Empty(node.Children);
+        Assert.False(page.Tagged.Single().Tag!.HasDiagnosticError);
+    }
+
+    [AvaloniaFact]
     public async Task SlaveDevicePlus_AddsOneTagAfterTheLast_AndOpensItsAddressForEditing()
     {
         using var page = await Open("tcpdevice", document => AddTags(document, 10, "DINT", 1));
