@@ -127,16 +127,28 @@ internal class UartViewModel
         if (_model == null) return;
 
         if (GetNameListFromEnumArrayForType(UartInputId.InputId.Baudrate, out var baudRates))
+        {
             this.BaudRates = baudRates!;
+            OnPropertyChanged(nameof(BaudRates));
+        }
 
         if (GetNameListFromEnumArrayForType(UartInputId.InputId.Parity, out var parities))
+        {
             this.Parities = parities!;
+            OnPropertyChanged(nameof(Parities));
+        }
 
         if (GetNameListFromEnumArrayForType(UartInputId.InputId.NumDataBits, out var dataBits))
+        {
             this.DataBits = dataBits!;
+            OnPropertyChanged(nameof(DataBits));
+        }
 
         if (GetNameListFromEnumArrayForType(UartInputId.InputId.NumStopBits, out var stopBits))
+        {
             this.StopBits = stopBits!;
+            OnPropertyChanged(nameof(StopBits));
+        }
 
         BaudRateInput = _model.BaudRate;
         ParityInput = _model.Parity;
