@@ -32,6 +32,12 @@ public partial class SerialSlaveDeviceView : UserControl
     private const string PlusIconGeometry =
         "M5.46387 0C5.87808 -1.47514e-07 6.21387 0.335786 6.21387 0.75V4.71387H10.1777C10.5919 4.71387 10.9276 5.04974 10.9277 5.46387C10.9277 5.87808 10.5919 6.21387 10.1777 6.21387H6.21387V10.1777C6.21387 10.5919 5.87808 10.9277 5.46387 10.9277C5.04974 10.9276 4.71387 10.5919 4.71387 10.1777V6.21387H0.75C0.335786 6.21387 -2.10734e-08 5.87808 0 5.46387C9.58278e-05 5.04974 0.335846 4.71387 0.75 4.71387H4.71387V0.75C4.71387 0.335846 5.04974 9.56231e-05 5.46387 0Z";
 
+    private static readonly Lazy<Bitmap> BitmaskArrowBitmap = new(() =>
+    {
+        using var stream = AssetLoader.Open(new Uri("avares://Modbus.Infrastructure/Presentation/Assets/ic_bitmask_arrow.png"));
+        return new Bitmap(stream);
+    });
+
     private TextBlock CreateLocalizedEnumTextBlock()
     {
         var textBlock = new TextBlock();
@@ -71,7 +77,7 @@ public partial class SerialSlaveDeviceView : UserControl
 
         var bitmaskArrow = new Image
         {
-            Source = new Bitmap(AssetLoader.Open(new Uri("avares://Modbus.Infrastructure/Presentation/Assets/ic_bitmask_arrow.png"))),
+            Source = BitmaskArrowBitmap.Value,
             Width = 20,
             Height = 20
         };
