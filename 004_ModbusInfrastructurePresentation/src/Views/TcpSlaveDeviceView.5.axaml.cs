@@ -41,6 +41,7 @@ public partial class TcpSlaveDeviceView : UserControl
             if (popup != null)
             {
                 popup.Opened += OnPopupOpened;
+                OnPopupOpened(popup, e);
             }
         }
     }
