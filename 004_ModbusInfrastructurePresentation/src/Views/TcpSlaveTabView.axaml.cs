@@ -21,7 +21,6 @@ public partial class TcpSlaveDeviceView : UserControl
         // pointer-over state can fire across its whole area.
         var border = new Border
         {
-            Background = new ImmutableSolidColorBrush(0x00FFFFFF),
             CornerRadius = new CornerRadius(4),
             Padding = new Thickness(6, 0, 6, 0),
             Margin = new Thickness(20, 0, 6, 0),
@@ -31,6 +30,9 @@ public partial class TcpSlaveDeviceView : UserControl
 
         // The style is kept on the border's own Styles, so the hover colour travels with this
         // entry.
+        var baseStyle = new Style(x => x.OfType<Border>());
+        baseStyle.Setters.Add(new Setter(Border.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFF)));
+        border.Styles.Add(baseStyle);
         var hoverStyle = new Style(x => x.OfType<Border>().Class(":pointerover"));
         hoverStyle.Setters.Add(new Setter(Border.BackgroundProperty, new ImmutableSolidColorBrush(0xFF40444B)));
         border.Styles.Add(hoverStyle);
