@@ -52,7 +52,7 @@ internal class MasterTcpDeviceMapViewModel(
         // Off the UI thread, the call is posted there and returns before any row changes.
         if (!Dispatcher.UIThread.CheckAccess())
         {
-            Dispatcher.UIThread.Post(() => LoadDevices(devices));
+            Dispatcher.UIThread.Post(() => LoadDevices(devicesList));
             return;
         }
 
