@@ -186,6 +186,11 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
                 StopBits = stopBitsArray;
             if (GetNameListFromEnumArrayForType(UartDeviceInputId.InputId.TransmissionMode, out var transmissionModes)) 
                 TransmissionModes = transmissionModes;
+            OnPropertyChanged(nameof(BaudRates));
+            OnPropertyChanged(nameof(Parities));
+            OnPropertyChanged(nameof(DataBits));
+            OnPropertyChanged(nameof(StopBits));
+            OnPropertyChanged(nameof(TransmissionModes));
 
             // All lists are replaced before any value is assigned, so each setter validates
             // against the final list. Each assignment also marks the editor modified.
