@@ -130,7 +130,7 @@ namespace Modbus.Application.Controllers
             // instead of producing an empty description.
             if (Find(componentId) is not ModbusMasterSerial component)
             {
-                throw new InvalidOperationException(ExceptionMessages.ComponentNotFound);
+                throw new InvalidOperationException(string.Format(ExceptionMessages.ComponentNotFound, componentId));
             }
 
             var parameters = CreateModbusMasterBuildedParameters(component);

@@ -141,7 +141,7 @@ namespace Modbus.Application.Controllers
             // be built without it.
             if (Find(componentId) is not ModbusMasterTcp component)
             {
-                throw new InvalidOperationException(ExceptionMessages.ComponentNotFound);
+                throw new InvalidOperationException(string.Format(ExceptionMessages.ComponentNotFound, componentId));
             }
 
             var parameters = CreateModbusMasterBuildedParameters(component);

@@ -56,7 +56,7 @@ internal class SerialSlaveDeviceController : DomainControllerTagBase
 		// Building needs an existing device, so a missing or mistyped component is an error here.
 		if (!(Find(componentId) is TcpSlaveDevice tcpSlaveDevice))
 		{
-			throw new InvalidOperationException(ExceptionMessages.ComponentNotFound);
+			throw new InvalidOperationException(string.Format(ExceptionMessages.ComponentNotFound, componentId));
 		}
 		ImmutableArray<Parameter> properties = CreateTcpSlaveDeviceBuildedParameters(tcpSlaveDevice);
 		ImmutableArray<BuildedNestedComponent> children = CreateBuildedTags(componentId, tcpSlaveDevice.GetAllTags());

@@ -68,7 +68,7 @@ internal class TcpServerController : DomainControllerBase
 	{
 		if (!(Find(componentId) is TcpServer tcpServer))
 		{
-			throw new InvalidOperationException(ExceptionMessages.ComponentNotFound);
+			throw new InvalidOperationException(string.Format(ExceptionMessages.ComponentNotFound, componentId));
 		}
 		return new BuildedStandardComponent
 		{

@@ -49,7 +49,7 @@ internal class TcpSlaveDeviceController : DomainControllerTagBase
     {
         if (Find(componentId) is not TcpSlaveDevice device)
         {
-            throw new InvalidOperationException(ExceptionMessages.ComponentNotFound);
+            throw new InvalidOperationException(string.Format(ExceptionMessages.ComponentNotFound, componentId));
         }
 
         var parameters = CreateTcpSlaveDeviceBuildedParameters(device);

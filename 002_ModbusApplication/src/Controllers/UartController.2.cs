@@ -60,7 +60,7 @@ internal class UartController : DomainControllerBase
     {
         if (Find(componentId) is not Uart uart)
         {
-            throw new InvalidOperationException(ExceptionMessages.ComponentNotFound);
+            throw new InvalidOperationException(string.Format(ExceptionMessages.ComponentNotFound, componentId));
         }
 
         // Unlike Create, this dereferences Get's result directly, so there must be a target entry

@@ -37,7 +37,7 @@ internal class UartDeviceController : DomainControllerBase
     {
         if (Find(componentId) is not UartDevice device)
         {
-            throw new InvalidOperationException(ExceptionMessages.ComponentNotFound);
+            throw new InvalidOperationException(string.Format(ExceptionMessages.ComponentNotFound, componentId));
         }
 
         // Get's result is dereferenced without a null check, so there must be a target entry for
