@@ -67,7 +67,7 @@ internal class TargetRepository : ITargetRepository
     {
         // Each tag component contributes the first channel of its first configuration, and
         // components with none are dropped.
-        return GetForTags(componentId).Select(x => x.InputOutputConfigs.FirstOrDefault()?.Channels.FirstOrDefault() as Channel)
+        return GetForTags(componentId).Select(x => x.InputOutputConfigs.FirstOrDefault()?.Channels.FirstOrDefault())
             .OfType<Channel>()
             .ToList();
     }

@@ -41,18 +41,18 @@ namespace Modbus.DAL.Repositories
         public override void SaveToFile(IAggregate aggregate)
         {
             // Any other aggregate type throws InvalidDataException before anything is written.
-            if (aggregate is not TcpSlaveDevice a)
+            if (aggregate is not TcpSlaveDevice device)
                 throw new InvalidDataException("aggregate");
 
-            string path = a.GetDefaultFilePath();
+            string path = device.GetDefaultFilePath();
 
-            string serializedJson = System.Text.Json.JsonSerializer.Serialize(a, JsonOptions);
+            string serializedJson = System.Text.Json.JsonSerializer.Serialize(device, JsonOptions);
             _fileStorage.Save(serializedJson, path);
 
             // For example, a default path "device.json" gives "device.csv" in the same folder.
             string pathCsv = Path.ChangeExtension(path, "csv");
 
-            string serializedCsv = _csvTagSerializer.Export(a.GetAllTags());
+            string serializedCsv = _csvTagSerializer.Export(device.GetAllTags());
             // The CSV is written with a UTF-8 byte order mark, and the same encoding is passed
             // when it is read back.
             _fileStorage.Save(serializedCsv, pathCsv, new UTF8Encoding(encoderShouldEmitUTF8Identifier: true));

@@ -47,13 +47,13 @@ namespace Modbus.DAL.Repositories
         public override void SaveToFile(IAggregate aggregate)
         {
             // Any other aggregate type throws InvalidDataException and nothing is saved.
-            if (aggregate is not UartDevice a)
+            if (aggregate is not UartDevice uartDevice)
                 throw new InvalidDataException("aggregate");
 
             // The JSON is produced from the aggregate's current property values with the shared
             // JsonOptions; this device type has no CSV file.
-            string serializedJson = System.Text.Json.JsonSerializer.Serialize(a, JsonOptions);
-            _fileStorage.Save(serializedJson, a.GetDefaultFilePath());
+            string serializedJson = System.Text.Json.JsonSerializer.Serialize(uartDevice, JsonOptions);
+            _fileStorage.Save(serializedJson, uartDevice.GetDefaultFilePath());
         }
     }
 }

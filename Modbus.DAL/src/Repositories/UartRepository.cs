@@ -46,13 +46,13 @@ namespace Modbus.DAL.Repositories
         public override void SaveToFile(IAggregate aggregate)
         {
             // Any aggregate that is not a Uart throws InvalidDataException.
-            if (aggregate is not Uart a)
+            if (aggregate is not Uart uart)
                 throw new InvalidDataException("aggregate");
 
             // The current property values are serialized with the shared JsonOptions, and only the
             // JSON file is written.
-            string serializedJson = System.Text.Json.JsonSerializer.Serialize(a, JsonOptions);
-            _fileStorage.Save(serializedJson, a.GetDefaultFilePath());
+            string serializedJson = System.Text.Json.JsonSerializer.Serialize(uart, JsonOptions);
+            _fileStorage.Save(serializedJson, uart.GetDefaultFilePath());
         }
     }
 }

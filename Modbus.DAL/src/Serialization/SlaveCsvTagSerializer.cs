@@ -218,8 +218,7 @@ namespace Modbus.DAL.Serialization
         {
             // Decimal or hex ("0x10", "16#10") text, as the tag itself reads it; anything else,
             // including an empty cell, gives 0.
-            bool result = Tag.ParseTargetAddress(input, out int address);
-            return result ? address : 0;
+            return Tag.ParseTargetAddress(input, out int address) ? address : 0;
         }
 
         protected static string FormatAddress(Tag tag) =>

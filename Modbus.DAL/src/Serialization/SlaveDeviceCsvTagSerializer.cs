@@ -179,8 +179,6 @@ namespace Modbus.DAL.Serialization
 
         private void ProcessBitmaskEntry(List<TagBuilder> result, int tagAddress, string bitName, string[] fields, Dictionary<string, int> columnMap)
         {
-            string targetAddress = tagAddress.ToString();
-
             // Matching is on the parsed address, so a bit row "16.bit0" finds a main row written
             // "16" or "0x10".
             TagBuilder? builder = result.FirstOrDefault(x => Tag.ParseTargetAddress(x.Address, out int address) && address == tagAddress);

@@ -49,9 +49,7 @@ namespace Modbus.DAL.Storage
 
         public bool Exists(string filePath)
         {
-            bool isExists = File.Exists(filePath);
-
-            return isExists;
+            return File.Exists(filePath);
         }
     }
 }

@@ -36,9 +36,9 @@ namespace Modbus.Domain.Aggregates
         {
             // Returns the default path and the same path with its extension changed to .csv; if
             // the default already ends in .csv, both entries are equal.
-            var csvPath = GetDefaultFilePath();
-            var xmlPath = Path.ChangeExtension(csvPath, "csv");
-            return ImmutableArray.Create(csvPath, xmlPath);
+            var jsonPath = GetDefaultFilePath();
+            var csvPath = Path.ChangeExtension(jsonPath, "csv");
+            return ImmutableArray.Create(jsonPath, csvPath);
         }
 
         public override void AddTag(Tag tag)

@@ -23,7 +23,7 @@ internal abstract class BaseComponentJsonConverter<T>(ITargetRepository targetRe
     /// Writes the property as an object: with Type and limits when a channel matches the id,
     /// otherwise with only Value.
     /// </summary>
-    protected void WriteComplextObject(Utf8JsonWriter writer, IReadOnlyList<TargetParser.Channel> channels, string value, string propertyName, int propertyId)
+    protected void WriteComplexObject(Utf8JsonWriter writer, IReadOnlyList<TargetParser.Channel> channels, string value, string propertyName, int propertyId)
     {
         // Channel ids are compared as text, so id 5 matches "5" but not "05".
         TargetParser.Channel? channel = channels.FirstOrDefault(x => x.Id == propertyId.ToString());

@@ -24,7 +24,7 @@ namespace Modbus.DAL.Serialization.Converters
             _controllerType = controllerType;
         }
 
-        protected void WriteComplextObject(Utf8JsonWriter writer, IReadOnlyList<Channel> channels, string? value, string propertyName, int propertyId)
+        protected void WriteComplexObject(Utf8JsonWriter writer, IReadOnlyList<Channel> channels, string? value, string propertyName, int propertyId)
         {
             // Ids are compared as text, so propertyId 2 matches a channel whose Id is "2"; if ids
             // repeat, the first match wins.

@@ -98,9 +98,9 @@ internal class ModbusMasterSerialJsonConverter : BaseComponentJsonConverter<Modb
         writer.WriteBoolean("Enable", value.IsProtocolEnabled);
         // The trailing number picks the channel input the value belongs to: Timeout 2, RetryCount
         // 4, InterRequestPause 5.
-        WriteComplextObject(writer, inputs, value.ResponseTimeout, "Timeout", 2);
-        WriteComplextObject(writer, inputs, value.RetryCount, "RetryCount", 4);
-        WriteComplextObject(writer, inputs, value.InterrequestPause, "InterRequestPause", 5);
+        WriteComplexObject(writer, inputs, value.ResponseTimeout, "Timeout", 2);
+        WriteComplexObject(writer, inputs, value.RetryCount, "RetryCount", 4);
+        WriteComplexObject(writer, inputs, value.InterrequestPause, "InterRequestPause", 5);
         writer.WriteStartArray("SlaveDevices");
         foreach (var slave in value.Devices)
         {

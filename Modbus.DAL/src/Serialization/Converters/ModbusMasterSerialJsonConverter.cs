@@ -8,6 +8,7 @@
  * back.
  */
 using Modbus.DAL.Contracts;
+using Modbus.DAL.InputMapping;
 using Modbus.Domain.Aggregates;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -104,9 +105,9 @@ namespace Modbus.DAL.Serialization.Converters
             writer.WriteStartObject();
             writer.WriteBoolean("Enable", aggregate.IsProtocolEnabled);
 
-            WriteComplextObject(writer, channels, aggregate.ResponseTimeout, "Timeout", 2);
-            WriteComplextObject(writer, channels, aggregate.RetryCount, "RetryCount", 3);
-            WriteComplextObject(writer, channels, aggregate.InterrequestPause, "InterRequestPause", 4);
+            WriteComplexObject(writer, channels, aggregate.ResponseTimeout, "Timeout", (int)ModbusMasterSerialInputId.ResponseTimeout);
+            WriteComplexObject(writer, channels, aggregate.RetryCount, "RetryCount", (int)ModbusMasterSerialInputId.RetryCount);
+            WriteComplexObject(writer, channels, aggregate.InterrequestPause, "InterRequestPause", (int)ModbusMasterSerialInputId.InterrequestPause);
 
             // Both arrays are always written, empty when there is nothing to list, and Read
             // accepts an empty array.
@@ -120,9 +121,9 @@ namespace Modbus.DAL.Serialization.Converters
             writer.WriteStartArray("Interfaces");
             if (aggregate.ChildComponentUIdList != null)
             {
-                foreach (var interfaceType in aggregate.ChildComponentUIdList)
+                foreach (var childId in aggregate.ChildComponentUIdList)
                 {
-                    writer.WriteStringValue(interfaceType);
+                    writer.WriteStringValue(childId);
                 }
             }
             writer.WriteEndArray();

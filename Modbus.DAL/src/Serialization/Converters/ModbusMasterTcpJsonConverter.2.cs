@@ -91,14 +91,14 @@ internal class ModbusMasterTcpJsonConverter : BaseComponentJsonConverter<ModbusM
         JsonSerializerOptions options)
     {
         // The channel list is looked up by this component's ID; the numbers passed to
-        // WriteComplextObject select inputs within that list.
+        // WriteComplexObject select inputs within that list.
         IReadOnlyList<Channel> inputs = _targetRepository.GetChannels(value.ComponentUId);
         writer.WriteStartObject();
 
         writer.WriteBoolean("Enable", value.IsProtocolEnabled);
-        WriteComplextObject(writer, inputs, value.ResponseTimeout, "Timeout", 2);
-        WriteComplextObject(writer, inputs, value.RetryCount, "RetryCount", 4);
-        WriteComplextObject(writer, inputs, value.InterrequestPause, "InterRequestPause", 5);
+        WriteComplexObject(writer, inputs, value.ResponseTimeout, "Timeout", 2);
+        WriteComplexObject(writer, inputs, value.RetryCount, "RetryCount", 4);
+        WriteComplexObject(writer, inputs, value.InterrequestPause, "InterRequestPause", 5);
         // Property order differs from Read, which looks properties up by name, so the order does
         // not matter on read.
         writer.WriteBoolean("EnableParallelPoll", value.UseParallelPoll);

@@ -7,6 +7,7 @@
  * serial master's 2, 3 and 4, so the ids cannot be shared between the two converters.
  */
 using Modbus.DAL.Contracts;
+using Modbus.DAL.InputMapping;
 using Modbus.Domain.Aggregates;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -102,9 +103,9 @@ namespace Modbus.DAL.Serialization.Converters
             writer.WriteStartObject();
             writer.WriteBoolean("Enable", aggregate.IsProtocolEnabled);
 
-            WriteComplextObject(writer, channels, aggregate.ResponseTimeout, "Timeout", 2);
-            WriteComplextObject(writer, channels, aggregate.RetryCount, "RetryCount", 4);
-            WriteComplextObject(writer, channels, aggregate.InterrequestPause, "InterRequestPause", 5);
+            WriteComplexObject(writer, channels, aggregate.ResponseTimeout, "Timeout", (int)ModbusMasterTcpInputId.ResponseTimeout);
+            WriteComplexObject(writer, channels, aggregate.RetryCount, "RetryCount", (int)ModbusMasterTcpInputId.RetryCount);
+            WriteComplexObject(writer, channels, aggregate.InterrequestPause, "InterRequestPause", (int)ModbusMasterTcpInputId.InterrequestPause);
 
             // Written after the settings; Read looks properties up by name, so their order within
             // the object does not matter.
@@ -121,9 +122,9 @@ namespace Modbus.DAL.Serialization.Converters
             writer.WriteStartArray("Interfaces");
             if (aggregate.ChildComponentUIdList != null)
             {
-                foreach (var interfaceType in aggregate.ChildComponentUIdList)
+                foreach (var childId in aggregate.ChildComponentUIdList)
                 {
-                    writer.WriteStringValue(interfaceType);
+                    writer.WriteStringValue(childId);
                 }
             }
             writer.WriteEndArray();

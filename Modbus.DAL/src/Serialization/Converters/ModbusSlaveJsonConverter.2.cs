@@ -87,9 +87,9 @@ internal class ModbusSlaveJsonConverter : BaseComponentJsonConverter<ModbusSlave
 
         writer.WriteStartObject();
         // Input numbers: SlaveId 1, AnswerDelay 5, WatchdogTimeout 3.
-        WriteComplextObject(writer, inputs, value.SlaveId, "SlaveId", 1);
-        WriteComplextObject(writer, inputs, value.ResponseDelayMs, "AnswerDelay", 5);
-        WriteComplextObject(writer, inputs, value.WatchdogTimeoutMs, "WatchdogTimeout", 3);
+        WriteComplexObject(writer, inputs, value.SlaveId, "SlaveId", 1);
+        WriteComplexObject(writer, inputs, value.ResponseDelayMs, "AnswerDelay", 5);
+        WriteComplexObject(writer, inputs, value.WatchdogTimeoutMs, "WatchdogTimeout", 3);
         writer.WriteBoolean("Enable", value.IsProtocolEnabled);
         writer.WriteBoolean("WatchdogEnable", value.IsWatchdogEnabled);
         // Enum names are lower-cased; Read accepts them because it parses case-insensitively.

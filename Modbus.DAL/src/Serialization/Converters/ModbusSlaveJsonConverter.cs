@@ -6,6 +6,7 @@
  * and register count are written as plain values.
  */
 using Modbus.DAL.Contracts;
+using Modbus.DAL.InputMapping;
 using Modbus.Domain.Aggregates;
 using Modbus.Domain.Enums;
 using System.Text.Json;
@@ -110,10 +111,10 @@ namespace Modbus.DAL.Serialization.Converters
 
             writer.WriteStartObject();
 
-            WriteComplextObject(writer, channels, aggregate.SlaveId, "SlaveId", 1);
+            WriteComplexObject(writer, channels, aggregate.SlaveId, "SlaveId", (int)ModbusSlaveInputId.SlaveId);
 
-            WriteComplextObject(writer, channels, aggregate.ResponseDelayMs, "AnswerDelay", 5);
-            WriteComplextObject(writer, channels, aggregate.WatchdogTimeoutMs, "WatchdogTimeout", 3);
+            WriteComplexObject(writer, channels, aggregate.ResponseDelayMs, "AnswerDelay", (int)ModbusSlaveInputId.ResponseDelay);
+            WriteComplexObject(writer, channels, aggregate.WatchdogTimeoutMs, "WatchdogTimeout", (int)ModbusSlaveInputId.WatchdogMs);
 
             writer.WriteBoolean("Enable", aggregate.IsProtocolEnabled);
 
@@ -130,9 +131,9 @@ namespace Modbus.DAL.Serialization.Converters
             writer.WriteStartArray("Interfaces");
             if (aggregate.ChildComponentUIdList != null)
             {
-                foreach (var interfaceType in aggregate.ChildComponentUIdList)
+                foreach (var childId in aggregate.ChildComponentUIdList)
                 {
-                    writer.WriteStringValue(interfaceType);
+                    writer.WriteStringValue(childId);
                 }
             }
             writer.WriteEndArray();

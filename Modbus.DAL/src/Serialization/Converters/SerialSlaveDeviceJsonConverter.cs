@@ -7,6 +7,7 @@
  * are written plainly, and the optional links only when set.
  */
 using Modbus.DAL.Contracts;
+using Modbus.DAL.InputMapping;
 using Modbus.Domain.Aggregates;
 using Modbus.Domain.Enums;
 using System.Text.Json;
@@ -130,8 +131,8 @@ namespace Modbus.DAL.Serialization.Converters
                 }
 
                 // ExternalDevice follows the same rules as UUID.
-                if (rootElement.TryGetProperty("ExternalDevice", out var element2)
-                    && Guid.TryParse(element2.GetString(), out var extId) && extId != Guid.Empty)
+                if (rootElement.TryGetProperty("ExternalDevice", out var externalDeviceElement)
+                    && Guid.TryParse(externalDeviceElement.GetString(), out var extId) && extId != Guid.Empty)
                 {
                     aggregate.ExternalDevice = extId;
                 }
@@ -145,7 +146,7 @@ namespace Modbus.DAL.Serialization.Converters
            TcpSlaveDevice aggregate,
            JsonSerializerOptions options)
         {
-            var cChannels = _targetRepository.GetChannels(aggregate.ComponentUId);
+            var channels = _targetRepository.GetChannels(aggregate.ComponentUId);
 
             writer.WriteStartObject();
 
@@ -164,10 +165,10 @@ namespace Modbus.DAL.Serialization.Converters
 
             // The four wrapped settings are always written, including Timeout and RetryCount when
             // UseMasterPollingSettings is on.
-            WriteComplextObject(writer, cChannels, aggregate.SlaveId, "SlaveID", 1);
-            WriteComplextObject(writer, cChannels, aggregate.PollPeriod, "PollPeriod", 6);
-            WriteComplextObject(writer, cChannels, aggregate.ResponseTimeout, "Timeout", 10);
-            WriteComplextObject(writer, cChannels, aggregate.RetryCount, "RetryCount", 11);
+            WriteComplexObject(writer, channels, aggregate.SlaveId, "SlaveID", (int)SerialSlaveDeviceInputId.SlaveId);
+            WriteComplexObject(writer, channels, aggregate.PollPeriod, "PollPeriod", (int)SerialSlaveDeviceInputId.PollPeriod);
+            WriteComplexObject(writer, channels, aggregate.ResponseTimeout, "Timeout", (int)SerialSlaveDeviceInputId.ResponseTimeout);
+            WriteComplexObject(writer, channels, aggregate.RetryCount, "RetryCount", (int)SerialSlaveDeviceInputId.RetryCount);
 
             // The nullable GUID prints in the hyphenated form that Guid.TryParse reads back; an
             // absent value writes no property, and Read then leaves the link unset.

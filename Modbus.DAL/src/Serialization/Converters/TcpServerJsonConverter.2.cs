@@ -80,9 +80,9 @@ internal class TcpServerJsonConverter : BaseComponentJsonConverter<TcpServer>
 
         writer.WriteString("Mask", value.SubnetMask);
 
-        WriteComplextObject(writer, inputs, value.TcpPort, "PortTCP", 1);
+        WriteComplexObject(writer, inputs, value.TcpPort, "PortTCP", 1);
 
-        WriteComplextObject(writer, inputs, value.MaxConnections, "ConnectionsNumber", 3);
+        WriteComplexObject(writer, inputs, value.MaxConnections, "ConnectionsNumber", 3);
 
         // UUID is left out when there is no parent, which Read treats the same as Guid.Empty.
         if (value.ParentComponentUId is not null)

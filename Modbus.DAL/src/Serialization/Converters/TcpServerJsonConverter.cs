@@ -5,6 +5,7 @@
  * with their type and limits.
  */
 using Modbus.DAL.Contracts;
+using Modbus.DAL.InputMapping;
 using Modbus.Domain.Aggregates;
 using System.Text.Json;
 
@@ -28,20 +29,20 @@ namespace Modbus.DAL.Serialization.Converters
                     mask = maskElement.GetString();
                 }
 
-                string? Tcpport = null;
+                string? tcpPort = null;
                 // PortTCP and its Value must both exist; otherwise the port stays null and the
                 // aggregate keeps its default.
                 if (rootElement.TryGetProperty("PortTCP", out var portElement) &&
-                   portElement.TryGetProperty("Value", out var value1))
+                   portElement.TryGetProperty("Value", out var portValue))
                 {
-                    Tcpport = value1.GetString();
+                    tcpPort = portValue.GetString();
                 }
 
                 string? connectionNumber = null;
                 if (rootElement.TryGetProperty("ConnectionsNumber", out var connElement) &&
-                   connElement.TryGetProperty("Value", out var value))
+                   connElement.TryGetProperty("Value", out var connectionsValue))
                 {
-                    connectionNumber = value.GetString();
+                    connectionNumber = connectionsValue.GetString();
                 }
 
 
@@ -64,9 +65,9 @@ namespace Modbus.DAL.Serialization.Converters
                 {
                     aggregate.SubnetMask = mask;
                 }
-                if (!string.IsNullOrEmpty(Tcpport))
+                if (!string.IsNullOrEmpty(tcpPort))
                 {
-                    aggregate.TcpPort = Tcpport;
+                    aggregate.TcpPort = tcpPort;
                 }
                 if (!string.IsNullOrEmpty(connectionNumber))
                 {
@@ -84,9 +85,9 @@ namespace Modbus.DAL.Serialization.Converters
             // A null mask is written as JSON null; Read then gets null from GetString and skips
             // it, so the default survives a round trip.
             writer.WriteString("Mask", value.SubnetMask);
-            WriteComplextObject(writer, channels, value.TcpPort, "PortTCP", 1);
+            WriteComplexObject(writer, channels, value.TcpPort, "PortTCP", (int)TcpServerInputId.TcpPort);
 
-            WriteComplextObject(writer, channels, value.MaxConnections, "ConnectionsNumber", 3);
+            WriteComplexObject(writer, channels, value.MaxConnections, "ConnectionsNumber", (int)TcpServerInputId.MaxConnections);
 
             if (value.ParentComponentUId.HasValue)
             {

@@ -131,11 +131,11 @@ internal class TcpSlaveDeviceJsonConverter : BaseComponentJsonConverter<TcpSlave
         writer.WriteString("ByteOrder", aggregate.GetByteOrder().ToString().ToLower());
 
         // Input numbers: SlaveID 1, PollPeriod 6, Port 4, Timeout 10, RetryCount 11.
-        WriteComplextObject(writer, inputs, aggregate.SlaveId, "SlaveID", 1);
-        WriteComplextObject(writer, inputs, aggregate.PollPeriod, "PollPeriod", 6);
-        WriteComplextObject(writer, inputs, aggregate.Port, "Port", 4);
-        WriteComplextObject(writer, inputs, aggregate.ResponseTimeout, "Timeout", 10);
-        WriteComplextObject(writer, inputs, aggregate.RetryCount, "RetryCount", 11);
+        WriteComplexObject(writer, inputs, aggregate.SlaveId, "SlaveID", 1);
+        WriteComplexObject(writer, inputs, aggregate.PollPeriod, "PollPeriod", 6);
+        WriteComplexObject(writer, inputs, aggregate.Port, "Port", 4);
+        WriteComplexObject(writer, inputs, aggregate.ResponseTimeout, "Timeout", 10);
+        WriteComplexObject(writer, inputs, aggregate.RetryCount, "RetryCount", 11);
 
         if (aggregate.ParentComponentUId is not null)
         {

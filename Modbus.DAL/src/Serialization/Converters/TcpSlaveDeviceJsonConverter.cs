@@ -2,10 +2,11 @@
  * Maps a TCP slave device to a flat JSON object and back. Read parses the object with JsonDocument
  * and copies each known key onto a new device, skipping keys that are missing or null. Write emits
  * the same keys and fetches the device's channels from the target repository for the
- * WriteComplextObject calls. For a file to round-trip, settings that Read takes through a "Value"
+ * WriteComplexObject calls. For a file to round-trip, settings that Read takes through a "Value"
  * member must be written in that object shape.
  */
 using Modbus.DAL.Contracts;
+using Modbus.DAL.InputMapping;
 using Modbus.Domain.Aggregates;
 using Modbus.Domain.Enums;
 using System.Text.Json;
@@ -75,7 +76,7 @@ namespace Modbus.DAL.Serialization.Converters
         }
         public override void Write(Utf8JsonWriter writer, TcpSlaveDevice aggregate, JsonSerializerOptions options)
         {
-            // The channels are fetched once and shared by every WriteComplextObject call below; an
+            // The channels are fetched once and shared by every WriteComplexObject call below; an
             // unregistered component gives an empty list.
             var channels = _targetRepository.GetChannels(aggregate.ComponentUId);
             writer.WriteStartObject();
@@ -92,15 +93,15 @@ namespace Modbus.DAL.Serialization.Converters
             writer.WriteString("ByteOrder", aggregate.GetByteOrder().ToString().ToLower());
             writer.WriteString("TagMapMode", aggregate.TagMapMode.ToString().ToLower());
 
-            // Each setting goes out with a fixed number, passed to WriteComplextObject along with
+            // Each setting goes out with a fixed number, passed to WriteComplexObject along with
             // the channels. Read expects these keys back as objects holding a string Value.
-            WriteComplextObject(writer, channels, aggregate.SlaveId, "SlaveID", 1);
-            WriteComplextObject(writer, channels, aggregate.PollPeriod, "PollPeriod", 6);
-            WriteComplextObject(writer, channels, aggregate.Port, "Port", 4);
+            WriteComplexObject(writer, channels, aggregate.SlaveId, "SlaveID", (int)TcpSlaveDeviceInputId.SlaveId);
+            WriteComplexObject(writer, channels, aggregate.PollPeriod, "PollPeriod", (int)TcpSlaveDeviceInputId.PollPeriod);
+            WriteComplexObject(writer, channels, aggregate.Port, "Port", (int)TcpSlaveDeviceInputId.Port);
 
             //Advanced
-            WriteComplextObject(writer, channels, aggregate.ResponseTimeout, "Timeout", 10);
-            WriteComplextObject(writer, channels, aggregate.RetryCount, "RetryCount", 11);
+            WriteComplexObject(writer, channels, aggregate.ResponseTimeout, "Timeout", (int)TcpSlaveDeviceInputId.ResponseTimeout);
+            WriteComplexObject(writer, channels, aggregate.RetryCount, "RetryCount", (int)TcpSlaveDeviceInputId.RetryCount);
 
             // The GUID's standard text form is what Guid.TryParse in Read accepts.
             if (aggregate.ParentComponentUId.HasValue)

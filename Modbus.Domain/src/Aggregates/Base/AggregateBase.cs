@@ -100,8 +100,7 @@ namespace Modbus.Domain.Aggregates.Base
         {
             // For example, path "Devices" and name "Plc1" give "Devices/Plc1.json", using the
             // platform's separator.
-            string path = InstanceName + ".json";
-            return System.IO.Path.Combine(ComponentPath, path);
+            return System.IO.Path.Combine(ComponentPath, InstanceName + ".json");
         }
 
         public abstract IAggregate GetSnapshot();
