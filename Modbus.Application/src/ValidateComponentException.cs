@@ -80,8 +80,7 @@ internal class ValidateComponentException : Exception
 			string help = string.IsNullOrEmpty(item.HelpMessage) ? string.Empty : item.HelpMessage;
 			// Every entry gets the Compilation category and keeps the numeric code of its check
 			// result.
-			UserProjectError upr = new(msg, help, new ErrorCode(ErrorCategory.Compilation, item.ErrorCode), this);
-			errors.Add(upr);
+			errors.Add(new UserProjectError(msg, help, new ErrorCode(ErrorCategory.Compilation, item.ErrorCode), this));
 		}
 
 		// The array from ToArray is referenced nowhere else, so wrapping it with

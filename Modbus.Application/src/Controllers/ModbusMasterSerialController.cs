@@ -13,6 +13,7 @@ using Modbus.Application.Controllers.Base;
 using Modbus.Application.Properties;
 using Modbus.Application.Services.Interfaces;
 using Modbus.DAL.Contracts;
+using Modbus.DAL.InputMapping;
 using Modbus.Domain.Aggregates;
 using Modbus.Domain.Aggregates.Base;
 using System;
@@ -66,7 +67,7 @@ internal class ModbusMasterSerialController(
         // The last argument is the channel number the value belongs to: 2 for timeout, then 4 for
         // pause and 3 for retry count, matching the channels read in Create.
         ParameterValidationResult result = _validationService.Validate(componentId,
-                                        aggregate.ResponseTimeout, 2);
+                                        aggregate.ResponseTimeout, (int)ModbusMasterSerialInputId.ResponseTimeout);
 
         if (!result.IsSuccess)
         {
@@ -78,7 +79,7 @@ internal class ModbusMasterSerialController(
                 return false;
         }
 
-        result = _validationService.Validate(componentId, aggregate.InterrequestPause, 4);
+        result = _validationService.Validate(componentId, aggregate.InterrequestPause, (int)ModbusMasterSerialInputId.InterrequestPause);
         if (!result.IsSuccess)
         {
             if (throwException)
@@ -87,7 +88,7 @@ internal class ModbusMasterSerialController(
                 return false;
         }
 
-        result = _validationService.Validate(componentId, aggregate.RetryCount, 3);
+        result = _validationService.Validate(componentId, aggregate.RetryCount, (int)ModbusMasterSerialInputId.RetryCount);
         if (!result.IsSuccess)
         {
             if (throwException)
@@ -114,22 +115,22 @@ internal class ModbusMasterSerialController(
         TargetParser.Component? componentTarget = _targetRepository.Get(componentUid);
 
         // Parsing is_enabled channel -------------------------------------
-        if (bool.TryParse(_targetRepository.GetChannel(componentUid, 0).DefaultValue, out bool isEnabled))
+        if (bool.TryParse(_targetRepository.GetChannel(componentUid, (int)ModbusMasterSerialInputId.Enable).DefaultValue, out bool isEnabled))
             aggregate.IsProtocolEnabled = isEnabled;
         else
             aggregate.IsProtocolEnabled = true;
 
         // Each setting is taken from its channel through GetDefaultValue, with "0" passed as the
         // third argument.
-        TargetParser.Channel channel = _targetRepository.GetChannel(componentUid, 2);
+        TargetParser.Channel channel = _targetRepository.GetChannel(componentUid, (int)ModbusMasterSerialInputId.ResponseTimeout);
         string propertyValue = GetDefaultValue(componentTarget, channel, "0");
         aggregate.ResponseTimeout = propertyValue;
 
-        channel = _targetRepository.GetChannel(componentUid, 3);
+        channel = _targetRepository.GetChannel(componentUid, (int)ModbusMasterSerialInputId.RetryCount);
         propertyValue = GetDefaultValue(componentTarget, channel, "0");
         aggregate.RetryCount = propertyValue;
 
-        channel = _targetRepository.GetChannel(componentUid, 4);
+        channel = _targetRepository.GetChannel(componentUid, (int)ModbusMasterSerialInputId.InterrequestPause);
         propertyValue = GetDefaultValue(componentTarget, channel, "0");
         aggregate.InterrequestPause = propertyValue;
 
@@ -171,15 +172,13 @@ internal class ModbusMasterSerialController(
         ImmutableArray<BaseParameter> aggregateParameters = CreateModbusMasterBuildedParameters(modbusMasterSerial);
 
         // The serial master has no nested components, so Children is empty.
-        BuildedStandardComponent buildedStandardComponent = new()
+        return new BuildedStandardComponent
         {
             UniqueId = componentId,
             Parameters = aggregateParameters,
             Name = modbusMasterSerial.InstanceName,
             Children = ImmutableArray<BuildedNestedComponent>.Empty,
         };
-
-        return buildedStandardComponent;
     }
 
     /// <summary>
@@ -198,7 +197,7 @@ internal class ModbusMasterSerialController(
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = ImmutableArray<BaseParameter>.Empty,
-                Id = 0,
+                Id = (int)ModbusMasterSerialInputId.Enable,
             },
             new()
             {
@@ -206,7 +205,7 @@ internal class ModbusMasterSerialController(
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = ImmutableArray<BaseParameter>.Empty,
-                Id = 2,
+                Id = (int)ModbusMasterSerialInputId.ResponseTimeout,
             },
             new()
             {
@@ -214,7 +213,7 @@ internal class ModbusMasterSerialController(
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = ImmutableArray<BaseParameter>.Empty,
-                Id = 3,
+                Id = (int)ModbusMasterSerialInputId.RetryCount,
             },
             new()
             {
@@ -222,7 +221,7 @@ internal class ModbusMasterSerialController(
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = ImmutableArray<BaseParameter>.Empty,
-                Id = 4,
+                Id = (int)ModbusMasterSerialInputId.InterrequestPause,
             },
         };
 

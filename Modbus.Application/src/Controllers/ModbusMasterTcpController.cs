@@ -12,6 +12,7 @@ using Modbus.Application.Controllers.Base;
 using Modbus.Application.Properties;
 using Modbus.Application.Services.Interfaces;
 using Modbus.DAL.Contracts;
+using Modbus.DAL.InputMapping;
 using Modbus.Domain.Aggregates;
 using Modbus.Domain.Aggregates.Base;
 using System;
@@ -64,7 +65,7 @@ internal class ModbusMasterTcpController(
         // Channel numbers here are 2 for timeout, 5 for pause and 4 for retry count; they differ
         // from the serial controller's numbers.
         ParameterValidationResult result = _validationService.Validate(componentId,
-                                        aggregate.ResponseTimeout, 2);
+                                        aggregate.ResponseTimeout, (int)ModbusMasterTcpInputId.ResponseTimeout);
 
         if (!result.IsSuccess)
         {
@@ -76,7 +77,7 @@ internal class ModbusMasterTcpController(
                 return false;
         }
 
-        result = _validationService.Validate(componentId, aggregate.InterrequestPause, 5);
+        result = _validationService.Validate(componentId, aggregate.InterrequestPause, (int)ModbusMasterTcpInputId.InterrequestPause);
         if (!result.IsSuccess)
         {
             if (throwException)
@@ -85,7 +86,7 @@ internal class ModbusMasterTcpController(
                 return false;
         }
 
-        result = _validationService.Validate(componentId, aggregate.RetryCount, 4);
+        result = _validationService.Validate(componentId, aggregate.RetryCount, (int)ModbusMasterTcpInputId.RetryCount);
         if (!result.IsSuccess)
         {
             if (throwException)
@@ -113,25 +114,25 @@ internal class ModbusMasterTcpController(
 
         // Parsing is_enabled channel -------------------------------------
         aggregate.IsProtocolEnabled = !bool.TryParse(_targetRepository
-            .GetChannel(componentUid, 0).DefaultValue, out bool isEnabled)
+            .GetChannel(componentUid, (int)ModbusMasterTcpInputId.Enable).DefaultValue, out bool isEnabled)
             || isEnabled;
 
         // Parsing parallel read channel ----------------------------------
         aggregate.UseParallelPoll = !bool.TryParse(_targetRepository
-            .GetChannel(componentUid, 6).DefaultValue, out bool useParallelPool)
-            || useParallelPool;
+            .GetChannel(componentUid, (int)ModbusMasterTcpInputId.ParallelPoll).DefaultValue, out bool useParallelPoll)
+            || useParallelPoll;
 
         // Numeric settings are taken from their channel defaults through GetDefaultValue, with "0"
         // passed as the third argument.
-        TargetParser.Channel channel = _targetRepository.GetChannel(componentUid, 2);
+        TargetParser.Channel channel = _targetRepository.GetChannel(componentUid, (int)ModbusMasterTcpInputId.ResponseTimeout);
         string propertyValue = GetDefaultValue(componentTarget, channel, "0");
         aggregate.ResponseTimeout = propertyValue;
 
-        channel = _targetRepository.GetChannel(componentUid, 4);
+        channel = _targetRepository.GetChannel(componentUid, (int)ModbusMasterTcpInputId.RetryCount);
         propertyValue = GetDefaultValue(componentTarget, channel, "0");
         aggregate.RetryCount = propertyValue;
 
-        channel = _targetRepository.GetChannel(componentUid, 5);
+        channel = _targetRepository.GetChannel(componentUid, (int)ModbusMasterTcpInputId.InterrequestPause);
         propertyValue = GetDefaultValue(componentTarget, channel, "0");
         aggregate.InterrequestPause = propertyValue;
 
@@ -176,15 +177,13 @@ internal class ModbusMasterTcpController(
         ImmutableArray<BaseParameter> aggregateParameters = CreateModbusMasterBuildedParameters(modbusMasterTcp);
 
         // The component has no children, so only the flat parameter list is emitted.
-        BuildedStandardComponent buildedStandardComponent = new()
+        return new BuildedStandardComponent
         {
             UniqueId = componentId,
             Name = modbusMasterTcp.InstanceName,
             Parameters = aggregateParameters,
             Children = ImmutableArray<BuildedNestedComponent>.Empty,
         };
-
-        return buildedStandardComponent;
     }
 
     /// <summary>
@@ -202,7 +201,7 @@ internal class ModbusMasterTcpController(
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = ImmutableArray<BaseParameter>.Empty,
-                Id = 0,
+                Id = (int)ModbusMasterTcpInputId.Enable,
             },
             new()
             {
@@ -210,7 +209,7 @@ internal class ModbusMasterTcpController(
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = ImmutableArray<BaseParameter>.Empty,
-                Id = 2,
+                Id = (int)ModbusMasterTcpInputId.ResponseTimeout,
             },
             new()
             {
@@ -218,7 +217,7 @@ internal class ModbusMasterTcpController(
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = ImmutableArray<BaseParameter>.Empty,
-                Id = 4,
+                Id = (int)ModbusMasterTcpInputId.RetryCount,
             },
             new()
             {
@@ -226,7 +225,7 @@ internal class ModbusMasterTcpController(
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = ImmutableArray<BaseParameter>.Empty,
-                Id = 5,
+                Id = (int)ModbusMasterTcpInputId.InterrequestPause,
             },
             new()
             {
@@ -234,7 +233,7 @@ internal class ModbusMasterTcpController(
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = ImmutableArray<BaseParameter>.Empty,
-                Id = 6,
+                Id = (int)ModbusMasterTcpInputId.ParallelPoll,
             },
         };
 

@@ -106,7 +106,7 @@ internal class ModbusSlaveController(
         // for Id 3 instead of the stored timeout.
         if (aggregate.IsWatchdogEnabled)
         {
-            validateResult = _validationService.Validate(componentId, aggregate.WatchdogTimeoutMs, 3);
+            validateResult = _validationService.Validate(componentId, aggregate.WatchdogTimeoutMs, (int)ModbusSlaveInputId.WatchdogMs);
             if (!validateResult.IsSuccess)
             {
                 // In throwing mode the failure is recorded and checking continues; otherwise the
@@ -117,7 +117,7 @@ internal class ModbusSlaveController(
                     return false;
             }
         }
-        validateResult = _validationService.Validate(componentId, aggregate.ResponseDelayMs, 5, null);
+        validateResult = _validationService.Validate(componentId, aggregate.ResponseDelayMs, (int)ModbusSlaveInputId.ResponseDelay, null);
         if (!validateResult.IsSuccess)
         {
             if (throwException)
@@ -125,7 +125,7 @@ internal class ModbusSlaveController(
             else
                 return false;
         }
-        validateResult = _validationService.Validate(componentId, aggregate.SlaveId, 1, null);
+        validateResult = _validationService.Validate(componentId, aggregate.SlaveId, (int)ModbusSlaveInputId.SlaveId, null);
         if (!validateResult.IsSuccess)
         {
             if (throwException)
@@ -185,14 +185,13 @@ internal class ModbusSlaveController(
 
         var buildedParameters = CreateModbusSlaveBuildedParameters(aggregate);
         var buildedTags = CreateBuildedTags(aggregate.GetAllTags());
-        var builded = new BuildedStandardComponent
+        return new BuildedStandardComponent
         {
             UniqueId = componentId,
             Name = aggregate.InstanceName,
             Parameters = buildedParameters,
             Children = buildedTags
         };
-        return builded;
     }
     #endregion
 
@@ -270,14 +269,12 @@ internal class ModbusSlaveController(
                     }
                 }
             }
-            var tagComponent = new BuildedNestedComponent
+            result.Add(new BuildedNestedComponent
             {
                 TargetComponentId = typeId,
                 Parameters = ImmutableArray.Create(nested.ToArray()),
                 Children = [],
-            };
-
-            result.Add(tagComponent);
+            });
         }
         return ImmutableArray.Create(result.ToArray());
     }
@@ -294,27 +291,27 @@ internal class ModbusSlaveController(
                 // bool.ToString gives "True" or "False", so ToUpper yields "TRUE" or "FALSE", the
                 // same strings the device controller writes directly.
                 Value = aggregate.IsProtocolEnabled.ToString().ToUpper(),
-                Id = 4
+                Id = (int)ModbusSlaveInputId.ProtocolEnabled
             },
             new()
             {
                 Value = aggregate.SlaveId,
-                Id = 1,
+                Id = (int)ModbusSlaveInputId.SlaveId,
             },
             new()
             {
                 Value = aggregate.ResponseDelayMs,
-                Id = 5
+                Id = (int)ModbusSlaveInputId.ResponseDelay
             },
             new()
             {
                 Value = ModbusOrdersParser.ToString(aggregate.ByteWordOrder),
-                Id = 2
+                Id = (int)ModbusSlaveInputId.ByteWordOrders
             },
             new()
             {
                 Value = aggregate.IsWatchdogEnabled? aggregate.WatchdogTimeoutMs : "0",
-                Id = 3
+                Id = (int)ModbusSlaveInputId.WatchdogMs
             }
         };
         // Copied in list order into an array so it can be wrapped as an immutable array of the

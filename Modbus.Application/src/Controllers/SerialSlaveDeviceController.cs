@@ -89,7 +89,7 @@ internal class SerialSlaveDeviceController(
         }
         resultException.ComponentName = aggregate.InstanceName;
 
-        var validateResult = _validationService.Validate(componentId, aggregate.SlaveId, 1, null);
+        var validateResult = _validationService.Validate(componentId, aggregate.SlaveId, (int)SerialSlaveDeviceInputId.SlaveId, null);
         if (!validateResult.IsSuccess)
         {
             // In throwing mode every failure is collected and checking goes on; otherwise the
@@ -100,7 +100,7 @@ internal class SerialSlaveDeviceController(
                 return false;
         }
 
-        validateResult = _validationService.Validate(componentId, aggregate.PollPeriod, 6);
+        validateResult = _validationService.Validate(componentId, aggregate.PollPeriod, (int)SerialSlaveDeviceInputId.PollPeriod);
         if (!validateResult.IsSuccess)
         {
             if (throwException)
@@ -108,7 +108,7 @@ internal class SerialSlaveDeviceController(
             else
                 return false;
         }
-        validateResult = _validationService.Validate(componentId, aggregate.ResponseTimeout, 10);
+        validateResult = _validationService.Validate(componentId, aggregate.ResponseTimeout, (int)SerialSlaveDeviceInputId.ResponseTimeout);
         if (!validateResult.IsSuccess)
         {
             if (throwException)
@@ -116,7 +116,7 @@ internal class SerialSlaveDeviceController(
             else
                 return false;
         }
-        validateResult = _validationService.Validate(componentId, aggregate.RetryCount, 11);
+        validateResult = _validationService.Validate(componentId, aggregate.RetryCount, (int)SerialSlaveDeviceInputId.RetryCount);
         if (!validateResult.IsSuccess)
         {
             if (throwException)
@@ -162,14 +162,13 @@ internal class SerialSlaveDeviceController(
 
         var buildedParameters = CreateTcpSlaveDeviceBuildedParameters(aggregate);
         var buildedTags = CreateBuildedTags(aggregate.GetAllTags());
-        var builded = new BuildedStandardComponent
+        return new BuildedStandardComponent
         {
             UniqueId = componentId,
             Name = aggregate.InstanceName,
             Parameters = buildedParameters,
             Children = buildedTags
         };
-        return builded;
     }
     #endregion
 
@@ -185,37 +184,37 @@ internal class SerialSlaveDeviceController(
             new()
             {
                 Value = device.IsPollingEnabled ? "TRUE" : "FALSE",
-                Id = 0
+                Id = (int)SerialSlaveDeviceInputId.Enable
             },
             new()
             {
                 Value = device.SlaveId,
-                Id = 1,
+                Id = (int)SerialSlaveDeviceInputId.SlaveId,
             },
             new()
             {
                 Value = device.IsMasterSettings ? "TRUE" : "FALSE",
-                Id = 9
+                Id = (int)SerialSlaveDeviceInputId.UseMaster
             },
             new()
             {
                 Value = device.PollPeriod,
-                Id = 6,
+                Id = (int)SerialSlaveDeviceInputId.PollPeriod,
             },
             new ()
             {
                 Value = device.ResponseTimeout,
-                Id = 10
+                Id = (int)SerialSlaveDeviceInputId.ResponseTimeout
             },
             new()
             {
                 Value = device.RetryCount,
-                Id = 11,
+                Id = (int)SerialSlaveDeviceInputId.RetryCount,
             },
             new ()
             {
                 Value = ModbusOrdersParser.ToString(device.ByteWordOrder),
-                Id = 7
+                Id = (int)SerialSlaveDeviceInputId.ByteWordOrder
             }
         };
         // Copied in list order into an array so it can be wrapped as an immutable array of the
@@ -278,22 +277,20 @@ internal class SerialSlaveDeviceController(
             // function-derived switchable flag rather than a fixed value.
             if (tag.Bitmasks != null)
             {
-                foreach (var outPin in tag.Bitmasks)
+                foreach (var bitmask in tag.Bitmasks)
                 {
-                    if (!string.IsNullOrEmpty(outPin.VariableRead))
+                    if (!string.IsNullOrEmpty(bitmask.VariableRead))
                     {
-                        nested.Add(new BitParameter { BitNumber = outPin.Index, Value = outPin.VariableRead, IsSwitchableAsInput = isSwitchableAsInput });
+                        nested.Add(new BitParameter { BitNumber = bitmask.Index, Value = bitmask.VariableRead, IsSwitchableAsInput = isSwitchableAsInput });
                     }
                 }
             }
-            var tagComponent = new BuildedNestedComponent
+            result.Add(new BuildedNestedComponent
             {
                 TargetComponentId = typeId,
                 Parameters = ImmutableArray.Create(nested.ToArray()),
                 Children = [],
-            };
-
-            result.Add(tagComponent);
+            });
         }
         return ImmutableArray.Create(result.ToArray());
     }

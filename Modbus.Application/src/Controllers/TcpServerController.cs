@@ -13,6 +13,7 @@ using Modbus.Application.Controllers.Base;
 using Modbus.Application.Properties;
 using Modbus.Application.Services.Interfaces;
 using Modbus.DAL.Contracts;
+using Modbus.DAL.InputMapping;
 using Modbus.Domain.Aggregates;
 using Modbus.Domain.Aggregates.Base;
 using System;
@@ -49,18 +50,17 @@ internal class TcpServerController(
         // Each setting's default is read from the target channel whose number equals the Id that
         // BuildComponent later uses for it: port 1, mask 2, maximum connections 3.
         var component = _targetRepository.Get(componentUid);
-        var channel = _targetRepository.GetChannel(componentUid, 1);
+        var channel = _targetRepository.GetChannel(componentUid, (int)TcpServerInputId.TcpPort);
         string defaultValue = GetDefaultValue(component, channel, "0");
         result.TcpPort = defaultValue;
 
-        channel = _targetRepository.GetChannel(componentUid, 2);
+        channel = _targetRepository.GetChannel(componentUid, (int)TcpServerInputId.SubnetMask);
         defaultValue = GetDefaultValue(component, channel, "0");
         // The default mask is normalised before it is stored, so the aggregate holds the form that
         // ValidateSubnetMask checks and FromDottedToPrefix converts.
-        string dotted = NetMaskConverter.FromPrefixOrDotted(defaultValue);
-        result.SubnetMask = dotted;
+        result.SubnetMask = NetMaskConverter.FromPrefixOrDotted(defaultValue);
 
-        channel = _targetRepository.GetChannel(componentUid, 3);
+        channel = _targetRepository.GetChannel(componentUid, (int)TcpServerInputId.MaxConnections);
         defaultValue = GetDefaultValue(component, channel, "0");
         result.MaxConnections = defaultValue;
         return result;
@@ -88,7 +88,7 @@ internal class TcpServerController(
 
         // The mask uses its own validator but is still checked under number 2, matching its
         // channel and Id.
-        var validateResult = _validationService.ValidateSubnetMask(componentId, aggregate.SubnetMask, 2, null);
+        var validateResult = _validationService.ValidateSubnetMask(componentId, aggregate.SubnetMask, (int)TcpServerInputId.SubnetMask, null);
         if (!validateResult.IsSuccess)
         {
             // In throwing mode the failure is collected and the other checks still run; otherwise
@@ -99,7 +99,7 @@ internal class TcpServerController(
                 return false;
         }
 
-        validateResult = _validationService.Validate(componentId, aggregate.TcpPort, 1);
+        validateResult = _validationService.Validate(componentId, aggregate.TcpPort, (int)TcpServerInputId.TcpPort);
         if (!validateResult.IsSuccess)
         {
             if (throwException)
@@ -108,7 +108,7 @@ internal class TcpServerController(
                 return false;
         }
 
-        validateResult = _validationService.Validate(componentId, aggregate.MaxConnections, 3);
+        validateResult = _validationService.Validate(componentId, aggregate.MaxConnections, (int)TcpServerInputId.MaxConnections);
         if (!validateResult.IsSuccess)
         {
             if (throwException)
@@ -142,17 +142,17 @@ internal class TcpServerController(
                 // The stored mask is converted for output, the reverse of the conversion applied
                 // in Create.
                 Value = NetMaskConverter.FromDottedToPrefix( aggregate.SubnetMask),
-                Id = 2
+                Id = (int)TcpServerInputId.SubnetMask
             },
             new Parameter
             {
                 Value = aggregate.TcpPort,
-                Id = 1,
+                Id = (int)TcpServerInputId.TcpPort,
             },
             new Parameter
             {
                 Value = aggregate.MaxConnections,
-                Id = 3
+                Id = (int)TcpServerInputId.MaxConnections
             },
         };
 
@@ -167,14 +167,13 @@ internal class TcpServerController(
         }
 
         // A server emits only its three parameters and no nested components.
-        var result = new BuildedStandardComponent
+        return new BuildedStandardComponent
         {
             UniqueId = componentId,
             Name = aggregate?.InstanceName ?? string.Empty,
             Parameters = ImmutableArray.Create<BaseParameter>(nativeBuildedParameters),
             Children = ImmutableArray<BuildedNestedComponent>.Empty
         };
-        return result;
     }
     #endregion
 }

@@ -98,7 +98,7 @@ internal class TcpSlaveDeviceController : DomainControllerTagBase
         // Each setting is checked under the number used as its Id in
         // CreateTcpSlaveDeviceBuildedParameters: slave id 1, poll period 6, port 4, response
         // timeout 10, retry count 11, IP address 3.
-        var validationResult = _validationService.Validate(componentId, tcpSlaveDevice.SlaveId, 1);
+        var validationResult = _validationService.Validate(componentId, tcpSlaveDevice.SlaveId, (int)TcpSlaveDeviceInputId.SlaveId);
         if (!validationResult.IsSuccess)
         {
             // Every check follows the same pattern: in throwing mode the error is collected,
@@ -106,32 +106,32 @@ internal class TcpSlaveDeviceController : DomainControllerTagBase
             if (throwException) { exception.AddError(validationResult); } else { return false; }
         }
         
-        validationResult = _validationService.Validate(componentId, tcpSlaveDevice.PollPeriod, 6);
+        validationResult = _validationService.Validate(componentId, tcpSlaveDevice.PollPeriod, (int)TcpSlaveDeviceInputId.PollPeriod);
         if (!validationResult.IsSuccess)
         {
             if (throwException) { exception.AddError(validationResult); } else { return false; }
         }
         
-        validationResult = _validationService.Validate(componentId, tcpSlaveDevice.Port, 4);
+        validationResult = _validationService.Validate(componentId, tcpSlaveDevice.Port, (int)TcpSlaveDeviceInputId.Port);
         if (!validationResult.IsSuccess)
         {
             if (throwException) { exception.AddError(validationResult); } else { return false; }
         }
         
-        validationResult = _validationService.Validate(componentId, tcpSlaveDevice.ResponseTimeout, 10);
+        validationResult = _validationService.Validate(componentId, tcpSlaveDevice.ResponseTimeout, (int)TcpSlaveDeviceInputId.ResponseTimeout);
         if (!validationResult.IsSuccess)
         {
             if (throwException) { exception.AddError(validationResult); } else { return false; }
         }
        
-        validationResult = _validationService.Validate(componentId, tcpSlaveDevice.RetryCount, 11);
+        validationResult = _validationService.Validate(componentId, tcpSlaveDevice.RetryCount, (int)TcpSlaveDeviceInputId.RetryCount);
         if (!validationResult.IsSuccess)
         {
             if (throwException) { exception.AddError(validationResult); } else { return false; }
         }
         
         // The IP address goes through its own validator rather than the generic Validate.
-        validationResult = _validationService.ValidateIpAddress(componentId, tcpSlaveDevice.IpAddress, 3);
+        validationResult = _validationService.ValidateIpAddress(componentId, tcpSlaveDevice.IpAddress, (int)TcpSlaveDeviceInputId.IpAddress);
         if (!validationResult.IsSuccess)
         {
             if (throwException) { exception.AddError(validationResult); } else { return false; }
@@ -206,7 +206,7 @@ internal class TcpSlaveDeviceController : DomainControllerTagBase
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = ImmutableArray<BaseParameter>.Empty,
-                Id = 0,
+                Id = (int)TcpSlaveDeviceInputId.Enable,
             },
             new()
             {
@@ -214,7 +214,7 @@ internal class TcpSlaveDeviceController : DomainControllerTagBase
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = ImmutableArray<BaseParameter>.Empty,
-                Id = 1,
+                Id = (int)TcpSlaveDeviceInputId.SlaveId,
             },
             new()
             {
@@ -222,7 +222,7 @@ internal class TcpSlaveDeviceController : DomainControllerTagBase
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = ImmutableArray<BaseParameter>.Empty,
-                Id = 3,
+                Id = (int)TcpSlaveDeviceInputId.IpAddress,
             },
             new()
             {
@@ -230,7 +230,7 @@ internal class TcpSlaveDeviceController : DomainControllerTagBase
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = ImmutableArray<BaseParameter>.Empty,
-                Id = 9,
+                Id = (int)TcpSlaveDeviceInputId.UseMaster,
             },
             new()
             {
@@ -238,7 +238,7 @@ internal class TcpSlaveDeviceController : DomainControllerTagBase
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = ImmutableArray<BaseParameter>.Empty,
-                Id = 6,
+                Id = (int)TcpSlaveDeviceInputId.PollPeriod,
             },
             new()
             {
@@ -246,7 +246,7 @@ internal class TcpSlaveDeviceController : DomainControllerTagBase
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = ImmutableArray<BaseParameter>.Empty,
-                Id = 4,
+                Id = (int)TcpSlaveDeviceInputId.Port,
             },
             new()
             {
@@ -254,7 +254,7 @@ internal class TcpSlaveDeviceController : DomainControllerTagBase
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = ImmutableArray<BaseParameter>.Empty,
-                Id = 10,
+                Id = (int)TcpSlaveDeviceInputId.ResponseTimeout,
             },
             new()
             {
@@ -262,7 +262,7 @@ internal class TcpSlaveDeviceController : DomainControllerTagBase
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = ImmutableArray<BaseParameter>.Empty,
-                Id = 11,
+                Id = (int)TcpSlaveDeviceInputId.RetryCount,
             },
             new()
             {
@@ -270,7 +270,7 @@ internal class TcpSlaveDeviceController : DomainControllerTagBase
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = ImmutableArray<BaseParameter>.Empty,
-                Id = 7,
+                Id = (int)TcpSlaveDeviceInputId.ByteWordOrder,
             }
         };
         
@@ -352,25 +352,23 @@ internal class TcpSlaveDeviceController : DomainControllerTagBase
                  
                     // Bit parameters take the tag's switchable flag even when the tag itself has
                     // no read variable; BitmaskId is always 0.
-                    var builded = new BitParameter
+                    tagParameters.Add(new BitParameter
                     {
                         Value = bitmask.VariableRead,
                         IsSwitchableAsInput = isSwitchableAsInput,
                         BitNumber = bitmask.Index,
                         BitmaskId = 0
-                    };
-                    tagParameters.Add(builded);
+                    });
                 }
             }
 
             // Tags never have children of their own.
-            var buildedTag = new BuildedNestedComponent()
+            buildedTags.Add(new BuildedNestedComponent()
             {
                 TargetComponentId = tagId,
                 Parameters = ImmutableCollectionsMarshal.AsImmutableArray(tagParameters.ToArray()),
                 Children = ImmutableArray<BuildedNestedComponent>.Empty,
-            };
-            buildedTags.Add(buildedTag);
+            });
         }
 
         // The array is wrapped without copying, in the same way as the parameter arrays.

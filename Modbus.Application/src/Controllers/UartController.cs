@@ -103,7 +103,7 @@ internal class UartController : DomainControllerBase
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = [],
-                Id = 1,
+                Id = (int)UartInputId.InputId.Baudrate,
             },
             new Parameter
             {
@@ -111,7 +111,7 @@ internal class UartController : DomainControllerBase
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = [],
-                Id = 4,
+                Id = (int)UartInputId.InputId.NumDataBits,
             },
             new Parameter
             {
@@ -119,7 +119,7 @@ internal class UartController : DomainControllerBase
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = [],
-                Id = 3,
+                Id = (int)UartInputId.InputId.NumStopBits,
             },
             new Parameter
             {
@@ -127,7 +127,7 @@ internal class UartController : DomainControllerBase
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = [],
-                Id = 2,
+                Id = (int)UartInputId.InputId.Parity,
             },
         };
 

@@ -109,7 +109,7 @@ internal class UartDeviceController : DomainControllerBase
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = [],
-                Id = 1,
+                Id = (int)UartDeviceInputId.InputId.Baudrate,
             },
             new Parameter
             {
@@ -117,7 +117,7 @@ internal class UartDeviceController : DomainControllerBase
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = [],
-                Id = 4,
+                Id = (int)UartDeviceInputId.InputId.NumDataBits,
             },
             new Parameter
             {
@@ -125,7 +125,7 @@ internal class UartDeviceController : DomainControllerBase
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = [],
-                Id = 3,
+                Id = (int)UartDeviceInputId.InputId.NumStopBits,
             },
             new Parameter
             {
@@ -133,7 +133,7 @@ internal class UartDeviceController : DomainControllerBase
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = [],
-                Id = 2,
+                Id = (int)UartDeviceInputId.InputId.Parity,
             },
             new Parameter
             {
@@ -141,7 +141,7 @@ internal class UartDeviceController : DomainControllerBase
                 DefaultValue = null,
                 IsSwitchableAsInput = null,
                 ChildrenParameters = [],
-                Id = 5,
+                Id = (int)UartDeviceInputId.InputId.TransmissionMode,
             },
         };
 

@@ -42,10 +42,9 @@ internal class SessionStorageService : ISessionStorageService
 
 	public bool GetAsBool(Guid modelId, string valueKey)
 	{
-		object? stored = GetAsObject(modelId, valueKey);
 		// Parsing the ToString text means a stored bool true and the string "true" both give true;
 		// a missing or unparseable value gives false.
-		if (bool.TryParse(stored?.ToString(), out bool asBool))
+		if (bool.TryParse(GetAsObject(modelId, valueKey)?.ToString(), out bool asBool))
 		{
 			return asBool;
 		}

@@ -478,19 +478,19 @@ internal class ValidationService
         }
 
         // RemoveQuotes characters
-        var v = input[1..^1];
+        var unquotedInput = input[1..^1];
 
         // Check for empty or whitespace
-        if (string.IsNullOrEmpty(v))
+        if (string.IsNullOrEmpty(unquotedInput))
         {
             return ParameterValidationResult.Fail(
                 ValidationMessages.IpAddressEmpty);
         }
 
-        var parts = v.Split('.');
+        var parts = unquotedInput.Split('.');
 
         // Implicit IPv4 validation
-        if (IsValidIpv4(v, parts))
+        if (IsValidIpv4(unquotedInput, parts))
         {
             return ParameterValidationResult.Success();
         }
@@ -510,7 +510,7 @@ internal class ValidationService
 
         // The hostname length limit comes from the channel's TypeSize; a missing or unparsable
         // size becomes 0, and then every hostname fails.
-        if (IsValidHostname(v, parts, parseResult ? typeSize : 0))
+        if (IsValidHostname(unquotedInput, parts, parseResult ? typeSize : 0))
         {
             return ParameterValidationResult.Success();
         }
@@ -534,11 +534,11 @@ internal class ValidationService
             || octets[0] == "0");
     }
     /// <summary>
-    /// octets holds the dot-separated labels. The whole name may have at most typeSize - 1
+    /// The whole name may have at most typeSize - 1
     /// characters, leaving room for a terminating null, and may contain only ASCII letters, digits,
     /// hyphens and dots.
     /// </summary>
-    private static bool IsValidHostname(string address, string[] octets, int typeSize)
+    private static bool IsValidHostname(string address, string[] labels, int typeSize)
     {
         var maxAddressLength = typeSize - 1;
         // check the max length is less than or equal to typeSize - 1 (NULL TERMINATED)
@@ -558,7 +558,7 @@ internal class ValidationService
         // Check any octet has length boundary error (1 ~ min(maxAddressLength,DefaultHostnamePartLength))
         // or invalid hyphen (start or last char is hyphen)
         return !(
-            from part in octets
+            from part in labels
             select new
             {
                 part,

@@ -241,7 +241,7 @@ internal abstract class DomainControllerBase : IDomainController
         throw new NotSupportedException();
     }
 
-    public void NofityValidationErrorDetected(Guid componentId) => ComponentErrorDetected?.Invoke(componentId);
+    public void NotifyValidationErrorDetected(Guid componentId) => ComponentErrorDetected?.Invoke(componentId);
 
     public void NotifyAllValidationErrorsFixed(Guid componentId) => ComponentErrorFixed?.Invoke(componentId);
 

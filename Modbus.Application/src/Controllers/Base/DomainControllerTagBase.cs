@@ -43,9 +43,9 @@ internal abstract class DomainControllerTagBase : DomainControllerBase
 
         // A null component yields an empty tag list, so the repository and tag config are still
         // initialised (with zero repeats).
-        foreach (var kvp in component?.Children ?? Enumerable.Empty<TargetComponent>())
+        foreach (var child in component?.Children ?? Enumerable.Empty<TargetComponent>())
         {
-            var content = kvp.Content;
+            var content = child.Content;
             // Children without content are skipped rather than parsed.
             if (string.IsNullOrEmpty(content)) continue;
             Component tagTarget = _targetParser.ParseComponent(content);
@@ -173,12 +173,8 @@ internal abstract class DomainControllerTagBase : DomainControllerBase
 
     protected string GetTargetComponentIdForType(Guid componentId, string type)
     {
-        IEnumerable<Component> typesOfParameterTargetSource = _targetRepository.GetForTags(componentId);
-
         // Name match is case-sensitive; an unknown type gives an empty id rather than null.
-        string componentIdMatchedBySource = typesOfParameterTargetSource.FirstOrDefault(x => x.Name.Equals(type))?.Id ?? string.Empty;
-
-        return componentIdMatchedBySource;
+        return _targetRepository.GetForTags(componentId).FirstOrDefault(x => x.Name.Equals(type))?.Id ?? string.Empty;
     }
 
     /// <summary>

@@ -113,7 +113,7 @@ internal interface IDomainController
     /// Уведомляет о новой ошибке валидации.
     /// </summary>
     /// <param name="componentId">ID компонента.</param>
-    void NofityValidationErrorDetected(Guid componentId);
+    void NotifyValidationErrorDetected(Guid componentId);
 
     /// <summary>
     /// Уведомляет о том, что последняя ошибка валидации исправлена.

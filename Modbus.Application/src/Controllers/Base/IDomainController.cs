@@ -97,7 +97,7 @@ namespace Modbus.Application.Controllers.Base
         /// Оповещает о возникновении ошибки валидации
         /// </summary>
         /// <param name="componentId">Идентификатор компонента, в котором возникла ошибка</param>
-        void NofityValidationErrorDetected(Guid componentId);
+        void NotifyValidationErrorDetected(Guid componentId);
 
         /// <summary>
         /// Оповещает о том, что все ошибки валидации были устранены

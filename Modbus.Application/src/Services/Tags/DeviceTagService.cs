@@ -32,7 +32,7 @@ internal class DeviceTagService
 
         // The tag's last register must not pass 65535; a type taking 4 registers at 65534 would
         // end at 65537 and is rejected.
-        if ((tag.AddressInt + TagConfig.GetRegisterSize(tag.DataType) - 1) > 65535)
+        if ((tag.AddressInt + TagConfig.GetRegisterSize(tag.DataType) - 1) > ValidationService.MaxModbusRegistryAddress)
         {
             return false;
         }

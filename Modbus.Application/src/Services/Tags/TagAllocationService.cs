@@ -63,7 +63,7 @@ internal class TagAllocationService : ITagAllocationService
         }
 
         // The whole block must be free, so its length covers all requested points together.
-        int nextTagSize = _tagConfig.GetRegisterSize(type) * count;
+        int blockSize = _tagConfig.GetRegisterSize(type) * count;
         int alignment = _tagConfig.GetAlignment(type);
 
         // Ranges are inclusive. A WORD at 10 occupies 10..10, and a DWORD at 10 occupies 10..11.
@@ -77,7 +77,7 @@ internal class TagAllocationService : ITagAllocationService
         while (true)
         {
             int aligned = _tagConfig.AlignAddress(candidate, alignment);
-            int candidateEnd = aligned + nextTagSize - 1;
+            int candidateEnd = aligned + blockSize - 1;
 
             // Three cases count as overlap: the block starts inside a range, it ends inside one,
             // or it encloses one.
@@ -105,8 +105,7 @@ internal class TagAllocationService : ITagAllocationService
 
         // Only the collection's last element is measured, not the point with the highest address.
         Tag? lastTag = existingTags.Last();
-        string dataType = lastTag.DataType;
-        int registerSize = _tagConfig.GetRegisterSize(dataType);
+        int registerSize = _tagConfig.GetRegisterSize(lastTag.DataType);
 
         // The check passes when the last point's end address after the shift is no more than
         // 0xFFFF. Example: lastStart 0, a DWORD at 100, newStart 65435 gives 65435+100+2-1 =

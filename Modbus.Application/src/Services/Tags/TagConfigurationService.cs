@@ -196,9 +196,8 @@ internal class TagConfigurationService : ITagConfigurationService
         _tagParameters.Clear();
 
         // Populate tag parameters from the provided tag components.
-        IEnumerable<TargetParser.Component> orderedComponents = tagComponents.OrderBy(x => x.Name);
         // Components are visited in order of Name.
-        foreach (TargetParser.Component component in orderedComponents)
+        foreach (TargetParser.Component component in tagComponents.OrderBy(x => x.Name))
         {
             // Only the first channel of the first IO configuration is read. A component with
             // neither is skipped and defines no type.
@@ -270,14 +269,14 @@ internal class TagConfigurationService : ITagConfigurationService
     /// <summary>
     /// Extract internal types enum.
     /// </summary>
-    /// <param name="intTypes">Internal types.</param>
+    /// <param name="internalTypes">Internal types.</param>
     /// <param name="typeName">Type name.</param>
     /// <returns>Internal types enum.</returns>
-    private List<TagFunction>? ExtractInternalTypesEnum(ImmutableArray<TargetParser.InternalType>? intTypes, string typeName)
+    private List<TagFunction>? ExtractInternalTypesEnum(ImmutableArray<TargetParser.InternalType>? internalTypes, string typeName)
     {
         // The first internal type with a matching TypeName is used. The result is null when there
         // are no internal types, no match, or no enums.
-        List<TagFunction>? functions = intTypes?.FirstOrDefault(t => t.TypeName == typeName)?.Enums?.Select(e => new TagFunction { Name = e.Name, EnumValue = e.Value, Description = e.Description }).ToList();
+        List<TagFunction>? functions = internalTypes?.FirstOrDefault(t => t.TypeName == typeName)?.Enums?.Select(e => new TagFunction { Name = e.Name, EnumValue = e.Value, Description = e.Description }).ToList();
         // An empty list is turned into null, so callers see only null or a non-empty list.
         return functions?.Count > 0 ? functions : null;
     }
@@ -479,20 +478,20 @@ internal class TagConfigurationService : ITagConfigurationService
     /// <summary>
     /// Get IO mode from the default function definitions.
     /// </summary>
-    /// <param name="functionMode">Function name or code.</param>
+    /// <param name="functionName">Function name or code.</param>
     /// <returns>Function mode, or null when the function is not recognized.</returns>
-    public FunctionMode? GetFunctionMode(string functionMode)
+    public FunctionMode? GetFunctionMode(string functionName)
     {
         // Only the built-in register codes are searched, then the boolean ones. The first match
         // wins.
-        if (string.IsNullOrEmpty(functionMode))
+        if (string.IsNullOrEmpty(functionName))
         {
             return null;
         }
 
         foreach (TagFunction function in _defaultFunctions)
         {
-            if (AreFunctionNamesEqual(function.Name, functionMode))
+            if (AreFunctionNamesEqual(function.Name, functionName))
             {
                 return function.Mode;
             }
@@ -500,7 +499,7 @@ internal class TagConfigurationService : ITagConfigurationService
 
         foreach (TagFunction function in _defaultBoolFunctions)
         {
-            if (AreFunctionNamesEqual(function.Name, functionMode))
+            if (AreFunctionNamesEqual(function.Name, functionName))
             {
                 return function.Mode;
             }

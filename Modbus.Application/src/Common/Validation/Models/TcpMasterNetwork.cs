@@ -10,5 +10,5 @@ internal static class TcpMasterNetwork
     /// <summary>
     /// The channel that describes the subnet mask.
     /// </summary>
-    public const int DefaultSubnetMask = (int)TcpServerInputId.SubnetMask;
+    public const int SubnetMaskChannelId = (int)TcpServerInputId.SubnetMask;
 }

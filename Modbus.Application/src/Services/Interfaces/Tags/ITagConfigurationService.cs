@@ -40,6 +40,6 @@ namespace Modbus.Application.Services.Interfaces.Tags
 
         void Reset();
         bool? GetIsSwitchableAsInput(string functionEnumValue);
-        FunctionMode? GetFunctionMode(string functionMode);
+        FunctionMode? GetFunctionMode(string functionName);
     }
 }
