@@ -12,6 +12,7 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Threading;
 using Modbus.Application.Common.Validation;
 using Modbus.Application.Properties;
+using Modbus.Application.Services;
 using Modbus.Application.Services.Interfaces;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -178,7 +179,7 @@ internal partial class AddTagsDialogViewModel : ValidationViewModel
 
             // The block must end before StartAddress + _maxRegisters and within the 16-bit address
             // space, e.g. StartAddress 0 and 100 registers allow a last address of at most 99.
-            if (lastAddress >= StartAddress + _maxRegisters || lastAddress > 65535)
+            if (lastAddress >= StartAddress + _maxRegisters || lastAddress > ValidationService.MaxModbusRegistryAddress)
             {
                 ErrorMessage = ExceptionMessages.NotEnoughFreeRegistersForTags;
                 HelpText = string.Empty;
@@ -278,7 +279,7 @@ internal partial class AddTagsDialogViewModel : ValidationViewModel
 
     #region Private Methods
 
-    private string FormatAddressRange(int address, AddressFormat format)
+    private string FormatAddress(int address, AddressFormat format)
     {
         // e.g. 255 becomes "255", "16#FF" or "0xFF"; an unknown format falls back to decimal.
         return format switch
@@ -306,20 +307,20 @@ internal partial class AddTagsDialogViewModel : ValidationViewModel
         // allocated length, e.g. request 10 with allocation 20..23 shows 10..13.
         if (FirstAddress >= 0 && firstAddress != FirstAddress)
         {
-            return FormatAddressRange(FirstAddress, _addressFormat)
+            return FormatAddress(FirstAddress, _addressFormat)
                 + ".."
-                + FormatAddressRange(FirstAddress + lastAddress - firstAddress, _addressFormat);
+                + FormatAddress(FirstAddress + lastAddress - firstAddress, _addressFormat);
         }
 
         if (firstAddress != lastAddress)
         {
-            return FormatAddressRange(firstAddress, _addressFormat)
+            return FormatAddress(firstAddress, _addressFormat)
                 + ".."
-                + FormatAddressRange(lastAddress, _addressFormat);
+                + FormatAddress(lastAddress, _addressFormat);
         }
 
         // A single-register block shows one address.
-        return FormatAddressRange(firstAddress, _addressFormat);
+        return FormatAddress(firstAddress, _addressFormat);
     }
 
     [RelayCommand]
@@ -385,7 +386,7 @@ internal partial class AddTagsDialogViewModel : ValidationViewModel
             value,
             propertyName,
             ModbusSlaveUILabels.TagCount,
-            notifyPropety: true);
+            notifyProperty: true);
 
         // Matches the TagCountErrorTooltip property, so the tooltip re-reads the error.
         var tooltipPropertyName = propertyName + "ErrorTooltip";

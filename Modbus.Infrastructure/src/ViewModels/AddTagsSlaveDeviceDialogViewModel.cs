@@ -92,7 +92,7 @@ internal partial class AddTagsSlaveDeviceDialogViewModel : ValidationViewModel
 
         // Backing fields are assigned directly here, so the generated change hooks do not fire and
         // no validation runs until the user edits a value.
-        _startAddress = FormatAddressRange(firstAddress);
+        _startAddress = FormatAddress(firstAddress);
         _selectedDataType = _tagService.TagConfig.DefaultDataType;
         // The initial function is the configured default for the default data type; a null result
         // leaves an item with an empty name and description.
@@ -265,7 +265,7 @@ internal partial class AddTagsSlaveDeviceDialogViewModel : ValidationViewModel
         }
     }
 
-    private string FormatAddressRange(int address)
+    private string FormatAddress(int address)
     {
         // With AddressFormat.HEX, 255 becomes "16#FF"; otherwise it stays "255".
         if (_addressFormat == AddressFormat.HEX)
@@ -357,9 +357,8 @@ internal partial class AddTagsSlaveDeviceDialogViewModel : ValidationViewModel
             UpdateErrorProperties();
         }
 
-        var toolTip = propName + "ErrorTooltip";
         // Raised on success as well, so the tooltip refreshes after an error is cleared.
-        OnPropertyChanged(toolTip);
+        OnPropertyChanged(propName + "ErrorTooltip");
 
         return result;
     }
@@ -392,8 +391,7 @@ internal partial class AddTagsSlaveDeviceDialogViewModel : ValidationViewModel
         }
 
 
-        var toolTip = propName + "ErrorTooltip";
-        OnPropertyChanged(toolTip);
+        OnPropertyChanged(propName + "ErrorTooltip");
 
         return result;
     }

@@ -93,7 +93,7 @@ internal class DeviceRegisterMapViewModel : RegisterMapViewModel
         }
         base.OnClosing();
     }
-    public override void LoadFromTags(List<Tag> tagList, int startAddress, int lastAddress)
+    public override void LoadFromTags(List<Tag> tagList, int startAddress, int maxRegisters)
     {
         // Holds the highest address among rows whose own and tag address are valid. It starts at
         // 0, so with no such row the empty row lands at address 1. Expansion is captured before
@@ -177,9 +177,7 @@ internal class DeviceRegisterMapViewModel : RegisterMapViewModel
             foreach (var node in Nodes)
                 workingList.Add(node);
 
-            var newSorted = nodesToAdd.OrderBy(x => x.AddressInt).ToList();
-
-            foreach (var node in newSorted)
+            foreach (var node in nodesToAdd.OrderBy(x => x.AddressInt).ToList())
             {
                 // Format, handlers and bitmask children were set when the row was made above.
                 int insertIndex = FindInsertionIndex(workingList, node.AddressInt);
@@ -199,17 +197,16 @@ internal class DeviceRegisterMapViewModel : RegisterMapViewModel
         // No further empty row is added when the last row already has no tag.
         if (Nodes.Any())
         {
-            var lastNode = Nodes.LastOrDefault();
-            if (lastNode?.Tag == null)
+            if (Nodes.LastOrDefault()?.Tag == null)
                 return;
         }
         
         // The empty row sits one past the highest valid address, e.g. tags at 10 and 12 give a row
         // at 13.
         lastAddressValue++;
-        var newTag = new RegisterTreeNode(_errorChannel, _tagService, _sessionStorage, _languageServer) { AddressInt = lastAddressValue };
-        ApplyTagMapMode(newTag);
-        Nodes.Add(newTag);
+        var emptyNode = new RegisterTreeNode(_errorChannel, _tagService, _sessionStorage, _languageServer) { AddressInt = lastAddressValue };
+        ApplyTagMapMode(emptyNode);
+        Nodes.Add(emptyNode);
     }
 
     /// <summary>

@@ -89,9 +89,7 @@ internal class MasterSerialDeviceMapViewModel(
         var newNodes = new List<DeviceTreeNode>();
         foreach (var kvp in deviceRegistry)
         {
-            var newDevice = kvp.Value;
-            var newNode = new DeviceTreeNode(_errorChannel) { Device = newDevice };
-            newNodes.Add(newNode);
+            newNodes.Add(new DeviceTreeNode(_errorChannel) { Device = kvp.Value });
         }
 
         Nodes.AddRange(newNodes);

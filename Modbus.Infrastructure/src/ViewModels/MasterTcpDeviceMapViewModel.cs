@@ -88,9 +88,7 @@ internal class MasterTcpDeviceMapViewModel(
         var newNodes = new List<DeviceTreeNode>();
         foreach (var kvp in deviceRegistry)
         {
-            var newDevice = kvp.Value;
-            var newNode = new DeviceTreeNode(_errorChannel) { Device = newDevice };
-            newNodes.Add(newNode);
+            newNodes.Add(new DeviceTreeNode(_errorChannel) { Device = kvp.Value });
         }
 
         Nodes.AddRange(newNodes);

@@ -218,7 +218,7 @@ internal partial class ModbusSlaveViewModel : EditorViewModelBase<ModbusSlave, M
 
     private void ValidateAfterLoad()
     {
-        UpdateWatchdogTimeout();
+        ValidateWatchdogTimeout();
         ValidateInput(ResponseDelayInput, ModbusSlaveInputId.ResponseDelay, nameof(ResponseDelayInput));
         ValidateInput(SlaveIdInput, ModbusSlaveInputId.SlaveId, nameof(SlaveIdInput));
         int res = ValidateStartAddress();
@@ -360,7 +360,7 @@ internal partial class ModbusSlaveViewModel : EditorViewModelBase<ModbusSlave, M
     /// A disabled watchdog records a success result, which clears any error shown on the timeout
     /// box.
     /// </summary>
-    private void UpdateWatchdogTimeout()
+    private void ValidateWatchdogTimeout()
     {
         if (IsWatchdogEnabled)
         {
@@ -368,9 +368,8 @@ internal partial class ModbusSlaveViewModel : EditorViewModelBase<ModbusSlave, M
         }
         else
         {
-            var res = ParameterValidationResult.Success(WatchdogTimeoutInput);
             // if Watchdog is disabled, we can skip validation and clear the error on the corresponding textbox as it doesn't affect the model validity.
-            ProcessValidationResult(res, nameof(WatchdogTimeoutInput));
+            ProcessValidationResult(ParameterValidationResult.Success(WatchdogTimeoutInput), nameof(WatchdogTimeoutInput));
         }
     }
 
@@ -465,7 +464,7 @@ internal partial class ModbusSlaveViewModel : EditorViewModelBase<ModbusSlave, M
             OnPropertyChanged(nameof(IsWatchdogEnabled));
 
             // Revalidates the timeout because enabling the watchdog makes its timeout value count.
-            UpdateWatchdogTimeout();
+            ValidateWatchdogTimeout();
 
             MarkModified();
         });
@@ -501,7 +500,7 @@ internal partial class ModbusSlaveViewModel : EditorViewModelBase<ModbusSlave, M
 
             MarkModified();
 
-            UpdateWatchdogTimeout();
+            ValidateWatchdogTimeout();
         });
     }
 
@@ -662,20 +661,20 @@ internal partial class ModbusSlaveViewModel : EditorViewModelBase<ModbusSlave, M
         {
             Dispatcher.UIThread.Post(() =>
             {
-                var _hasChanged = false;
+                var hasChanged = false;
 
                 foreach (Tag tag in e.Tags)
                 {
                     // Because of the |=, any single successful removal triggers one refresh for
                     // the whole batch.
-                    _hasChanged |= _controller.TagService.UpdateTag(_model,
+                    hasChanged |= _controller.TagService.UpdateTag(_model,
                                                                             tag,
                                                                             null,
                                                                             TagUpdateType.Delete,
                                                                             e.BitIndex);
                 }
 
-                if (!_hasChanged)
+                if (!hasChanged)
                 {
                     return;
                 }
@@ -698,13 +697,11 @@ internal partial class ModbusSlaveViewModel : EditorViewModelBase<ModbusSlave, M
     /// </summary>
     private void ValidateTagUpdates()
     {
-        var tags = _model?.GetAllTags();
-
-        if (tags?.Any(x => !_controller.TagService.IsTagAddressValid(x) || x.HasDiagnosticError) == true)
+        if (_model?.GetAllTags()?.Any(x => !_controller.TagService.IsTagAddressValid(x) || x.HasDiagnosticError) == true)
         {
             if (!HasErrors)
             {
-                _controller.NofityValidationErrorDetected(ComponentId);
+                _controller.NotifyValidationErrorDetected(ComponentId);
 
                 _hasNotifiedErrorDetected = true;
             }

@@ -14,6 +14,7 @@ using Avalonia.Controls.Selection;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.Input;
 using Modbus.Application;
+using Modbus.Application.Services;
 using Modbus.Application.Services.Interfaces;
 using Modbus.Application.Services.Interfaces.Tags;
 using Modbus.Domain.ValueObjects;
@@ -316,14 +317,13 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
             // maxRegisters. With startAddress 65000 and maxRegisters 1000, 65535 - 65000 + 1 = 536
             // wins; with startAddress 0 it is min(65536, 1000) = 1000.
             _maxRegisters = maxRegisters;
-            var totalRegisters = (65535 - startAddress) + 1;
+            var totalRegisters = (ValidationService.MaxModbusRegistryAddress - startAddress) + 1;
             totalRegisters = Math.Min(totalRegisters, _maxRegisters);
             _endAddress = startAddress + totalRegisters;
-            var tempNodes = _tagMapBuilder.BuildMap(tagList, totalRegisters, startAddress);
 
             // ToDictionary throws on a duplicate key, so BuildMap must return at most one node per
             // AddressInt.
-            var updateDictionary = tempNodes.ToDictionary(n => n.AddressInt, n => n);
+            var updateDictionary = _tagMapBuilder.BuildMap(tagList, totalRegisters, startAddress).ToDictionary(n => n.AddressInt, n => n);
 
             // Save expansion state before any modifications
             var expandedAddresses = GetExpandedAddresses();

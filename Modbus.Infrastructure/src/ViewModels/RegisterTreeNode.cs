@@ -1038,8 +1038,7 @@ internal partial class RegisterTreeNode : BaseViewModel {
         // Missing bitmasks are built from the configuration template and stored on the tag, the
         // only tag field this class writes; int.Parse throws if a template key is not a number.
         if (Tag!.Bitmasks == null) {
-            var bitmasks = _tagService.TagConfig.GetBitmask(Tag.DataType);
-            Tag.Bitmasks = bitmasks.Select(x => new Bitmask(int.Parse(x.Key), x.Value)).ToImmutableList();
+            Tag.Bitmasks = _tagService.TagConfig.GetBitmask(Tag.DataType).Select(x => new Bitmask(int.Parse(x.Key), x.Value)).ToImmutableList();
         }
 
         var children = new List<RegisterTreeNode>();

@@ -136,10 +136,10 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
         private void ValidateSubnetMask(string input, string propertyName)
         {
             if (_model is null) return;
-            // The check is tied to this component's UId, and TcpMasterNetwork.DefaultSubnetMask is
+            // The check is tied to this component's UId, and TcpMasterNetwork.SubnetMaskChannelId is
             // passed as a third argument; the result is then recorded under the given property
             // name.
-            var result = _validationService.ValidateSubnetMask(_model.ComponentUId, input, TcpMasterNetwork.DefaultSubnetMask);
+            var result = _validationService.ValidateSubnetMask(_model.ComponentUId, input, TcpMasterNetwork.SubnetMaskChannelId);
             ProcessValidationResult(result, propertyName);
         }
 

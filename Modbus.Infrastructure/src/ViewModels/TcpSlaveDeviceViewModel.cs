@@ -51,7 +51,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
 
             // The IP address uses a dedicated service call tied to this component's UId instead of
             // the generic range check.
-            var result = _validationService.ValidateIpAddress(_model.ComponentUId, IpAddressInput, 3);
+            var result = _validationService.ValidateIpAddress(_model.ComponentUId, IpAddressInput, (int)TcpSlaveDeviceInputId.IpAddress);
             ProcessValidationResult(result, nameof(IpAddressInput));
         }
 

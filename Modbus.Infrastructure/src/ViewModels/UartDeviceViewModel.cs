@@ -235,11 +235,11 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
             enums = [];
 
             var internalEnums = GetInternalTypeEnums();
-            if (internalEnums is not null && internalEnums.TryGetValue(UartDeviceInputId.GetEnumTypeName(id), out var genericTypets) && genericTypets.Length > 0)
+            if (internalEnums is not null && internalEnums.TryGetValue(UartDeviceInputId.GetEnumTypeName(id), out var enumEntries) && enumEntries.Length > 0)
             {
-                foreach (var enumType in genericTypets)
+                foreach (var entry in enumEntries)
                 {
-                    enums.Add(enumType.Name);
+                    enums.Add(entry.Name);
                 }
                 return true;
             }
@@ -264,18 +264,18 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
         /// Any old error is cleared first, so a valid value ends with no entry. An invalid one gets
         /// two messages: the general not-selected text, then the field-specific one.
         /// </summary>
-        private void ValidateValue(string value, string label, IList<string> validList, string errorText)
+        private void ValidateValue(string value, string propertyName, IList<string> validList, string errorText)
         {
             // Should remove the error if it exists, because user has committed a new value (maybe the same as before)
-            _errors.Remove(label);
+            _errors.Remove(propertyName);
 
             if (!ValidateInList(value, validList))
-                _errors[label] = new List<string>() { Application.Properties.ValidationMessages.ValueIsNotSelected, errorText };
+                _errors[propertyName] = new List<string>() { Application.Properties.ValidationMessages.ValueIsNotSelected, errorText };
 
             // The notification is raised whether or not the value passed, so bindings on the input
             // property and its error tooltip refresh after every check.
-            OnPropertyChanged(label);
-            OnPropertyChanged(label.Replace("Input", "ErrorTooltip"));
+            OnPropertyChanged(propertyName);
+            OnPropertyChanged(propertyName.Replace("Input", "ErrorTooltip"));
         }
 
         private bool ValidateInList(string input, IList<string> validList)

@@ -194,26 +194,26 @@ internal class UartViewModel
     }
 
     /// <summary>
-    /// Old errors for label are cleared first, so a valid value removes a stale entry. An invalid
+    /// Old errors for propertyName are cleared first, so a valid value removes a stale entry. An invalid
     /// value gets two messages: the generic not-selected text and the field-specific hint. Unlike
     /// ProcessValidationResult, this path does not notify the controller; it only raises
     /// PropertyChanged for the input and its error tooltip.
     /// </summary>
-    private void ValidateValue(string value, string label, IList<string> validList, string errorText)
+    private void ValidateValue(string value, string propertyName, IList<string> validList, string errorText)
     {
-        _errors.Remove(label);
+        _errors.Remove(propertyName);
 
         if (!ValidateInList(value, validList))
         {
-            _errors[label] =
+            _errors[propertyName] =
             [
                 ValidationMessages.ValueIsNotSelected,
                 errorText
             ];
         }
 
-        OnPropertyChanged(label);
-        OnPropertyChanged(label.Replace("Input", "ErrorTooltip"));
+        OnPropertyChanged(propertyName);
+        OnPropertyChanged(propertyName.Replace("Input", "ErrorTooltip"));
     }
 
     private bool ValidateInList(string input, IList<string> validList)

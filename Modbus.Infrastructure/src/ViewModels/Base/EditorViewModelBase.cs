@@ -126,7 +126,7 @@ internal abstract class EditorViewModelBase<TModel, TController>(
 
         if (!hadAnyError && hasAnyError)
         {
-            _controller.NofityValidationErrorDetected(ComponentId);
+            _controller.NotifyValidationErrorDetected(ComponentId);
             _hasNotifiedErrorDetected = true;
         }
         else if (hadAnyError && !hasAnyError && _hasNotifiedErrorDetected)
@@ -138,8 +138,7 @@ internal abstract class EditorViewModelBase<TModel, TController>(
 
         // Derives the tooltip property name, for example "BaudRateInput" becomes
         // "BaudRateErrorTooltip".
-        var propertyErrorTooltip = propertyName.Replace("Input", "ErrorTooltip");
-        OnPropertyChanged(propertyErrorTooltip);
+        OnPropertyChanged(propertyName.Replace("Input", "ErrorTooltip"));
         OnErrorsChanged(propertyName);
 
         return result;

@@ -602,7 +602,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels.Base
         public AddTagsSlaveDeviceDialogViewModel CreateAddTagsDialogViewModel()
         {
             return _addTagsDialogViewModelFactory.CreateForSlaveDevice(0,
-                                                                       (AddressFormat)(RegisterMap?.CurrentAddressFormat ?? 0),
+                                                                       RegisterMap?.CurrentAddressFormat ?? 0,
                                                                        _model?.GetAllTags().Count ?? 0);
         }
 
@@ -611,8 +611,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels.Base
         /// </summary>
         public TemplateTagsDialogViewModel CreateTemplateTagsDialogViewModel()
         {
-            var tags = _model?.GetAllTags();
-            return new TemplateTagsDialogViewModel(tags ?? []);
+            return new TemplateTagsDialogViewModel(_model?.GetAllTags() ?? []);
         }
 
         /// <summary>
@@ -863,7 +862,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels.Base
                 // already exist.
                 if (!HasErrors)
                 {
-                    _controller.NofityValidationErrorDetected(ComponentId);
+                    _controller.NotifyValidationErrorDetected(ComponentId);
                     _hasNotifiedErrorDetected = true;
                 }
 

@@ -88,7 +88,7 @@ namespace Modbus.Infrastructure.Presentation.ViewModels.Base
         /// Validates the specified input ensuring it is not null or whitespace.
         /// Notifies property errors as needed.
         /// </summary>
-        protected ParameterValidationResult ValidateEmptyOrWhitespace(string input, string propertyName, string? labelName = null, bool? notifyPropety = true)
+        protected ParameterValidationResult ValidateEmptyOrWhitespace(string input, string propertyName, string? labelName = null, bool? notifyProperty = true)
         {
             // The label, when given, names the field in the message, while propertyName stays the
             // dictionary key.
@@ -100,9 +100,9 @@ namespace Modbus.Infrastructure.Presentation.ViewModels.Base
                 // caller.
                 _errors.Remove(propertyName);
                 _errors[propertyName] = [validationResult.ErrorMessage ?? string.Empty];
-                // A null notifyPropety counts as false, so only true raises ErrorsChanged. Callers
+                // A null notifyProperty counts as false, so only true raises ErrorsChanged. Callers
                 // that run several checks can pass false and notify once at the end.
-                if (notifyPropety.GetValueOrDefault())
+                if (notifyProperty.GetValueOrDefault())
                 {
                     OnErrorsChanged(propertyName);
                 }
