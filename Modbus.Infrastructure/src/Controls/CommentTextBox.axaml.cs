@@ -95,8 +95,7 @@ namespace Modbus.Infrastructure.Presentation.Controls
             double yDelta = currentPoint.Y - _startPoint.Y;
             // Example: start height 100 and a 70-pixel upward drag give 30, which is clamped to
             // the MinHeight of 48.
-            double newHeight = Math.Max(MinHeight, _startHeight + yDelta);
-            Height = newHeight;
+            Height = Math.Max(MinHeight, _startHeight + yDelta);
         }
     }
 }

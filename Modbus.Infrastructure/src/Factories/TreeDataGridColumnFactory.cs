@@ -118,10 +118,9 @@ namespace Modbus.Infrastructure.Presentation.Factories
             {
                 if (dataContext is RegisterMapViewModel vm)
                 {
-                    var selectedItemsWithIndices = selection.SelectedItems;
                     // A null SelectedItems becomes an empty list, so UpdateSelectedItems always
                     // receives a list, also when nothing is selected.
-                    var selectedItems = selectedItemsWithIndices?.Cast<RegisterTreeNode>().ToList()
+                    var selectedItems = selection.SelectedItems?.Cast<RegisterTreeNode>().ToList()
                                         ?? new System.Collections.Generic.List<RegisterTreeNode>();
                     
                     vm.UpdateSelectedItems(selectedItems);
@@ -544,10 +543,9 @@ namespace Modbus.Infrastructure.Presentation.Factories
             {
                 if (dataContext is DeviceRegisterMapViewModel vm)
                 {
-                    var selectedItemsWithIndices = selection.SelectedItems;
                     // A null SelectedItems becomes an empty list, so the view model always
                     // receives a list.
-                    var selectedItems = selectedItemsWithIndices?.Cast<RegisterTreeNode>().ToList()
+                    var selectedItems = selection.SelectedItems?.Cast<RegisterTreeNode>().ToList()
                                         ?? new System.Collections.Generic.List<RegisterTreeNode>();
 
                     vm.UpdateSelectedItems(selectedItems);

@@ -49,12 +49,12 @@ namespace Modbus.Infrastructure.Presentation.Utils
             {
                 for (int i = 0; i < 4; i++)
                 {
-                    if ((i == 0 || parts[i].Length > 1) && parts[i].StartsWith('0') || !int.TryParse(parts[i], out int tmp) || tmp < 0 || tmp > 255)
+                    if ((i == 0 || parts[i].Length > 1) && parts[i].StartsWith('0') || !int.TryParse(parts[i], out int octet) || octet < 0 || octet > 255)
                     {
                         return false;
                     }
 
-                    result[i] = tmp;
+                    result[i] = octet;
                 }
 
                 return true;

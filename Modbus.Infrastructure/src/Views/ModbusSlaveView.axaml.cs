@@ -106,8 +106,8 @@ namespace Modbus.Infrastructure.Presentation.Views
                     // Wheel-up unscrolls the inner grid first, clamped at 0: offset 120 with delta
                     // 50 gives 70, offset 30 gives 0. Any unused remainder is not passed on to the
                     // outer viewer.
-                    var tagGridViewerDelta = delta > _tagGridScrollViewer.Offset.Y ? 0 : _tagGridScrollViewer.Offset.Y - delta;
-                    _tagGridScrollViewer.Offset = _tagGridScrollViewer.Offset.WithY(tagGridViewerDelta); ;
+                    var newOffsetY = delta > _tagGridScrollViewer.Offset.Y ? 0 : _tagGridScrollViewer.Offset.Y - delta;
+                    _tagGridScrollViewer.Offset = _tagGridScrollViewer.Offset.WithY(newOffsetY); ;
                     e.Handled = true;
                 }
             }
@@ -257,7 +257,7 @@ namespace Modbus.Infrastructure.Presentation.Views
             // The dialog comes from the view model's factory. Nothing is shown unless the top
             // level is a Window, and only a true result adds tags; false or null is ignored.
             // TagCount must hold integer text here, since int.Parse throws otherwise.
-            if(DataContext is ModbusSlavePresenter viewModel && viewModel.Context is ModbusSlaveViewModel modbusViewModel)
+            if(DataContext is ModbusSlavePresenter presenter && presenter.Context is ModbusSlaveViewModel modbusViewModel)
             {
                 AddTagsDialogViewModel dialogViewModel = modbusViewModel.CreateAddTagsDialogViewModel();
 
@@ -297,8 +297,7 @@ namespace Modbus.Infrastructure.Presentation.Views
                 // Separator width is whatever remains right of the help icon: width 800, icon X
                 // 300, icon width 16, margins 8 and 8 give 468. It is floored at 0, and left
                 // unchanged when the icon cannot be placed.
-                var leftOver = Math.Max(modbusScrollViewer.Bounds.Width - helpIconPosition.Value.X - guardTimerHelpIcon.Width - guardTimerSeparator.Margin.Left - guardTimerSeparator.Margin.Right, 0);
-                guardTimerSeparator.Width = leftOver;
+                guardTimerSeparator.Width = Math.Max(modbusScrollViewer.Bounds.Width - helpIconPosition.Value.X - guardTimerHelpIcon.Width - guardTimerSeparator.Margin.Left - guardTimerSeparator.Margin.Right, 0);
             }
 
             // Capping the grid at the visible height makes long tag lists scroll inside the grid
@@ -370,7 +369,7 @@ namespace Modbus.Infrastructure.Presentation.Views
         /// <param name="e">Add tag click click args.</param>
         private async void AddTagMenuPopup_Click(object? sender, RoutedEventArgs e)
         {
-            if (DataContext is ModbusSlavePresenter viewModel && viewModel.Context is ModbusSlaveViewModel modbusViewModel)
+            if (DataContext is ModbusSlavePresenter presenter && presenter.Context is ModbusSlaveViewModel modbusViewModel)
             {
                 // Same flow as the Add Tags button but built by CreateInsertTagDialogViewModel. A
                 // confirmed result still goes through AddTags, starting at the dialog's

@@ -4,7 +4,7 @@
  * scrolls both scroll viewers to their ends so the row gets realized. Last, it finds the row's
  * address text block, focuses the enclosing cell and starts editing it. The _skipSelectionJumps
  * flag is raised before the first post and lowered just before AddLastTag runs.
- * adjustmodbusScrollViewer reserves room below the grid for the horizontal scrollbar, and the
+ * AdjustGridHeight reserves room below the grid for the horizontal scrollbar, and the
  * static helpers build converters, a borderless tooltip theme and a highlight border.
  */
 using Avalonia;
@@ -83,14 +83,14 @@ public partial class SerialSlaveDeviceView : UserControl
                     }
 
                     // Get the newly added tag node (from ElementAt above)
-                    var fieldName = tagGrid.GetVisualDescendants()
+                    var addressTextBlock = tagGrid.GetVisualDescendants()
                         .OfType<TextBlock>()
                         .LastOrDefault(x => x?.DataContext == lastNodeWithTag && x?.Name == "displayAddressTextBlock");
 
                     // LastOrDefault yields null when no realized address TextBlock has the new
                     // item as its DataContext. If several match, it takes the last one in
                     // visual-tree order.
-                    var targetCell = FindParentTreeDataGridCell(fieldName);
+                    var targetCell = FindParentTreeDataGridCell(addressTextBlock);
 
                     // Returning here leaves the new row selected and scrolled into view but not in
                     // edit mode.
@@ -111,7 +111,7 @@ public partial class SerialSlaveDeviceView : UserControl
     /// removes it otherwise. Margin and MaxHeight are only written when the margin actually has to
     /// change.
     /// </summary>
-    private void adjustmodbusScrollViewer()
+    private void AdjustGridHeight()
     {
         // Device-independent height reserved below the grid for the scrollbar.
         int horizontalScrollBarHeight = 16;
@@ -182,12 +182,12 @@ public partial class SerialSlaveDeviceView : UserControl
                 }
 
                 // Get the newly added tag node (from ElementAt above)
-                var fieldName = tagGrid.GetVisualDescendants()
+                var addressTextBlock = tagGrid.GetVisualDescendants()
                     .OfType<TextBlock>()
                     .LastOrDefault(x => x?.DataContext == lastNodeWithTag && x?.Name == "displayAddressTextBlock");
 
                 // A null result here also ends the method through the null check below.
-                var targetCell = FindParentTreeDataGridCell(fieldName);
+                var targetCell = FindParentTreeDataGridCell(addressTextBlock);
 
                 if (targetCell is null) return;
 
@@ -205,13 +205,13 @@ public partial class SerialSlaveDeviceView : UserControl
         if (tagGrid.Source is null || tagGrid.RowSelection is null) return;
 
         // Same Count - 2 position as above: the last tag before the add row.
-        int firstNodeWithTagIndex = tagGrid.Source.Items.Count() - 2;
+        int lastNodeWithTagIndex = tagGrid.Source.Items.Count() - 2;
 
-        tagGrid.RowSelection.SelectedIndex = firstNodeWithTagIndex;
+        tagGrid.RowSelection.SelectedIndex = lastNodeWithTagIndex;
 
         // Captured now so the deferred search can match TextBlocks whose DataContext is exactly
         // this item.
-        object nodeWithTag = tagGrid.Source.Items.ElementAt(firstNodeWithTagIndex);
+        object nodeWithTag = tagGrid.Source.Items.ElementAt(lastNodeWithTagIndex);
 
         _tagGridScrollViewer?.ScrollToEnd();
         modbusScrollViewer.ScrollToEnd();
@@ -225,11 +225,11 @@ public partial class SerialSlaveDeviceView : UserControl
                 return;
             }
 
-            var fieldName = tagGrid.GetVisualDescendants()
+            var addressTextBlock = tagGrid.GetVisualDescendants()
                 .OfType<TextBlock>()
                 .LastOrDefault(x => x?.DataContext == nodeWithTag && x?.Name == "displayAddressTextBlock");
 
-            var targetCell = FindParentTreeDataGridCell(fieldName);
+            var targetCell = FindParentTreeDataGridCell(addressTextBlock);
 
             if (targetCell is null) return;
 

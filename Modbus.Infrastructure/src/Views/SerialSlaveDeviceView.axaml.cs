@@ -65,12 +65,11 @@ namespace Modbus.Infrastructure.Presentation.Views
             var textbox = tagGrid.GetVisualDescendants().OfType<TextBox>().FirstOrDefault(x => x.IsFocused);
             if (textbox != null)
             {
-                var funcKeyEvent = new KeyEventArgs()
+                textbox.RaiseEvent(new KeyEventArgs()
                 {
                     RoutedEvent = InputElement.KeyDownEvent,
                     Key = Key.Enter,
-                };
-                textbox.RaiseEvent(funcKeyEvent);
+                });
             }
             //fix for grid command buttons placement at resolution change        
             Dispatcher.UIThread.Post(() =>
@@ -108,8 +107,8 @@ namespace Modbus.Infrastructure.Presentation.Views
                 return;
 
             // Delta.Y is negative when the wheel turns down, so a notch of -1 gives deltaY -50.
-            var offset = 50;
-            double deltaY = e.Delta.Y * offset;
+            var wheelStep = 50;
+            double deltaY = e.Delta.Y * wheelStep;
 
             // pointY is how far the grid's top still lies below the page viewer's top.
             var point = tagGrid.TranslatePoint(new Point(0, 0), modbusScrollViewer);
@@ -141,8 +140,8 @@ namespace Modbus.Infrastructure.Presentation.Views
             if (_tagGridScrollViewer is null)
                 return;
 
-            var offset = 50;
-            double deltaY = e.Delta.Y * offset;
+            var wheelStep = 50;
+            double deltaY = e.Delta.Y * wheelStep;
 
             // Upward wheel scrolls the grid back to its first row before the page moves. Marking
             // the event handled stops the page from scrolling while the grid still has rows above.
@@ -289,15 +288,15 @@ namespace Modbus.Infrastructure.Presentation.Views
 
         private void OnDataGridComboBoxDropDownOpened(object? sender, EventArgs e)
         {
-            if (sender is ComboBox comboBoxPointer)
+            if (sender is ComboBox comboBox)
             {
-                if (comboBoxPointer.Presenter is Control presenter)
+                if (comboBox.Presenter is Control presenter)
                 {
                     // Focuses the combo box after the Render pass (from the item the open dropdown
                     // focused), then watches the dropdown presenter for keyboard focus leaving it.
                     // DropDownClosed must remove this handler, or it stays attached to the presenter.
                     Dispatcher.UIThread.InvokeAsync(() =>
-                    { comboBoxPointer.Focus(); presenter.PropertyChanged += PresenterLostFocus; },
+                    { comboBox.Focus(); presenter.PropertyChanged += PresenterLostFocus; },
                     DispatcherPriority.Render);
                 }
             }
@@ -305,9 +304,9 @@ namespace Modbus.Infrastructure.Presentation.Views
 
         private void OnDataGridComboBoxDropDownClosed(object? sender, EventArgs e)
         {
-            if (sender is ComboBox comboBoxPointer)
+            if (sender is ComboBox comboBox)
             {
-                if (comboBoxPointer.Presenter is Control presenter)
+                if (comboBox.Presenter is Control presenter)
                 {
                     presenter.PropertyChanged -= PresenterLostFocus;
                 }
@@ -323,9 +322,9 @@ namespace Modbus.Infrastructure.Presentation.Views
                 // loop ends at null and nothing closes.
                 if (e.Property.Name == nameof(Control.IsKeyboardFocusWithin))
                 {
-                    if (e.NewValue is bool focusWithingin)
+                    if (e.NewValue is bool isFocusWithin)
                     {
-                        if (!focusWithingin)
+                        if (!isFocusWithin)
                         {
                             StyledElement? parent = control.Parent;
                             while (parent != null)
@@ -402,8 +401,7 @@ namespace Modbus.Infrastructure.Presentation.Views
                 {
                     if (!focused)
                     {
-                        var dataContext = tagEditableTextBox.DataContext;   // row of data
-                        if (dataContext is RegisterTreeNode node)
+                        if (tagEditableTextBox.DataContext is RegisterTreeNode node)   // row of data
                         {
                             // Unchanged text on an existing tag skips the re-sort; a node without
                             // a tag, or a tag still being added, is re-sorted even when unchanged.
@@ -510,8 +508,7 @@ namespace Modbus.Infrastructure.Presentation.Views
                     tagGrid.IsVisible = true;
                     await Dispatcher.UIThread.InvokeAsync(() =>
                     {
-                        var focusable = tagGrid.GetVisualDescendants().OfType<IInputElement>().FirstOrDefault(b => b.Focusable);
-                        focusable?.Focus(NavigationMethod.Unspecified);
+                        tagGrid.GetVisualDescendants().OfType<IInputElement>().FirstOrDefault(b => b.Focusable)?.Focus(NavigationMethod.Unspecified);
                     }, DispatcherPriority.Render);
                 }
             }
@@ -653,13 +650,12 @@ namespace Modbus.Infrastructure.Presentation.Views
             {
                 // The separator fills the width to the right of the help icon, clamped at zero.
                 // E.g. width 800, icon at 500, icon width 16 and margins 8 and 8 give 268.
-                var separatorWidth = Math.Max(modbusScrollViewer.Bounds.Width
-                                              - helpPosition.Value.X
-                                              - guardTimerHelpIcon.Width
-                                              - guardTimerSeparator.Margin.Left
-                                              - guardTimerSeparator.Margin.Right,
-                                              0);
-                guardTimerSeparator.Width = separatorWidth;
+                guardTimerSeparator.Width = Math.Max(modbusScrollViewer.Bounds.Width
+                                                     - helpPosition.Value.X
+                                                     - guardTimerHelpIcon.Width
+                                                     - guardTimerSeparator.Margin.Left
+                                                     - guardTimerSeparator.Margin.Right,
+                                                     0);
             }
 
             //max height have to be set in tagGrid (not possible in axaml)

@@ -36,14 +36,14 @@ namespace Modbus.Infrastructure.Presentation.Views
             // Marks the press as handled so it does not bubble on to the grid or other ancestors.
             e.Handled = true;
 
-            //a. Disable autojump, we want to start a new stack
+            // Disable autojump, we want to start a new stack
             _skipSelectionJumps = true;
 
             // Queued so the pointer event finishes before the tag is added; _skipSelectionJumps
             // stays true from the click until this pass runs.
             Dispatcher.UIThread.Post(() =>
             {
-                //a.1. Checks
+                // Checks
                 if (tagGrid.DataContext is not TcpSlaveDevicePresenter ||
                     ((TcpSlaveDevicePresenter)tagGrid.DataContext).Context is not TcpSlaveDeviceViewModel deviceViewModel)
                 {
@@ -52,10 +52,10 @@ namespace Modbus.Infrastructure.Presentation.Views
                     return;
                 }
 
-                //a.2. Re-enable autojump
+                // Re-enable autojump
                 _skipSelectionJumps = false;
 
-                //a.3. Add and start editing
+                // Add and start editing
                 deviceViewModel.AddLastTag();
 
                 // Queued at ApplicationIdle so pending layout and render work for the added tag
@@ -81,7 +81,7 @@ namespace Modbus.Infrastructure.Presentation.Views
                     _tagGridScrollViewer?.ScrollToEnd();
                     modbusScrollViewer.ScrollToEnd();
 
-                    //.c3. Start editing the new empty Tag
+                    // Start editing the new empty Tag
                     Dispatcher.UIThread.Post(() =>
                     {
                         // Rechecks through the view's own DataContext and stops if TagIsBeingAdded
@@ -134,14 +134,14 @@ namespace Modbus.Infrastructure.Presentation.Views
         /// </summary>
         private void AdjustGridHeight()
         {
-            int arbitraryNumberThatMakesUiLookCorrect = 16;
+            int horizontalScrollBarHeight = 16;
             if (modbusScrollViewer.ScrollBarMaximum.X > 0)
             {
                 // MaxHeight is recomputed only when the margin flips, so a change in viewer height
                 // alone leaves the cap as it was.
-                if (tagGrid.Margin.Bottom != arbitraryNumberThatMakesUiLookCorrect)
+                if (tagGrid.Margin.Bottom != horizontalScrollBarHeight)
                 {
-                    tagGrid.Margin = new Thickness(0, 0, 0, arbitraryNumberThatMakesUiLookCorrect);
+                    tagGrid.Margin = new Thickness(0, 0, 0, horizontalScrollBarHeight);
                     tagGrid.MaxHeight = modbusScrollViewer.Bounds.Height - tagGrid.Margin.Bottom;
                 }
             }

@@ -119,11 +119,11 @@ public partial class TcpSlaveDeviceView : UserControl
 
         // The grid's top in outer-viewer coordinates; it is positive while part of the settings
         // area above the grid is still visible.
-        var p = tagGrid.TranslatePoint(new Point(0, 0), modbusScrollViewer); // проверяем достигли ли top границы
-        if (p == null)
+        var gridPosition = tagGrid.TranslatePoint(new Point(0, 0), modbusScrollViewer); // проверяем достигли ли top границы
+        if (gridPosition == null)
             return;
         
-        double top = p.Value.Y; // координаты таблицы
+        double top = gridPosition.Value.Y; // координаты таблицы
         // A downward step is clamped so the outer viewer moves no farther than the grid's top:
         // with top = 30, -50 becomes -30, and the grid's top lands exactly at the viewer's top.
         if (verticalChange * -1 > top)
@@ -221,9 +221,9 @@ public partial class TcpSlaveDeviceView : UserControl
         // 150; below 200, the grid is reset to 0 and the outer viewer takes the value directly.
         if (e.NewValue >= top) // если новое значение больше начального
         {
-            var topScrolTablelValue = e.NewValue - top; // отнимаем верхнюю границу
-            if (topScrolTablelValue >= 0 && _tagGridScrollViewer != null)
-                _tagGridScrollViewer.Offset = _tagGridScrollViewer.Offset.WithY(topScrolTablelValue);
+            var gridOffset = e.NewValue - top; // отнимаем верхнюю границу
+            if (gridOffset >= 0 && _tagGridScrollViewer != null)
+                _tagGridScrollViewer.Offset = _tagGridScrollViewer.Offset.WithY(gridOffset);
             if (modbusScrollViewer.Offset.Y != top)
                 modbusScrollViewer.Offset = modbusScrollViewer.Offset.WithY(top);
         }
@@ -394,7 +394,7 @@ public partial class TcpSlaveDeviceView : UserControl
                     if (sortedColumn is null)
                         return;
 
-                    // сброк выделения строки для task62382
+                    // сброс выделения строки
                     tagGrid.RowSelection?.Clear();
 
                     // The selection is cleared first, and the re-sort is posted so it runs after
@@ -519,8 +519,7 @@ public partial class TcpSlaveDeviceView : UserControl
             return (TreeDataGridTemplateCell)visualElementParent;
         }
 
-        TreeDataGridTemplateCell result = FindParentTreeDataGridCell(visualElementParent);
-        return result;
+        return FindParentTreeDataGridCell(visualElementParent);
     }
 
     private bool IsAnyPopupOpen(Visual visual)
@@ -530,8 +529,7 @@ public partial class TcpSlaveDeviceView : UserControl
         if (topLevel == null)
             return false;
 
-        var popups = FindOpenPopups(topLevel);
-        return popups.Any();
+        return FindOpenPopups(topLevel).Any();
     }
 
     /// <summary>
@@ -633,8 +631,7 @@ public partial class TcpSlaveDeviceView : UserControl
         {
             // The width is whatever is left right of the help icon after its width and the
             // separator's margins, floored at 0: 800 - 500 - 16 - 8 - 8 gives 268.
-            var width = Math.Max(modbusScrollViewer.Bounds.Width - pos.Value.X - guardTimerHelpIcon.Width - guardTimerSeparator.Margin.Left - guardTimerSeparator.Margin.Right, 0);
-            guardTimerSeparator.Width = width;
+            guardTimerSeparator.Width = Math.Max(modbusScrollViewer.Bounds.Width - pos.Value.X - guardTimerHelpIcon.Width - guardTimerSeparator.Margin.Left - guardTimerSeparator.Margin.Right, 0);
         }
 
         // Keeps the grid no taller than the viewport minus its bottom margin, matching the cap set

@@ -166,8 +166,7 @@ internal abstract class MessageAdapterBase(
     }
 
     /// <summary>
-    /// Failures reach the requester as a SystemErrorResult on the same return channel, which must
-    /// also implement IErrorMessageChannel for the cast to succeed.
+    /// Failures reach the requester as a SystemErrorResult on the same return channel.
     /// </summary>
     internal async Task HandleCreate(CreateComponentCommand command)
     {
@@ -178,7 +177,7 @@ internal abstract class MessageAdapterBase(
         }
         catch (Exception e)
         {
-            await ((IErrorMessageChannel)command.Header.ReturnChannel).Send(new SystemErrorResult(e));
+            await command.Header.ReturnChannel.Send(new SystemErrorResult(e));
         }
     }
 
@@ -203,7 +202,7 @@ internal abstract class MessageAdapterBase(
         }
         catch (Exception e)
         {
-            await ((IErrorMessageChannel)command.Header.ReturnChannel).Send(new SystemErrorResult(e));
+            await command.Header.ReturnChannel.Send(new SystemErrorResult(e));
         }
     }
 
@@ -216,7 +215,7 @@ internal abstract class MessageAdapterBase(
         }
         catch (Exception e)
         {
-            await ((IErrorMessageChannel)command.Header.ReturnChannel).Send(new SystemErrorResult(e));
+            await command.Header.ReturnChannel.Send(new SystemErrorResult(e));
         }
     }
 
@@ -229,7 +228,7 @@ internal abstract class MessageAdapterBase(
         }
         catch (Exception e)
         {
-            await ((IErrorMessageChannel)command.Header.ReturnChannel).Send(new SystemErrorResult(e));
+            await command.Header.ReturnChannel.Send(new SystemErrorResult(e));
         }
     }
 
@@ -306,7 +305,7 @@ internal abstract class MessageAdapterBase(
         }
         catch (Exception e)
         {
-            await ((IErrorMessageChannel)command.Header.ReturnChannel).Send(new SystemErrorResult(e));
+            await command.Header.ReturnChannel.Send(new SystemErrorResult(e));
         }
     }
 
@@ -321,11 +320,11 @@ internal abstract class MessageAdapterBase(
         {
             // Validation failures are converted into a user-facing project result, while every
             // other exception is reported as a system error.
-            await ((IErrorMessageChannel)command.Header.ReturnChannel).Send(ex.CreateUserProjectResult());
+            await command.Header.ReturnChannel.Send(ex.CreateUserProjectResult());
         }
         catch (Exception e)
         {
-            await ((IErrorMessageChannel)command.Header.ReturnChannel).Send(new SystemErrorResult(e));
+            await command.Header.ReturnChannel.Send(new SystemErrorResult(e));
         }
     }
 
@@ -393,13 +392,13 @@ internal abstract class MessageAdapterBase(
     protected internal
         virtual RenameComponentResult ExecuteRenameComponent(RenameComponentCommand command)
     {
-        var dc = GetController();
-        var comp = dc.Find(command.ComponentUId) ?? throw new InvalidOperationException(
+        var controller = GetController();
+        var comp = controller.Find(command.ComponentUId) ?? throw new InvalidOperationException(
             string.Format(ExceptionMessages.ComponentNotFound, command.ComponentUId));
         // Read before Rename because the parent's child list holds the link as it was; comp.Link
         // read after Rename supplies the value that replaces it.
         var oldLink = comp.Link;
-        var names = dc.Rename(command.ComponentUId, command.NewName,
+        var names = controller.Rename(command.ComponentUId, command.NewName,
             out var hasUnsavedChanges);
         var result =
             new RenameComponentResult
@@ -415,16 +414,16 @@ internal abstract class MessageAdapterBase(
         // resolve to nothing are skipped.
         if (comp.ChildComponentUIdList != null)
         {
-            lock (dc)
+            lock (controller)
             {
-                foreach (var c in comp.ChildComponentUIdList)
+                foreach (var childLink in comp.ChildComponentUIdList)
                 {
-                    var childController = GetControllerByLink(c);
-                    var cc = childController.FindByLink(c);
-                    if (cc != null)
+                    var childController = GetControllerByLink(childLink);
+                    var child = childController.FindByLink(childLink);
+                    if (child != null)
                     {
-                        cc.SetParentComponentUId(comp.Link);
-                        childController.Save(cc.ComponentUId!);
+                        child.SetParentComponentUId(comp.Link);
+                        childController.Save(child.ComponentUId!);
                     }
                 }
             }
@@ -523,11 +522,10 @@ internal abstract class MessageAdapterBase(
     protected internal virtual BuildComponentResult ExecuteBuildComponent(BuildComponentCommand command)
     {
         var components = GetController().BuildComponent(command.ComponentUId);
-        var result = new BuildComponentResult
+        return new BuildComponentResult
         {
             BuildedComponent = components
         };
-        return result;
     }
 
     protected internal virtual bool ExecuteVerifyComponent(VerifyComponentCommand command)
@@ -618,8 +616,7 @@ internal abstract class MessageAdapterBase(
                     case UpdateMode.Update:
                         // The entry is replaced with a fresh snapshot of the slave's current state
                         // rather than edited in place, and the parent is saved.
-                        var mappedSlaveDevice = new MappedSlaveDevice(slaveDevice);
-                        mappedDevice.Devices[deviceIndex] = mappedSlaveDevice;
+                        mappedDevice.Devices[deviceIndex] = new MappedSlaveDevice(slaveDevice);
                         mappedDeviceController.Save(mappedDevice.ComponentUId!);
                         break;
                     default:
