@@ -150,26 +150,26 @@ internal sealed class Host : IEventHandler, IErrorChannel
         Dispatcher.UIThread.Post(() => _desktop.Shutdown());
     }
 
-    private Task Run(string[] w)
+    private Task Run(string[] words)
     {
-        string Arg(int i) => w.Length > i ? w[i] : throw new ArgumentException("missing argument; " + Help);
-        return w[0] switch
+        string Arg(int i) => words.Length > i ? words[i] : throw new ArgumentException("missing argument; " + Help);
+        return words[0] switch
         {
             "create" => Create(Arg(1), Arg(2)),
             "add" => Add(Find(Arg(1)), Find(Arg(2))),
             "open" => Open(Find(Arg(1))),
             "close" => Close(Find(Arg(1))),
-            "save" => Send(Find(Arg(1)), r => new SaveComponentCommand { Header = new(r), ComponentUId = Find(w[1]).Id }),
-            "rollback" => Send(Find(Arg(1)), r => new RollbackComponentChangesCommand { Header = new(r), ComponentUId = Find(w[1]).Id }),
+            "save" => Send(Find(Arg(1)), r => new SaveComponentCommand { Header = new(r), ComponentUId = Find(words[1]).Id }),
+            "rollback" => Send(Find(Arg(1)), r => new RollbackComponentChangesCommand { Header = new(r), ComponentUId = Find(words[1]).Id }),
             "rename" => Rename(Find(Arg(1)), Arg(2)),
             "remove" => Remove(Find(Arg(1))),
-            "build" => Send(Find(Arg(1)), r => new BuildComponentCommand { Header = new(r), ComponentUId = Find(w[1]).Id }),
-            "verify" => Send(Find(Arg(1)), r => new VerifyComponentCommand { Header = new(r), ComponentUId = Find(w[1]).Id }),
-            "reset" => w.Length > 1 ? Reset(Kind(w[1])) : ResetAll(),
-            "load" => Load(Kind(Arg(1)), w[2..].Length > 0 ? w[2..] : [Arg(2)]),
+            "build" => Send(Find(Arg(1)), r => new BuildComponentCommand { Header = new(r), ComponentUId = Find(words[1]).Id }),
+            "verify" => Send(Find(Arg(1)), r => new VerifyComponentCommand { Header = new(r), ComponentUId = Find(words[1]).Id }),
+            "reset" => words.Length > 1 ? Reset(Kind(words[1])) : ResetAll(),
+            "load" => Load(Kind(Arg(1)), words[2..].Length > 0 ? words[2..] : [Arg(2)]),
             "link" => Send(Find(Arg(1)), r => new LinkToDeviceCommand
             {
-                Header = new(r), SlaveDeviceComponentUId = Find(w[1]).Id, ExternalDeviceUId = Guid.NewGuid(),
+                Header = new(r), SlaveDeviceComponentUId = Find(words[1]).Id, ExternalDeviceUId = Guid.NewGuid(),
                 TagMap = File.ReadAllText(Arg(2)),
             }),
             "list" => List(),
@@ -260,8 +260,7 @@ internal sealed class Host : IEventHandler, IErrorChannel
         var result = await Send(entry, r => new RemoveComponentCommand { Header = new(r), ComponentUId = entry.Id });
         if (result is not SuccessfulResult) return;
         // The module removes the descendants too: the host forgets them with the component.
-        var gone = _names.Values.Where(e => e == entry || IsBelow(e, entry)).ToList();
-        foreach (var e in gone)
+        foreach (var e in _names.Values.Where(e => e == entry || IsBelow(e, entry)).ToList())
         {
             await Close(e);
             _names.Remove(e.Name);

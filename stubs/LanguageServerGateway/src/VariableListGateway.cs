@@ -49,8 +49,7 @@ public sealed class VariableListGateway : ILanguageServerGateway
 
     public Task TextChanged(Guid controlId, string text)
     {
-        var control = Get(controlId);
-        _controls[controlId] = control with { Text = text ?? string.Empty };
+        _controls[controlId] = Get(controlId) with { Text = text ?? string.Empty };
         return Task.CompletedTask;
     }
 
@@ -65,11 +64,10 @@ public sealed class VariableListGateway : ILanguageServerGateway
         }
 
         var word = text[start..end];
-        var items = _names
+        return Task.FromResult(_names
             .Where(x => x.StartsWith(word, StringComparison.OrdinalIgnoreCase))
             .Select(x => new CompletionItem(null, x, VariableKind))
-            .ToImmutableArray();
-        return Task.FromResult(items);
+            .ToImmutableArray());
     }
 
     public Task<ImmutableArray<Diagnostic>> PullDiagnostic(Guid controlId)

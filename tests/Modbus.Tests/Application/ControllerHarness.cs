@@ -74,18 +74,16 @@ internal sealed class ControllerHarness : IDisposable
     {
         Folder = folder ?? Directory.CreateTempSubdirectory("modbus-app-").FullName;
         var recorder = new Recorder();
-        var module = new ModuleStart(recorder, recorder, new VariableListGateway(Path.Combine(Folder, "variables.txt")));
-        Controllers = Kinds.Zip(module.Controllers, (kind, controller) => (kind, (DomainControllerBase)controller)).ToDictionary();
+        Controllers = Kinds.Zip(new ModuleStart(recorder, recorder, new VariableListGateway(Path.Combine(Folder, "variables.txt"))).Controllers, (kind, controller) => (kind, (DomainControllerBase)controller)).ToDictionary();
     }
 
     public (Guid Id, ImmutableArray<string> Files) Create(string kind, string name = "C1", TargetComponent? target = null)
     {
         var id = Guid.NewGuid();
-        var files = Controllers[kind].Create(new CreateComponentCommand
+        return (id, Controllers[kind].Create(new CreateComponentCommand
         {
             Header = new CommandHeader(null!), ComponentUId = id, ComponentName = name, ComponentPath = Folder, TargetComponent = target ?? TestTargets.Of(kind)
-        });
-        return (id, files);
+        }));
     }
 
     public void Dispose()
