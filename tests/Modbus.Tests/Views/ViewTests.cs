@@ -10,6 +10,7 @@ using Avalonia.VisualTree;
 using EditorModule.Messages;
 using EditorModule.Messages.CommandResults;
 using EditorModule.Messages.Commands;
+using EditorModule.Messages.Commands.Modbus;
 using EditorModule.MessageSystem;
 using Modbus.Infrastructure.Presentation.ViewModels;
 using Modbus.Infrastructure.Presentation.Views;
@@ -151,6 +152,24 @@ public class ViewTests
         page.Grid.RaiseEvent(new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = Key.Delete });
         Settle();
         Assert.Single(page.Tagged);
+    }
+
+    [AvaloniaFact]
+    public async Task LinkToAMissingDevice_AfterTheImportIsConfirmed_RepliesWithTheError()
+    {
+        using var page = await Open("tcpdevice");
+        var recorder = page.Harness.Recorder;
+        recorder.Replies.Clear();
+
+        await page.Harness.Adapter("tcpdevice").Handle(new LinkToDeviceCommand
+        {
+            Header = page.Harness.Header, SlaveDeviceComponentUId = Guid.NewGuid(), ExternalDeviceUId = Guid.NewGuid(), TagMap = "<TagMap/>"
+        });
+        Settle();
+        Assert.IsType<ImportTagsDialogView>(Assert.Single(page.Window.OwnedWindows)).Close(true);
+        Settle();
+
+        Assert.IsType<InvalidOperationException>(Assert.IsType<SystemErrorResult>(Assert.Single(recorder.Replies)).Exception);
     }
 
     [AvaloniaFact]

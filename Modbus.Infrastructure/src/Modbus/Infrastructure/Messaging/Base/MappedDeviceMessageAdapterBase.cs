@@ -36,11 +36,12 @@ namespace Modbus.Infrastructure.Messaging.Base
 
         protected virtual async Task HandleLinkToDevice(LinkToDeviceCommand command)
         {
-            try
+            // Post queues the work and returns at once, so this method finishes before the
+            // user answers. The reply to the caller, a failure included, is sent from inside the
+            // posted lambda.
+            Dispatcher.UIThread.Post(async () =>
             {
-                // Post queues the work and returns at once, so this method finishes before the
-                // user answers. The reply to the caller is sent from inside the posted lambda.
-                Dispatcher.UIThread.Post(async () =>
+                try
                 {
                     if (await ShowImportConfirmationDialog())
                     {
@@ -49,12 +50,12 @@ namespace Modbus.Infrastructure.Messaging.Base
                         GetController().LinkToDevice(command.SlaveDeviceComponentUId, command.ExternalDeviceUId, command.TagMap);
                     }
                     await command.Header.ReturnChannel.Send(SuccessfulResult.Instance);
-                });
-            }
-            catch(Exception ex)
-            {
-                await command.Header.ReturnChannel.Send(new EditorModule.MessageSystem.SystemErrorResult(ex));
-            }
+                }
+                catch(Exception ex)
+                {
+                    await command.Header.ReturnChannel.Send(new EditorModule.MessageSystem.SystemErrorResult(ex));
+                }
+            });
         }
 
         private async Task<bool> ShowImportConfirmationDialog()
