@@ -76,16 +76,22 @@ public class AdapterTests
     }
 
     [Fact]
-    public async Task Verify_OfAnInvalidComponent_SendsTheErrorEvent()
+    public async Task Verify_OfAnInvalidComponent_SendsTheErrorEvent_AndOnceValidTheFixedEvent()
     {
         using var h = new ModuleHarness();
         var (id, _) = await h.Create("mastertcp", "M1");
-        ((ModbusMasterTcp)h.Controller<ModbusMasterTcpController>().Find(id)).ResponseTimeout = "1";
+        var master = (ModbusMasterTcp)h.Controller<ModbusMasterTcpController>().Find(id);
+        var timeout = master.ResponseTimeout;
+        master.ResponseTimeout = "1";
 
         Assert.Same(SuccessfulResult.Instance, await h.Send("mastertcp", new VerifyComponentCommand { Header = h.Header, ComponentUId = id }));
 
         Assert.Contains(h.Recorder.Events, e => e is ComponentErrorDetectedEvent d && d.ComponentUId == id
                                                 && d.SenderPluginUrn == h.Adapter("mastertcp").PluginUrn);
+
+        master.ResponseTimeout = timeout;
+        await h.Send("mastertcp", new VerifyComponentCommand { Header = h.Header, ComponentUId = id });
+        Assert.IsType<ComponentErrorFixedEvent>(h.Recorder.Events.Last());
     }
 
     [Fact]

@@ -334,13 +334,16 @@ internal abstract class MessageAdapterBase(
         {
             var result = ExecuteVerifyComponent(command);
             // Success is acknowledged before any event is raised. A failed check raises
-            // ComponentErrorDetected, but a passing one raises no ComponentErrorFixed here, unlike
-            // HandleRollback. If validation throws, no reply is sent and only the shared error
-            // channel is told.
+            // ComponentErrorDetected and a passing one ComponentErrorFixed, as in HandleRollback.
+            // If validation throws, no reply is sent and only the shared error channel is told.
             await command.Header.ReturnChannel.Send(SuccessfulResult.Instance);
             if (!result)
             {
                 SendComponentErrorDetectedEvent(command.ComponentUId);
+            }
+            else
+            {
+                SendComponentErrorFixedEvent(command.ComponentUId);
             }
         }
         catch (Exception)
