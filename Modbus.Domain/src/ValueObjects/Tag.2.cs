@@ -281,8 +281,8 @@ internal class Tag
     #region Equals
 
     /// <summary>
-    /// Includes TagGuid and the Bitmasks reference, so two equal-content tags with different guids
-    /// or list instances hash differently.
+    /// Includes TagGuid, so two equal-content tags with different guids hash differently; the
+    /// bitmasks count by content, so a copy with its own list hashes as the original.
     /// </summary>
     public override int GetHashCode()
     {
@@ -296,7 +296,8 @@ internal class Tag
         hashCode.Add(Access);
         hashCode.Add(DataType);
         hashCode.Add(UsingBitmask);
-        hashCode.Add(Bitmasks);
+        foreach (var bitmask in Bitmasks ?? ImmutableList<Bitmask>.Empty)
+            hashCode.Add(bitmask);
         hashCode.Add(BitmaskExpanded);
         hashCode.Add(TagGuid);
         return hashCode.ToHashCode();
