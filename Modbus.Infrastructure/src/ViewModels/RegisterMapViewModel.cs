@@ -437,7 +437,6 @@ namespace Modbus.Infrastructure.Presentation.ViewModels
                 {
                     await node.UpdateDiagnostic();
                 }
-                return true;
             }));
         }
 
